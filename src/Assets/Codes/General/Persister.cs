@@ -1,0 +1,1584 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using Amazon;
+using Amazon.CognitoIdentity;
+using Amazon.S3;
+using Amazon.S3.Model;
+using Amazon.Runtime;
+using SimpleFileBrowser;
+using FTD2XX_NET;
+using System.Linq;
+
+public class Persister : MonoBehaviour
+{
+	private static string currentLang ;
+	[HideInInspector] public string firmwareVersionFromFile = "";
+	[HideInInspector] public string BC127firmwareVersionFromFile = "";
+
+	[HideInInspector] public string hardwareProduct = "DM-810";
+	[HideInInspector] public Device currentDevice;
+
+	[HideInInspector] public string hardwarePIN ;
+	[HideInInspector] public bool userEnteredCorrectPIN ;
+	[HideInInspector] public string hardwareFirmwareVersion ;
+	[HideInInspector] public byte currentProductMaxNumInputs = 5 ;
+	[HideInInspector] public byte currentProductMaxNumOutputs = 6 ;
+	[HideInInspector] public byte currentDeviceIndex ;
+	[HideInInspector] public string siteFileProduct = "";
+	[HideInInspector] public string[] memoriesNames;
+	[HideInInspector] public bool memParamChanged ;
+	[HideInInspector] public bool globalParamChanged ;
+	[HideInInspector] private static bool appCanQuit;
+	[HideInInspector] public string currentFileName = "";
+	[HideInInspector] public string currentRTAFileName = "";
+	
+	[HideInInspector] public bool recallAfterLostConnection;
+
+	[HideInInspector] public bool masterPINWasEntered ;
+	[HideInInspector] public byte presetFromHW ;
+	[HideInInspector] public bool[] accubassLEDStatus ;
+	[HideInInspector] public bool milcClicpStatus ;
+
+	// Settings
+	[HideInInspector] public bool streamAutoconnect = false;
+
+	// RTA
+	[HideInInspector] public int inputRTAScale = 2;
+	[HideInInspector] public int outputRTAScale = 2;
+
+	[HideInInspector] public Action updateMenu = null;
+	[HideInInspector] public int currentRecalledMemory = -1;
+	[HideInInspector] public double[,] RecallMemory = new double[8, 30];
+	private static Persister _instance;
+	public static Persister instance
+	{
+		get { return _instance; }
+	}
+
+	[HideInInspector] public bool txInProgress = false;
+	[HideInInspector] public bool hardwareIsAlive = false;
+	[HideInInspector] public bool mustSetDefaultValues;
+	[HideInInspector] public RTAObject inputRTA;
+	[HideInInspector] public RTAObject outputRTA;
+	[HideInInspector] public EQObject eq;
+	[HideInInspector] public bool _isSelectedOutVerticalScrollBar;
+	[HideInInspector] public bool sendingLoadedFileToHW;
+	[HideInInspector] public bool memStoredChange;
+	[HideInInspector] public bool memRTAStoredChange;
+	[HideInInspector] public int outputRTAResponseTime;
+
+	// ADS MAESTRO
+	[HideInInspector] public bool isADSMaestroHWOnline;
+	[HideInInspector] public bool isADSMaestroInterfaceEnable;
+	[HideInInspector] public bool isADSMaestroOfflineEditingOn;
+	[HideInInspector] public bool mustUpdateToolsMenu;
+	[HideInInspector] public bool ADSInputGainIsNotDefault;
+
+	// APF
+	[HideInInspector] public bool isAPFSettingsEnable;
+
+	// BC127
+	[HideInInspector] public bool isBC127Connected;
+	[HideInInspector] public bool shouldCheckBC127FWVersion = false;
+	[HideInInspector] public string BC127FWVersion = "";
+	[HideInInspector] public string BC127FWFilePath = "";
+	[HideInInspector] public bool shouldCheckBC127AutoRecovery = true;
+	[HideInInspector] public int _prevBLEDevicesCount = 0 ;
+
+	public string IdentityPoolId = "";
+
+	// Region of the Cognito Identity Pool
+	public string CognitoIdentityRegion = "";
+
+	// Region of the S3 Bucket
+	public string S3Region = "";
+
+	public string FirmwareBucketName;					// Name of the S3 Bucket
+	public string AppBucketName;					// Name of the S3 Bucket
+	public bool DisableAWSFeatures;
+
+	[HideInInspector] public string HWSerialNumber = "";
+	[HideInInspector] public string latestFirmware ;
+	[HideInInspector] public string latestApplication ;
+	[HideInInspector] [SerializeField] public string firmwareDestinationFolder ;
+	[HideInInspector] [SerializeField] public string appDestinationFolder ;
+
+	
+	void Awake()
+	{
+        if (_instance == null) {
+			_instance = this;
+			DontDestroyOnLoad(this.gameObject);
+		}
+		else {
+			Destroy(this);
+		}
+		if (PlayerPrefs.HasKey("actual_lang"))
+			currentLang = PlayerPrefs.GetString("actual_lang");
+		else
+			currentLang = "EN";
+	}
+
+	void Start ()
+	{
+		Application.wantsToQuit += WantsToQuitDlg;
+
+		accubassLEDStatus = new bool[6];
+		memoriesNames = new string [4];
+		for (int i=0 ; i < memoriesNames.Length ; i++)
+			memoriesNames[i] = JsonController.GetText(TextID.memory_lowercase, "Memory") + " " + (i+1).ToString();
+	}
+
+	void Update ()
+	{
+		if (sendingLoadedFileToHW)
+			sendNextSiteFileParameterToHW();
+	}
+
+	private byte _memoryFileIdx;
+	private byte _inputChFileIdx;
+	private byte _outputChFileIdx;
+	private int _loadedParamIdx = -1 ;
+	[HideInInspector] public float timeoutSendingParamsToHW;
+	private bool WantsToQuitDlg()
+	{
+		if (memParamChanged)
+		{
+			HeaderPanel.messageBox.setRightBtnDelegate(YesCloseAppMsg);
+			HeaderPanel.messageBox.setLeftBtnDelegate(NoCloseAppMsg);
+			HeaderPanel.messageBox.Show(JsonController.GetText(TextID.before_close_app, "Parameters have changed! If you close the application the changes will be lost.\n\nDo you wish to continue?"),
+										JsonController.GetText(TextID.no, "No"), JsonController.GetText(TextID.yes, "Yes"));
+		}
+		else
+		{
+			appCanQuit = true;
+			Application.wantsToQuit += WantsToQuit;
+		}
+
+		return appCanQuit;
+	}
+
+	private void YesCloseAppMsg()
+	{
+		appCanQuit = true;
+		Application.wantsToQuit += WantsToQuit;
+		Application.Quit();
+	}
+
+	private void NoCloseAppMsg()
+	{
+		appCanQuit = false;
+		Application.wantsToQuit += WantsToQuit;
+	}
+
+	private bool WantsToQuit()
+	{
+		return appCanQuit;
+	}
+
+	private void sendNextSiteFileParameterToHW ()
+	{
+		if (timeoutSendingParamsToHW > 0 && !CommManager.wasLastCmdReceivedSuccessfully)
+		{
+			timeoutSendingParamsToHW -= Time.deltaTime;
+			if (timeoutSendingParamsToHW < 0)
+			{
+				timeoutSendingParamsToHW = 0 ;
+				return ;
+			}
+		}
+		else
+		{
+			if (timeoutSendingParamsToHW > 0 || _loadedParamIdx == -1)
+				_loadedParamIdx++ ;
+			else
+				Debug.Log("sendNextFileParameterToHW(): Resending cmd...");
+			timeoutSendingParamsToHW = 2 ;
+
+			switch (_loadedParamIdx)
+			{
+				case 0:
+					CommManager.sendDataToHardware(new byte[] { 0x2f, Convert.ToByte(false) }, false);
+					return;
+
+				case 1:
+					if (_inputChFileIdx == 0 && _outputChFileIdx == 0 && _memoryFileIdx == 0)
+					{
+						sendMuteUnmuteAudioToDSP(true, true);
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+
+				case 2:
+					if (_inputChFileIdx == 0 && _outputChFileIdx == 0)
+					{
+						if (_memoryFileIdx < 4)
+						{
+							MemoriesModifier.sendPresetNumberToHW(_memoryFileIdx, false);
+						}
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+
+				case 3:
+					if (_inputChFileIdx < currentProductMaxNumInputs)
+					{
+						float inputGain = MemoriesModifier.memories[_memoryFileIdx].inputChannelMemories[_inputChFileIdx].inputGain;
+						InputGainModifier.sendInputGainToDSP(_inputChFileIdx, inputGain);
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+				case 4:
+					if (_inputChFileIdx < currentProductMaxNumInputs)
+					{
+						var inputMute = MemoriesModifier.memories[_memoryFileIdx].inputChannelMemories[_inputChFileIdx].muteOn;
+						InputGainModifier.sendInputMuteToDSP(_inputChFileIdx, inputMute);
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0 ;
+					}
+					return;
+
+				case 5:
+					if ((_memoryFileIdx == 0) && _inputChFileIdx < currentProductMaxNumInputs)
+					{
+						ViewSelectorPanel.sendChNameToMCU(MemoriesModifier.memories[_memoryFileIdx].inputChannelMemories[_inputChFileIdx].chName, false, _inputChFileIdx) ;
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+				case 6:
+					float outputLeftLevel = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].levelLeft;
+					float outputRightLevel = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].levelRight;
+					SummingModifier.sendOutputLevelToDSPs(_outputChFileIdx, outputLeftLevel, outputRightLevel);
+					return;
+				case 7:
+					var _180degLeft = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx]._180degOnLeft;
+					CrossoverOutDelayModifier.sendOutput180degToDSP(_outputChFileIdx, 0, _180degLeft);
+					return;
+
+				case 8:
+					var ch = instance.currentDeviceIndex;
+					if (!JSONReader.instance.devices[ch].outputChannels[_outputChFileIdx].isChMono)
+					{
+						var _180degRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx]._180degOnRight;
+						CrossoverOutDelayModifier.sendOutput180degToDSP(_outputChFileIdx, 1, _180degRight);
+					}
+					return;
+
+				case 9:
+					var monoOnParam = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].monoOn;
+					SummingModifier.sendOutputMonoToDSPs(_outputChFileIdx, monoOnParam);
+					return;
+
+				case 10:
+					var summingParam = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].inputSummingChannels ;
+					SummingModifier.sendChannelSummingToDSPs(_outputChFileIdx, summingParam) ;
+					return;
+
+				case 11:
+					var ACR3ParamOn = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].ACR3LevelOn;
+					SummingModifier.sendACR3LevelToHardware(_outputChFileIdx, ACR3ParamOn) ;
+					return;
+
+				case 12:
+					var muteOnParamLeft = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].muteOnLeft;
+					var muteOnParamRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].muteOnRight;
+					SummingModifier.sendOutputMuteToDSP(_outputChFileIdx, muteOnParamLeft, muteOnParamRight);
+					return;
+
+				case 13:
+					float accubassThreshold = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].accubassThres;
+					AccuBassModifier.sendAccubassThresholdToDSPs(_outputChFileIdx, accubassThreshold);
+					return;
+
+				case 14:
+					float accubassLevel = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].accubassLevel;
+					AccuBassModifier.sendAccubassLevelToDSPs(_outputChFileIdx, accubassLevel);
+					return;
+
+				case 15:
+					var accubassBypassOn = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].accubassBypassOn;
+					AccuBassModifier.sendAccubassBypassToDSPs(_outputChFileIdx, (accubassBypassOn == true));
+					return;
+
+				case 16:
+					float delayMono;
+					var ch16 = instance.currentDeviceIndex;
+					if (JSONReader.instance.devices[ch16].outputChannels[_outputChFileIdx].isChMono)
+						delayMono = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].monoDelay;
+					else
+						delayMono = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].leftDelay;
+					CrossoverOutDelayModifier.sendOutputDelayLeftMonoToDSPs(_outputChFileIdx, delayMono);
+					return;
+
+				case 17:
+					var ch17 = instance.currentDeviceIndex;
+					if (!JSONReader.instance.devices[ch17].outputChannels[_outputChFileIdx].isChMono)
+					{
+						var delayRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].rightDelay;
+						CrossoverOutDelayModifier.sendOutputDelayRightToDSPs(_outputChFileIdx, delayRight);
+					}
+					return;
+
+				case 18:
+					var lowFreq = (int) MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverLowFreq;
+					CrossoverOutDelayModifier.sendXOverLowFreqToDSPs(_outputChFileIdx, lowFreq, false);
+					return;
+
+				case 19:
+					var highFreq = (int) MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverHighFreq;
+					CrossoverOutDelayModifier.sendXOverHighFreqToDSPs(_outputChFileIdx, highFreq, false);
+					return;
+
+				case 20:
+					var lowSlope = (byte) MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverLowSlope;
+					var highSlope = (byte) MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverHighSlope;
+					CrossoverOutDelayModifier.sendXOverSlopeToDSPs(_outputChFileIdx, lowSlope, highSlope);
+					return;
+
+				// APF of output channels
+				case 21:
+					float frequencyO1Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqLeft[0];
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 0, 0, frequencyO1Left, false);
+					return;
+				case 22:
+					float frequencyO1Right = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqRight[0];
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 1, 0, frequencyO1Right, false);
+					return;
+				case 23:
+					float qO1Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQLeft[0];
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 0, 0, qO1Left);
+					return;
+				case 24:
+					float qO1Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQRight[0];
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 1, 0, qO1Right);
+					return;
+				case 25:
+					int orderO1Left =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionLeft[0];
+					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 0, 0, orderO1Left);
+					return;
+				case 26:
+					int orderO1Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionRight[0];
+					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 1, 0, orderO1Right);
+					return;
+
+				case 27:
+					float frequencyO2Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqLeft[1];
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 0, 1, frequencyO2Left, false);
+					return;
+				case 28:
+					float frequencyO2Right = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqRight[1];
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 1, 1, frequencyO2Right, false);
+					return;
+				case 29:
+					float qO2Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQLeft[1];
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 0, 1, qO2Left);
+					return;
+				case 30:
+					float qO2Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQRight[1];
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 1, 1, qO2Right);
+					return;
+				case 31:
+					int orderO2Left =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionLeft[1];
+					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 0, 1, orderO2Left);
+					return;
+				case 32:
+					int orderO2Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionRight[1];
+					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 1, 1, orderO2Right);
+					return;
+
+				case 33:	// EQ Type
+					if (_outputChFileIdx == 0 && _memoryFileIdx == 0)
+					{
+						EQBaseController.sendEQTypeToDSP((byte)EQObject.eqType, _outputChFileIdx);
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+				case 34:	// EQ Mode All Levels
+					if (EQObject.eqType != 1)
+					{
+						List<float> outEQValuesLeft = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesLeft;
+						EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, outEQValuesLeft, 0);
+					}
+					break;
+				case 35:
+					if (EQObject.eqType != 1)
+					{
+						List<float> outEQValuesRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesRight;
+						EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, outEQValuesRight, 2);
+					}
+					break;
+				case 36:
+					if (EQObject.eqType != 1)
+					{
+						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
+						List<float> outEQValues;
+						if (eqLinkState == 0 || eqLinkState == 1)
+							outEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesLeft;
+						else
+							outEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesRight;
+						EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, outEQValues, eqLinkState);
+					}
+					break;
+				case 37:	// PEQ Mode All Levels
+					if (EQObject.eqType == 1)
+					{
+						List<float> outPEQValuesLeft = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesLeft;
+						EQBaseController.sendPEQAllBandsToDSP(_outputChFileIdx, outPEQValuesLeft, 0);
+					}
+					break;
+				case 38:	// PEQ Mode All Levels
+					if (EQObject.eqType == 1)
+					{
+						List<float> outPEQValuesRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesRight;
+						EQBaseController.sendPEQAllBandsToDSP(_outputChFileIdx, outPEQValuesRight, 2);
+					}
+					break;
+				case 39:
+					if (EQObject.eqType == 1)
+					{
+						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
+						List<float> outPEQValues;
+						if (eqLinkState == 0 || eqLinkState == 1)
+							outPEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesLeft;
+						else
+							outPEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesRight;
+						EQBaseController.sendPEQAllBandsToDSP(_outputChFileIdx, outPEQValues, eqLinkState);
+					}
+					break;
+				case 40:
+					if (EQObject.eqType == 1)
+					{
+						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
+						List<float> outPEQFreqs;
+						if (eqLinkState == 0 || eqLinkState == 1)
+							outPEQFreqs = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQFrequencyLeft;
+						else
+							outPEQFreqs = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQFrequencyRight;
+						EQBaseController.sendPEQAllFreqsToDSP(_outputChFileIdx, outPEQFreqs, eqLinkState);
+					}
+					break;
+				case 41:
+					if (EQObject.eqType == 1)
+					{
+						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
+						List<float> outQValues;
+						if (eqLinkState == 0 || eqLinkState == 1)
+							outQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].QValuesLeft;
+						else
+							outQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].QValuesRight;
+						EQBaseController.sendPEQAllQFilterToDSP(_outputChFileIdx, outQValues, eqLinkState);
+					}
+					break;
+				case 42:
+					var bypassState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQBypass;
+					EQBaseController.sendEQBypassToDSP(_outputChFileIdx, bypassState);
+					break;
+
+				case 43:
+					if (_memoryFileIdx == 0)
+						ViewSelectorPanel.sendChNameToMCU (MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].chName, true, _outputChFileIdx) ;
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+
+				// Channel Linking Settings
+				case 44:
+					if (instance.currentDeviceIndex == 1)
+					{
+						if (_outputChFileIdx == 1 || _outputChFileIdx == 2)
+						{
+							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link34_56 ;
+							SummingModifier.sendChLinkToHardware(0, param) ;
+						}
+						else if (_outputChFileIdx == 3 || _outputChFileIdx == 4)
+						{
+							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link7_8 ;
+							SummingModifier.sendChLinkToHardware(1, param) ;
+						}
+						else
+						{
+							_loadedParamIdx++;
+							timeoutSendingParamsToHW = 0;
+						}
+					}
+					else
+					{
+						if (_outputChFileIdx == 0 || _outputChFileIdx == 1)
+						{
+							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link12_34 ;
+							SummingModifier.sendChLinkToHardware(0, param) ;
+						}
+						else if (_outputChFileIdx == 2 || _outputChFileIdx == 3)
+						{
+							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link56_78 ;
+							SummingModifier.sendChLinkToHardware(1, param) ;
+						}
+						else if (_outputChFileIdx == 4 || _outputChFileIdx == 5)
+						{
+							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link9_10 ;
+							SummingModifier.sendChLinkToHardware(2, param) ;
+						}
+						else
+						{
+							_loadedParamIdx++;
+							timeoutSendingParamsToHW = 0;
+						}
+					}
+					return;
+				case 45:
+					if (_inputChFileIdx == 0 && _outputChFileIdx == 0)
+					{
+						MemoriesModifier.sendPresetNameToMCU (instance.memoriesNames[_memoryFileIdx], _memoryFileIdx) ;
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+
+				case 46:
+					_inputChFileIdx++;
+					_outputChFileIdx++;
+
+					const double progressIncrement = 25.0;
+					CommManager.siteFiteLoadedProgress = (int) (progressIncrement * _memoryFileIdx + progressIncrement * (_outputChFileIdx / 6.0));
+
+					if (_inputChFileIdx >= currentProductMaxNumInputs && _outputChFileIdx >= currentProductMaxNumOutputs)
+					{
+						MemoriesModifier.sendStoreCurrentParamsIntoMemoryToHW (_memoryFileIdx) ;
+					}
+					else
+					{
+						_loadedParamIdx++;
+						timeoutSendingParamsToHW = 0;
+					}
+					return;
+				case 47:
+					if (_inputChFileIdx >= currentProductMaxNumInputs && _outputChFileIdx >= currentProductMaxNumOutputs)
+					{
+						_memoryFileIdx++;
+						_outputChFileIdx = _inputChFileIdx = 0;
+						if (_memoryFileIdx >= 4)
+							MemoriesModifier.sendStoreAllPresetsToHW () ;
+						else
+							_loadedParamIdx = -1 ;
+					}
+					else
+						_loadedParamIdx = -1 ;
+					return;
+				case 48:
+					MemoriesModifier.currentPreset = 0;
+					MemoriesModifier.sendPresetNumberToHW(0, false);
+					return;
+				case 49:
+					MemoriesModifier.sendRecallPresetToHW();
+					return;
+
+				case 50:
+					sendMuteUnmuteAudioToDSP(false, false);
+					return;
+
+				case 51:
+					CommManager.sendAppIsOnlineToHW();
+					CommManager.setCheckCommTimeout (true) ;
+					CommManager.siteFiteLoadedProgress = -1;
+
+					timeoutSendingParamsToHW = -1;
+					sendingLoadedFileToHW = false;
+					_loadedParamIdx = -1;
+					_memoryFileIdx = _inputChFileIdx = _outputChFileIdx = 0;
+					instance.globalParamChanged = false;
+					instance.memParamChanged = false;
+					ViewSelectorPanel.mustUpdateSelectedDevice = true;
+					return;
+				case 52:
+					CommManager.sendDataToHardware(new byte[] { 0x2f, Convert.ToByte(true) }, false);
+					return;
+			}
+		}
+	}
+
+	public void setDeviceDefaultValues()
+	{
+		currentDevice = JSONReader.instance.readSpecificDevice(currentDeviceIndex);
+		setDeviceDefaultValues(currentDevice);
+	}
+
+	public void setDeviceDefaultValues(Device device)
+	{
+		EQObject.eqType = 0;
+
+		//---------------------------------------------
+		if (isADSMaestroHWOnline)	ADSInputGainIsNotDefault = true;
+		else 						ADSInputGainIsNotDefault = false;
+		//---------------------------------------------
+
+		foreach (InputChannel inChannel in device.inputChannels)
+		{
+			if (isADSMaestroHWOnline)
+				inChannel.inputGain = device.default_ads_gain_input;
+			else
+				inChannel.inputGain = device.default_gain_input;
+			inChannel.muteOn = false;
+
+			inChannel.monoDelay = 0;
+			inChannel.leftDelay = 0;
+			inChannel.rightDelay = 0;
+
+			inChannel.mono180degOn = inChannel.left180DegOn = inChannel.right180DegOn = false;
+		}
+
+		var idx = 0;
+		foreach (OutputChannel outChannel in device.outputChannels)
+		{
+			outChannel.levelLeft = 0; outChannel.levelRight = 0;
+			outChannel.muteOnLeft = outChannel.muteOnRight = false;
+			outChannel.ACR3LevelOn = false;
+			outChannel.monoOn = false;
+			outChannel._180degOnLeft = outChannel._180degOnRight = false;
+			outChannel.monoDelay = 1;
+			outChannel.leftDelay = 1;
+			outChannel.rightDelay = 1;
+			outChannel.inputSummingChannels = outChannel.defaultInputSummingChannels;
+			outChannel.accubassBypassOn = false;
+			outChannel.accubassThres = 0;
+			outChannel.accubassLevel = 0;
+			outChannel.xoverLowSlope = outChannel.xoverHighSlope = 24;
+
+			// EQs
+			outChannel.EQBypass = false;
+			outChannel.EQLinkState = 1;
+			outChannel.EQValuesLeft.Clear();
+			outChannel.EQValuesRight.Clear();
+			for (int i=0 ; i < 30 ; i++)
+			{
+				outChannel.EQValuesLeft.Add(0);
+				outChannel.EQValuesRight.Add (0);
+			}
+
+			// APF
+			outChannel.APFFreqLeft.Clear();
+			outChannel.APFFreqRight.Clear();
+			outChannel.APFQLeft.Clear();
+			outChannel.APFQRight.Clear();
+			outChannel.APFOrderOptionLeft.Clear();
+			outChannel.APFOrderOptionRight.Clear();
+			for (int i=0 ; i < 2 ; i++)
+			{
+				if (i == 0)
+				{
+					outChannel.APFFreqLeft.Add(1000);
+					outChannel.APFFreqRight.Add(1000) ;
+					outChannel.APFQLeft.Add (0.666f);
+					outChannel.APFQRight.Add (0.666f);
+				}
+				else
+				{
+					outChannel.APFFreqLeft.Add(90);
+					outChannel.APFFreqRight.Add(90) ;
+					outChannel.APFQLeft.Add (1.41f);
+					outChannel.APFQRight.Add (1.41f);
+				}
+
+				outChannel.APFOrderOptionLeft.Add(0);
+				outChannel.APFOrderOptionRight.Add(0);
+			}
+
+			// PEQs
+			outChannel.QValuesLeft.Clear(); outChannel.QValuesRight.Clear () ;
+			outChannel.PEQFrequencyLeft.Clear(); outChannel.PEQFrequencyRight.Clear() ;
+			outChannel.PEQValuesLeft.Clear () ; outChannel.PEQValuesRight.Clear () ;
+			for (int i=0 ; i < 10 ; i++)
+			{
+				outChannel.QValuesLeft.Add(2.87f) ;
+				outChannel.QValuesRight.Add (2.87f) ;
+				outChannel.PEQFrequencyLeft.Add((float)EQBaseController.ISOPEQBands[i]) ;
+				outChannel.PEQFrequencyRight.Add((float)EQBaseController.ISOPEQBands[i]) ;
+				outChannel.PEQValuesLeft.Add(0) ;
+				outChannel.PEQValuesRight.Add (0) ;
+			}
+
+			// ADS
+			outChannel.ADSOutputRoutingLeft = 0;
+			outChannel.ADSOutputRoutingRight = 0;
+
+			++idx ;
+		}
+
+		// Memories
+		if (MemoriesModifier.memories.Count == 4)
+		{
+			MemoriesModifier.currentChLinking.link12_34 = MemoriesModifier.currentChLinking.link34_56 = MemoriesModifier.currentChLinking.link56_78 = MemoriesModifier.currentChLinking.link7_8 = MemoriesModifier.currentChLinking.link9_10 = false;
+		
+			for (var i = 0; i < 4 ; i++)
+			{
+				memoriesNames[i] = JsonController.GetText(TextID.memory_lowercase, "Memory") + " " + (i+1).ToString();
+				int j = 0;
+				foreach (InputChannel inChannel in device.inputChannels)
+				{
+					MemoriesModifier.memories[i].inputChannelMemories[j].inputGain = 0;
+					MemoriesModifier.memories[i].inputChannelMemories[j].muteOn = false;
+					MemoriesModifier.memories[i].inputChannelMemories[j].mono180degOn =
+						MemoriesModifier.memories[i].inputChannelMemories[j].left180DegOn =
+							MemoriesModifier.memories[i].inputChannelMemories[j].right180DegOn = false;
+
+					MemoriesModifier.memories[i].inputChannelMemories[j].monoDelay = 0;
+					MemoriesModifier.memories[i].inputChannelMemories[j].leftDelay = 0;
+					MemoriesModifier.memories[i].inputChannelMemories[j].rightDelay = 0;
+					j++;
+				}
+
+				int k = 0;
+				foreach (OutputChannel outChannel in device.outputChannels)
+				{
+					MemoriesModifier.memories[i].outputChannelMemories[k].levelLeft = 0;
+					MemoriesModifier.memories[i].outputChannelMemories[k].levelRight = 0;
+					MemoriesModifier.memories[i].outputChannelMemories[k].monoDelay = 1;
+					MemoriesModifier.memories[i].outputChannelMemories[k].leftDelay = 1;
+					MemoriesModifier.memories[i].outputChannelMemories[k].rightDelay = 1;
+					MemoriesModifier.memories[i].outputChannelMemories[k].accubassBypassOn = false;
+					MemoriesModifier.memories[i].outputChannelMemories[k].accubassThres = 0;
+					MemoriesModifier.memories[i].outputChannelMemories[k].accubassLevel = 0;
+
+					// Others Output parameters
+					MemoriesModifier.memories[i].outputChannelMemories[k].muteOnLeft = false;
+					MemoriesModifier.memories[i].outputChannelMemories[k].muteOnRight = false;
+					MemoriesModifier.memories[i].outputChannelMemories[k].ACR3LevelOn = false;
+					MemoriesModifier.memories[i].outputChannelMemories[k].monoOn = false;
+					MemoriesModifier.memories[i].outputChannelMemories[k]._180degOnLeft = MemoriesModifier.memories[i].outputChannelMemories[k]._180degOnRight = false;
+					MemoriesModifier.memories[i].outputChannelMemories[k].xoverLowSlope = MemoriesModifier.memories[i].outputChannelMemories[k].xoverHighSlope = 24;
+					MemoriesModifier.memories[i].outputChannelMemories[k].xoverLowFreq = device.outputChannels[k].xoverLowFreq;
+					MemoriesModifier.memories[i].outputChannelMemories[k].xoverHighFreq = device.outputChannels[k].xoverHighFreq;
+					MemoriesModifier.memories[i].outputChannelMemories[k].inputSummingChannels = device.outputChannels[k].defaultInputSummingChannels;
+
+					MemoriesModifier.memories[i].outputChannelMemories[k].EQBypass = false;
+					MemoriesModifier.memories[i].outputChannelMemories[k].EQLinkState = 1;
+					MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesLeft.Clear();
+					MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesRight.Clear();
+					for (int x=0 ; x < 30 ; x++)
+					{
+						MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesLeft.Add(0);
+						MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesRight.Add(0);
+					}
+
+					MemoriesModifier.memories[i].outputChannelMemories[k].APFChState = 0;
+					for (int x=0 ; x < 2 ; x++)
+					{
+						if (x == 0)
+						{
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFFreqLeft[x] = 1000;
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFFreqRight[x] = 1000 ;
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFQLeft[x] = 0.666f;
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFQRight[x] = 0.666f;
+						}
+						else
+						{
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFFreqLeft[x] = 90;
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFFreqRight[x] = 90;
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFQLeft[x] = 1.41f;
+							MemoriesModifier.memories[i].outputChannelMemories[k].APFQRight[x] = 1.41f;
+						}
+
+						MemoriesModifier.memories[i].outputChannelMemories[k].APFOrderOptionLeft[x] = 0;
+						MemoriesModifier.memories[i].outputChannelMemories[k].APFOrderOptionRight[x] = 0;
+					}
+
+					MemoriesModifier.memories[i].outputChannelMemories[k].PEQFrequencyLeft.Clear();
+					MemoriesModifier.memories[i].outputChannelMemories[k].PEQFrequencyRight.Clear();
+					MemoriesModifier.memories[i].outputChannelMemories[k].QValuesLeft.Clear();
+					MemoriesModifier.memories[i].outputChannelMemories[k].QValuesRight.Clear();
+					MemoriesModifier.memories[i].outputChannelMemories[k].PEQValuesLeft.Clear();
+					MemoriesModifier.memories[i].outputChannelMemories[k].PEQValuesRight.Clear();
+
+					for (int x=0 ; x < 10 ; x++)
+					{
+						MemoriesModifier.memories[i].outputChannelMemories[k].PEQFrequencyLeft.Add((float)EQBaseController.ISOPEQBands[x]);
+						MemoriesModifier.memories[i].outputChannelMemories[k].PEQFrequencyRight.Add((float)EQBaseController.ISOPEQBands[x]);
+						MemoriesModifier.memories[i].outputChannelMemories[k].QValuesLeft.Add(2.87f);
+						MemoriesModifier.memories[i].outputChannelMemories[k].QValuesRight.Add(2.87f);
+						MemoriesModifier.memories[i].outputChannelMemories[k].PEQValuesLeft.Add(0);
+						MemoriesModifier.memories[i].outputChannelMemories[k].PEQValuesRight.Add(0);
+					}
+
+					// Others Output parameters
+					MemoriesModifier.memories[i].outputChannelMemories[k].ADSOutputRoutingLeft = 0;
+					MemoriesModifier.memories[i].outputChannelMemories[k].ADSOutputRoutingRight = 0;
+
+					k++;
+				}
+
+				// Default Channel Linking
+				MemoriesModifier.memories[i].chLinking.link12_34 = false;
+				MemoriesModifier.memories[i].chLinking.link34_56 = false;
+				MemoriesModifier.memories[i].chLinking.link56_78 = false;
+				MemoriesModifier.memories[i].chLinking.link7_8 = false;
+				MemoriesModifier.memories[i].chLinking.link9_10 = false;
+			}
+		}
+	}
+
+	public void readRTAXMLFile(Stream fileToLoad)
+	{
+		XmlDocument siteXML = new XmlDocument();
+		siteXML.XmlResolver = null;
+
+		siteXML.Load(fileToLoad);
+
+		XmlNodeList filestructure = siteXML.GetElementsByTagName("WelneVan_Site_File");
+		siteFileProduct = filestructure[0].Attributes["product"].Value;
+
+		if (siteFileProduct == "DM-RTA" || siteFileProduct == "DM Series")
+		{
+			XmlNodeList bands = siteXML.GetElementsByTagName("band");
+
+			for (int mem = 0; mem < 6; mem++)
+			{
+				for (int b = 0; b < 30; b++)
+				{
+					int count = (b * 4) + (mem * 120);
+					instance.RecallMemory[mem, b] = (float)Convert.ToDouble(bands[count].Attributes["value"].Value);
+				}
+			}
+		}
+	}
+
+	public void readXMLFile (Stream fileToLoad)
+	{
+		XmlDocument siteXML = new XmlDocument();
+		siteXML.XmlResolver = null;
+		siteXML.Load(fileToLoad);
+		
+		XmlNodeList filestructure = siteXML.GetElementsByTagName("WelneVan_Site_File");
+		siteFileProduct = filestructure[0].Attributes["product"].Value;
+				
+		// Kind of product from site file are different than hw
+		if (hardwareIsAlive && siteFileProduct != hardwareProduct)
+		{
+			HeaderPanel.mustShowFileNotLoadedWarning = true;
+			return;
+		}
+		
+		switch (siteFileProduct)
+		{
+		case "DM-608":
+			currentDevice = JSONReader.instance.devices[1];
+			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 1 ;
+			setDeviceDefaultValues(currentDevice);			
+			break;
+		case "D4-800":
+		case "D4.800":
+		case "D-4.800":
+			currentDevice = JSONReader.instance.devices[3];
+			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 3 ;
+			setDeviceDefaultValues(currentDevice);
+			break;
+		case "D6-1200":
+		case "D-6.1200":
+			currentDevice = JSONReader.instance.devices[2];
+			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 2 ;
+			setDeviceDefaultValues(currentDevice);
+			break;
+		case "D5-1300":
+		case "D-5.1300":
+			currentDevice = JSONReader.instance.devices[4];
+			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 4 ;
+			setDeviceDefaultValues(currentDevice);
+			break;
+		default:
+			currentDevice = JSONReader.instance.devices[0];
+			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 0 ;
+			setDeviceDefaultValues(currentDevice);
+			break;
+		}
+
+		if (filestructure[0].Attributes["eq_type"] != null && !string.IsNullOrEmpty(filestructure[0].Attributes["eq_type"].Value))
+		{
+			int eqTypeTemp = Convert.ToInt32(filestructure[0].Attributes["eq_type"].Value);
+			if(eqTypeTemp == 30)		EQObject.eqType = 0;
+			else if(eqTypeTemp == 14)	EQObject.eqType = 2;
+			else if(eqTypeTemp == 10)	EQObject.eqType = 1;
+		}
+		else
+		{
+			EQObject.eqType = 0;
+		}
+
+		// Names
+		for (int i=0 ; i < 4 ; i++)
+		{
+			XmlNodeList chNameFromFile = siteXML.GetElementsByTagName("input_name");
+			for (int j=0 ; j < 5 ; j++)
+				MemoriesModifier.memories[i].inputChannelMemories[j].chName = chNameFromFile[j].Attributes["name"].Value;
+
+			XmlNodeList outNameFromFile = siteXML.GetElementsByTagName("output_name");
+			for (int j=0 ; j < 6 ; j++)
+				MemoriesModifier.memories[i].outputChannelMemories[j].chName = outNameFromFile[j].Attributes["name"].Value;
+
+			XmlNodeList memNameFromFile = siteXML.GetElementsByTagName("mem_name");
+			instance.memoriesNames[i] = memNameFromFile[i].Attributes["name"].Value;
+		}
+
+		// Inputs
+		XmlNodeList inputsFromFile = siteXML.GetElementsByTagName("input");
+		for (int i=0 ; i < 4 ; i++)
+		{
+			for (int j=0 ; j < 5 ; j++)
+			{
+				int count = j + (i * 5);
+				XmlNode current = inputsFromFile[count];
+				MemoriesModifier.memories[i].inputChannelMemories[j].inputGain = (float)Convert.ToDouble(current.Attributes["gain"].Value);
+				MemoriesModifier.memories[i].inputChannelMemories[j].muteOn = Convert.ToBoolean(current.Attributes["mute"].Value);
+			}
+		}
+
+		// Outputs
+		XmlNodeList outputsFromFile = siteXML.GetElementsByTagName("output");
+		for (int mem=0 ; mem < 4 ; mem++)
+		{
+			for (int j=0 ; j < 6 ; j++)
+			{
+				int count = j + (mem * 6);
+				XmlNode current = outputsFromFile[count];
+
+				MemoriesModifier.memories[mem].outputChannelMemories[j].levelLeft = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["level"].Value);
+				MemoriesModifier.memories[mem].outputChannelMemories[j].muteOnLeft = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["mute"].Value);
+
+				if (current["sum_level"].ChildNodes[0].Attributes["levelRight"] != null)
+					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["levelRight"].Value);
+				else
+					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = 0 ;
+
+				if (current["sum_level"].ChildNodes[0].Attributes["muteRight"] != null)
+					MemoriesModifier.memories[mem].outputChannelMemories[j].muteOnRight = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["muteRight"].Value);
+				else
+					MemoriesModifier.memories[mem].outputChannelMemories[j].muteOnRight = false ;
+
+				// 180deg
+				if (current["sum_level"].ChildNodes[0].Attributes["_180degLeft"] != null)
+					MemoriesModifier.memories[mem].outputChannelMemories[j]._180degOnLeft = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["_180degLeft"].Value);
+				if (current["sum_level"].ChildNodes[0].Attributes["_180degRight"] != null)
+					MemoriesModifier.memories[mem].outputChannelMemories[j]._180degOnRight = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["_180degRight"].Value);
+
+				// Mono
+				MemoriesModifier.memories[mem].outputChannelMemories[j].monoOn = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["input_mono"].Value);
+				MemoriesModifier.memories[mem].outputChannelMemories[j].ACR3LevelOn = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["acr3_volume"].Value);
+				MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels = "" ;
+				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_1"].Value == "True")
+					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels = "0" ;
+				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_2"].Value == "True")
+					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",1" ;
+				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_3"].Value == "True")
+					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",3" ;
+				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_4"].Value == "True")
+					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",2" ;
+				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_5"].Value == "True")
+					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",4" ;
+
+				// Channel linking
+				if (currentDeviceIndex == 1)
+				{
+					if (j == 1 || j == 2)
+					{
+						if ((string)current["sum_level"].ChildNodes[0].Attributes["link"].Value != "")
+							MemoriesModifier.memories[mem].chLinking.link34_56 = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["link"].Value);
+						else
+							MemoriesModifier.memories[mem].chLinking.link34_56 = false ;
+					}
+					else if (j == 3 || j == 4)
+					{
+						if ((string)current["sum_level"].ChildNodes[0].Attributes["link"].Value != "")
+							MemoriesModifier.memories[mem].chLinking.link7_8 = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["link"].Value);
+						else
+							MemoriesModifier.memories[mem].chLinking.link7_8 = false ;
+					}
+				}
+				else
+				{
+					if (j == 0 || j == 1)
+						MemoriesModifier.memories[mem].chLinking.link12_34 = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["link"].Value);
+					else if (j == 2 || j == 3)
+						MemoriesModifier.memories[mem].chLinking.link56_78 = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["link"].Value);
+					else if (j == 4 || j == 5)
+						MemoriesModifier.memories[mem].chLinking.link9_10 = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["link"].Value);
+				}
+				// ----------
+
+				// EQ
+				if (current["EQ"] != null)
+				{
+					if (current["EQ"].Attributes["EQBypass"] != null)
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQBypass = Convert.ToBoolean(current["EQ"].Attributes["EQBypass"].Value);
+					else
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQBypass = false;
+
+					if (current["EQ"].Attributes["eqLink"] != null)
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQLinkState = (byte)Convert.ToInt32(current["EQ"].Attributes["eqLink"].Value);
+					else
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQLinkState = 1;
+
+					for (var i=0 ; i < 30 ; i++)
+					{
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["value"].Value);
+						if (current["EQ"].ChildNodes[i].Attributes["valueRight"] != null)
+							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["valueRight"].Value);
+						else
+							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i];
+					}
+				}
+				
+				if (current["allPass"] != null)
+				{
+					MemoriesModifier.memories[mem].outputChannelMemories[j].APFChState = (byte) Convert.ToInt32 (current["allPass"].Attributes ["APFChState"].Value) ;
+					for (var i=0 ; i < 2 ; i++)
+					{
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqLeft"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqRight[i] = (float)Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFQLeft"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQRight[i] = (float) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFQRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionLeft[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderLeft"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionRight[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderRight"].Value);
+					}
+				}
+
+				if (current["PEQ"] != null)
+				{
+					for (var i=0 ; i < 10 ; i++)
+					{
+						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["Qvalue"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["QvalueRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValue"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValueRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["value"].Value);
+						if (current["PEQ"].ChildNodes[i].Attributes["valueRight"] != null)
+							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["valueRight"].Value);
+						else
+							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i];
+					}
+				}
+
+				double lowFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["lo_freq"].Value) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowFreq = (float)lowFreq ;
+				double highFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["hi_freq"].Value) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighFreq = (float) highFreq ;
+				double lowSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_lo"].Value) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowSlope = Convert.ToByte(lowSlope) ;
+				double highSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_hi"].Value) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighSlope = Convert.ToByte(highSlope) ;
+
+				if (current["delay"].ChildNodes[0].Attributes["time_mono"] != null)
+				{
+					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_mono"].Value) / 21.295475f;
+					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
+				}
+				else
+				{
+					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
+					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
+				}
+				var delayLeft = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].leftDelay = (float) delayLeft ;
+				var delayRight = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_right"].Value) / 21.295475f;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].rightDelay = (float) delayRight ;
+
+				var thresh = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["thres"].Value) / 255.0 ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassThres = (float) thresh ;
+				var level = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["level"].Value) / 255.0 ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassLevel = (float) level ;
+				if (current["accubass"].ChildNodes[0].Attributes["bypass"] != null)
+				{
+					var accubassBypass = Convert.ToBoolean (current["accubass"].ChildNodes[0].Attributes["bypass"].Value) ;
+					MemoriesModifier.memories[mem].outputChannelMemories[j].accubassBypassOn = accubassBypass ;
+				} 
+				else
+				{
+					MemoriesModifier.memories[mem].outputChannelMemories[j].accubassBypassOn = false ;
+				}
+			}
+		}
+
+		MemoriesModifier.recallPreset(MemoriesModifier.currentPreset);
+
+		if (instance.hardwareIsAlive)
+		{
+			CommManager.setCheckCommTimeout (false) ;
+			CommManager.sendResetHardwareCmd() ;
+
+			instance.timeoutSendingParamsToHW = 1 ;
+			instance.sendingLoadedFileToHW = true;
+            CommManager.siteFiteLoadedProgress = -1;
+		}
+		else
+		{
+			ViewSelectorPanel.mustUpdateSelectedDevice = true;
+		}
+	}
+
+	public void writeRTAXMLFile(FileStream fs)
+	{
+		XmlDocument doc = new XmlDocument();
+
+		XmlNode docNode = doc.CreateXmlDeclaration("1.0", "UTF-8", null);
+		doc.AppendChild(docNode);
+
+		XmlNode siteFile = doc.CreateElement("WelneVan_Site_File");
+		XmlAttribute product = doc.CreateAttribute("product");
+		product.Value = "DM Series";
+		siteFile.Attributes.Append(product);
+		doc.AppendChild(siteFile);
+
+		for (int mem = 0; mem < 6; mem++)
+		{
+			XmlNode memory = doc.CreateElement("memory");
+			XmlAttribute presetName = doc.CreateAttribute("preset");
+			presetName.Value = mem.ToString();
+			memory.Attributes.Append(presetName);
+			siteFile.AppendChild(memory);
+
+			XmlNode bands = doc.CreateElement("bands");
+			var count = 0;
+			for (int b = 0; b < 120; b++)
+			{
+				XmlNode band = doc.CreateElement("band");
+
+				XmlAttribute bandNumber = doc.CreateAttribute("number");
+				bandNumber.Value = b.ToString();
+				band.Attributes.Append(bandNumber);
+
+				XmlAttribute freq = doc.CreateAttribute("freq");
+				freq.Value = StaticVars.ISOBands[b].ToString();
+				band.Attributes.Append(freq);
+
+				XmlAttribute value = doc.CreateAttribute("value");
+				if (StaticVars.ISOBands[b] != 0)
+				{
+					value.Value = instance.RecallMemory[mem, count].ToString();
+					count++;
+				}
+				else
+					value.Value = "0";
+				band.Attributes.Append(value);
+
+				bands.AppendChild(band);
+			}
+			memory.AppendChild(bands);
+		}
+
+		doc.Save(fs);
+
+		fs.Close();
+	}
+
+    public void writeXMLFile(FileStream fs)
+	{
+		XmlDocument doc = new XmlDocument();
+	
+		XmlNode docNode = doc.CreateXmlDeclaration("1.0", "UTF-8", null);
+		doc.AppendChild(docNode);
+	
+        XmlNode siteFile = doc.CreateElement("WelneVan_Site_File");
+		XmlAttribute product = doc.CreateAttribute("product");
+		product.Value = instance.hardwareProduct;
+		siteFile.Attributes.Append(product);
+		
+		XmlAttribute firmwareVersion = doc.CreateAttribute("FW_Version");
+		firmwareVersion.Value = instance.hardwareFirmwareVersion;
+		siteFile.Attributes.Append(firmwareVersion);
+		
+		XmlAttribute eqType = doc.CreateAttribute("eq_type");
+		if (EQObject.eqType == 0)		eqType.Value = ((int)30).ToString();
+		else if (EQObject.eqType == 2)	eqType.Value = ((int)14).ToString();
+		else if (EQObject.eqType == 1)	eqType.Value = ((int)10).ToString();
+		siteFile.Attributes.Append(eqType);
+	
+	    doc.AppendChild(siteFile);
+	
+		// Channel Names
+		XmlNode names = doc.CreateElement("chs_names");
+		for (int i=0 ; i < 5 ; i++)
+		{
+			var inputCh = doc.CreateElement("input_name");
+
+			var numberAttrib = doc.CreateAttribute("number");
+			numberAttrib.Value = i.ToString();
+			inputCh.Attributes.Append(numberAttrib);
+			
+			var nameAttrib = doc.CreateAttribute("name");
+			nameAttrib.Value = MemoriesModifier.memories[0].inputChannelMemories[i].chName;			
+			inputCh.Attributes.Append(nameAttrib);
+
+			names.AppendChild(inputCh);			
+		}
+		for (int i=0 ; i < 6 ; i++)
+		{
+			var outputCh = doc.CreateElement("output_name");
+
+			var numberAttrib = doc.CreateAttribute("number");
+			numberAttrib.Value = i.ToString();
+			outputCh.Attributes.Append(numberAttrib);
+
+			var nameAttrib = doc.CreateAttribute("name");
+			nameAttrib.Value = MemoriesModifier.memories[0].outputChannelMemories[i].chName;			
+			outputCh.Attributes.Append(nameAttrib);
+
+			names.AppendChild(outputCh);			
+		}
+
+		// Memories Names
+		for (int i=0 ; i < 4 ; i++)
+		{
+			var memory = doc.CreateElement("mem_name");
+
+			var numberAttrib = doc.CreateAttribute("number");
+			numberAttrib.Value = i.ToString();
+			memory.Attributes.Append(numberAttrib);
+
+			var nameAttrib = doc.CreateAttribute("name");
+			nameAttrib.Value = instance.memoriesNames[i];
+			memory.Attributes.Append(nameAttrib);
+
+			names.AppendChild(memory);
+		}
+
+		siteFile.AppendChild(names);
+
+		for (int mem=0 ; mem < 4 ; mem++)
+		{
+			XmlNode memory = doc.CreateElement("memory");
+			XmlAttribute presetName = doc.CreateAttribute("preset");
+			presetName.Value = mem.ToString();
+			memory.Attributes.Append(presetName);
+			
+			siteFile.AppendChild(memory);
+			
+			XmlNode inputs = doc.CreateElement("inputs");
+			for (int i=0 ; i < 5 ; i++)
+			{
+				XmlNode input = doc.CreateElement("input");
+				XmlAttribute inputNumber = doc.CreateAttribute("number");
+				inputNumber.Value = i.ToString();
+				input.Attributes.Append(inputNumber);
+				
+				XmlAttribute gain = doc.CreateAttribute("gain");
+				gain.Value = MemoriesModifier.memories[mem].inputChannelMemories[i].inputGain.ToString();
+				input.Attributes.Append(gain);
+				
+				XmlAttribute mute = doc.CreateAttribute("mute");
+				mute.Value = MemoriesModifier.memories[mem].inputChannelMemories[i].muteOn.ToString();
+				input.Attributes.Append(mute);
+				
+				inputs.AppendChild(input);
+			}
+			memory.AppendChild(inputs);
+			
+			XmlNode outputs = doc.CreateElement("outputs");
+			for (int i=0 ; i < 6 ; i++)
+			{
+				XmlNode output = doc.CreateElement("output");
+				XmlAttribute outputNumber = doc.CreateAttribute("number");
+				outputNumber.Value = i.ToString();
+				output.Attributes.Append(outputNumber);
+				
+				outputs.AppendChild(output);
+				
+				XmlNode sumLevel = doc.CreateElement("sum_level");
+				output.AppendChild(sumLevel);
+				
+				XmlNode parameters = doc.CreateElement("params");
+				XmlAttribute level = doc.CreateAttribute("level");
+				level.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].levelLeft.ToString();
+				parameters.Attributes.Append(level);
+
+				XmlAttribute levelRight = doc.CreateAttribute("levelRight");
+				levelRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].levelRight.ToString();
+				parameters.Attributes.Append(levelRight);
+
+				XmlAttribute mute = doc.CreateAttribute("mute");
+				mute.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].muteOnLeft.ToString();
+				parameters.Attributes.Append(mute);
+
+				XmlAttribute muteRight = doc.CreateAttribute("muteRight");
+				muteRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].muteOnRight.ToString();
+				parameters.Attributes.Append(muteRight);
+
+				XmlAttribute _180degLeft = doc.CreateAttribute("_180degLeft");
+				_180degLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i]._180degOnLeft.ToString();
+				parameters.Attributes.Append(_180degLeft);
+
+				XmlAttribute _180degRight = doc.CreateAttribute("_180degRight");
+				_180degRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i]._180degOnRight.ToString();
+				parameters.Attributes.Append(_180degRight);
+				
+				XmlAttribute acr3Volume = doc.CreateAttribute("acr3_volume");
+				acr3Volume.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].ACR3LevelOn.ToString();
+				parameters.Attributes.Append(acr3Volume);
+
+				XmlAttribute mono = doc.CreateAttribute("input_mono");
+				mono.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].monoOn.ToString();
+				parameters.Attributes.Append(mono);
+
+				XmlAttribute inputSum1 = doc.CreateAttribute("input_sum_1");
+				inputSum1.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].inputSummingChannels.Contains("0") ? "True" : "False";
+				parameters.Attributes.Append(inputSum1);
+				XmlAttribute inputSum2 = doc.CreateAttribute("input_sum_2");
+				inputSum2.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].inputSummingChannels.Contains("1") ? "True" : "False";
+				parameters.Attributes.Append(inputSum2);
+				XmlAttribute inputSum3 = doc.CreateAttribute("input_sum_3");
+				inputSum3.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].inputSummingChannels.Contains("3") ? "True" : "False";
+				parameters.Attributes.Append(inputSum3);
+				XmlAttribute inputSum4 = doc.CreateAttribute("input_sum_4");
+				inputSum4.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].inputSummingChannels.Contains("2") ? "True" : "False";
+				parameters.Attributes.Append(inputSum4);
+				XmlAttribute inputSum5 = doc.CreateAttribute("input_sum_5");
+				inputSum5.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].inputSummingChannels.Contains("4") ? "True" : "False";
+				parameters.Attributes.Append(inputSum5);
+				
+				XmlAttribute summingLink = doc.CreateAttribute("link");
+				if (currentDeviceIndex == 1)
+				{
+					if (i == 1 || i == 2)
+						summingLink.Value = MemoriesModifier.memories[mem].chLinking.link34_56.ToString() ;
+					else if (i == 3 || i == 4)
+						summingLink.Value = MemoriesModifier.memories[mem].chLinking.link7_8.ToString() ;
+				}
+				else
+				{
+					if (i == 0 || i == 1)
+						summingLink.Value = MemoriesModifier.memories[mem].chLinking.link12_34.ToString() ;
+					else if (i == 2 || i == 3)
+						summingLink.Value = MemoriesModifier.memories[mem].chLinking.link56_78.ToString() ;
+					else if (i == 4 || i == 5)
+						summingLink.Value = MemoriesModifier.memories[mem].chLinking.link9_10.ToString() ;
+				}
+				parameters.Attributes.Append(summingLink);
+
+				sumLevel.AppendChild(parameters);
+				
+				// APF
+				XmlNode allPass = doc.CreateElement("allPass");
+				output.AppendChild(allPass);
+				XmlAttribute APFChState = doc.CreateAttribute("APFChState");
+				APFChState.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFChState.ToString();
+				allPass.Attributes.Append(APFChState);
+				
+				for (int bi=0 ; bi < 2 ; bi++)
+				{
+					XmlNode APFBand = doc.CreateElement("band");
+					XmlAttribute bandNumber = doc.CreateAttribute("number");
+					bandNumber.Value = bi.ToString();
+					APFBand.Attributes.Append(bandNumber);					
+					
+					XmlAttribute APFFreqLeft = doc.CreateAttribute("APFFreqLeft");
+					APFFreqLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFFreqLeft[bi].ToString();
+					APFBand.Attributes.Append(APFFreqLeft);
+					
+					XmlAttribute APFFreqRight = doc.CreateAttribute("APFFreqRight");
+					APFFreqRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFFreqRight[bi].ToString();
+					APFBand.Attributes.Append(APFFreqRight);
+					
+					XmlAttribute APFQLeft = doc.CreateAttribute("APFQLeft");
+					APFQLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFQLeft[bi].ToString();
+					APFBand.Attributes.Append(APFQLeft);
+					
+					XmlAttribute APFQRight = doc.CreateAttribute("APFQRight");
+					APFQRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFQRight[bi].ToString();
+					APFBand.Attributes.Append(APFQRight);
+
+					XmlAttribute APFOrderLeft = doc.CreateAttribute("APFOrderLeft");
+					APFOrderLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFOrderOptionLeft[bi].ToString();
+					APFBand.Attributes.Append(APFOrderLeft);
+
+					XmlAttribute APFOrderRight = doc.CreateAttribute("APFOrderRight");
+					APFOrderRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFOrderOptionRight[bi].ToString();
+					APFBand.Attributes.Append(APFOrderRight);
+
+					allPass.AppendChild(APFBand);
+				}
+			
+				// EQ
+				XmlNode eqNode = doc.CreateElement("EQ");
+				output.AppendChild(eqNode);
+				XmlAttribute eqBypass = doc.CreateAttribute("EQBypass");
+				eqBypass.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQBypass.ToString();
+				eqNode.Attributes.Append(eqBypass);
+				XmlAttribute eqLink = doc.CreateAttribute("eqLink");
+				eqLink.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQLinkState.ToString();
+				eqNode.Attributes.Append(eqLink);
+				
+				for (int eqi=0 ; eqi < 30 ; eqi++)
+				{
+					XmlNode eqBand = doc.CreateElement("band");
+					XmlAttribute bandNumber = doc.CreateAttribute("number");
+					bandNumber.Value = eqi.ToString();
+					eqBand.Attributes.Append(bandNumber);
+
+					XmlAttribute freq = doc.CreateAttribute("freq");
+					freq.Value = EQBaseController.ISOBands[2 * eqi].ToString();
+					eqBand.Attributes.Append(freq);
+
+					XmlAttribute value = doc.CreateAttribute("value");
+					value.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQValuesLeft[eqi].ToString();
+					eqBand.Attributes.Append(value);
+					
+					XmlAttribute valueRight = doc.CreateAttribute("valueRight");
+					valueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQValuesRight[eqi].ToString();
+					eqBand.Attributes.Append(valueRight);
+
+					eqNode.AppendChild(eqBand);
+				}
+				
+				XmlNode peqNode = doc.CreateElement("PEQ");
+				output.AppendChild(peqNode);
+				for (int peqi=0 ; peqi < 10 ; peqi++)
+				{
+					XmlNode peqBand = doc.CreateElement("band");
+					XmlAttribute bandNumber = doc.CreateAttribute("number");
+					bandNumber.Value = peqi.ToString();
+					peqBand.Attributes.Append(bandNumber);
+
+					XmlAttribute value = doc.CreateAttribute("value");
+					value.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQValuesLeft[peqi].ToString();
+					peqBand.Attributes.Append(value);
+
+					XmlAttribute valueRight = doc.CreateAttribute("valueRight");
+					valueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQValuesRight[peqi].ToString();
+					peqBand.Attributes.Append(valueRight);
+
+					XmlAttribute QValueLeft = doc.CreateAttribute("Qvalue");
+					QValueLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].QValuesLeft[peqi].ToString();
+					peqBand.Attributes.Append(QValueLeft);
+
+					XmlAttribute QValueRight = doc.CreateAttribute("QvalueRight");
+					QValueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].QValuesRight[peqi].ToString();
+					peqBand.Attributes.Append(QValueRight);
+
+					XmlAttribute FreqValueLeft = doc.CreateAttribute("FreqValue");
+					FreqValueLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQFrequencyLeft[peqi].ToString();
+					peqBand.Attributes.Append(FreqValueLeft);
+
+					XmlAttribute FreqValueRight = doc.CreateAttribute("FreqValueRight");
+					FreqValueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQFrequencyRight[peqi].ToString();
+					peqBand.Attributes.Append(FreqValueRight);
+
+					peqNode.AppendChild(peqBand);
+				}
+				
+				XmlNode xovers = doc.CreateElement("x-over");
+				output.AppendChild(xovers);
+				XmlNode xFreqNode = doc.CreateElement("freq");
+
+				XmlAttribute loFreqAttrib = doc.CreateAttribute("lo_freq");
+				loFreqAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverLowFreq.ToString();
+				xFreqNode.Attributes.Append(loFreqAttrib);
+
+				XmlAttribute hiFreqAttrib = doc.CreateAttribute("hi_freq");
+				hiFreqAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverHighFreq.ToString();
+				xFreqNode.Attributes.Append(hiFreqAttrib);
+				xovers.AppendChild(xFreqNode);
+
+				XmlNode xSlopes = doc.CreateElement("slope");
+
+				XmlAttribute loSlopeAttrib = doc.CreateAttribute("slope_lo");
+				loSlopeAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverLowSlope.ToString();
+				xSlopes.Attributes.Append(loSlopeAttrib);
+
+				XmlAttribute hiSlopeAttrib = doc.CreateAttribute("slope_hi");
+				hiSlopeAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverHighSlope.ToString();
+				xSlopes.Attributes.Append(hiSlopeAttrib);
+
+				xovers.AppendChild(xSlopes);
+
+				XmlNode delay = doc.CreateElement("delay");
+				output.AppendChild(delay);
+				XmlNode delayTime = doc.CreateElement("delay_time");
+
+				XmlAttribute timeMono = doc.CreateAttribute("time_mono");
+				timeMono.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].monoDelay * 21.295475f).ToString();
+				delayTime.Attributes.Append(timeMono);
+
+				XmlAttribute timeLeft = doc.CreateAttribute("time_left");
+				timeLeft.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].leftDelay * 21.295475f).ToString();
+				delayTime.Attributes.Append(timeLeft);
+
+				XmlAttribute timeRight = doc.CreateAttribute("time_right");
+				timeRight.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].rightDelay * 21.295475f).ToString();
+				delayTime.Attributes.Append(timeRight);
+				delay.AppendChild(delayTime);
+				
+				XmlNode accubass = doc.CreateElement("accubass");
+				output.AppendChild(accubass);
+				XmlNode accubassParams = doc.CreateElement("accubass_params");
+				XmlAttribute accubassBypass = doc.CreateAttribute("bypass");
+				accubassBypass.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].accubassBypassOn.ToString();
+				accubassParams.Attributes.Append(accubassBypass);
+
+				XmlAttribute threshold = doc.CreateAttribute("thres");
+				threshold.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].accubassThres * 255.0).ToString();
+				accubassParams.Attributes.Append(threshold);
+
+				XmlAttribute accuLevel = doc.CreateAttribute("level");
+				accuLevel.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].accubassLevel * 255.0).ToString();
+				accubassParams.Attributes.Append(accuLevel);
+				accubass.AppendChild(accubassParams);
+			}
+			memory.AppendChild(outputs);
+		}
+	
+		doc.Save(fs);
+	
+		fs.Close();
+	}
+
+	public void InitInputRTAValues()
+	{
+		inputRTA = new RTAObject();
+		inputRTA.initRTAData();
+	}
+
+	public void InitOutputRTAValues()
+	{
+		outputRTA = new RTAObject();
+		outputRTA.initRTAData();
+	}
+
+	public void InitEQValues()
+	{
+		eq = new EQObject();
+	}
+
+	private void sendMuteUnmuteAudioToDSP(bool mustMuteAudio, bool mustKeepAudioMuted)
+	{
+		CommManager.sendDataToHardware(new byte[] { 0x25, Convert.ToByte(mustMuteAudio), Convert.ToByte(mustKeepAudioMuted) }, true) ;
+	}
+}
