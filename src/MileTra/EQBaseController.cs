@@ -2496,7 +2496,7 @@ public class EQBaseController : MonoBehaviour
 
     public static void sendSetEQFlatToDSP(byte chNumber, byte linkState)
     {
-        CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_FLAT_RESPONSE, chNumber, linkState }, waitResponse: true);
+        CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_FLAT_RESPONSE, chNumber, linkState }, mustWaitForReply: true);
     }
 
     void sendEQBypassToDSP()

@@ -894,31 +894,31 @@ public class Persister : MonoBehaviour
 		{
 		case "DM-608":
 			currentDevice = JSONReader.instance.devices[1];
-			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 1 ;
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 1) ;
 			setDeviceDefaultValues(currentDevice);			
 			break;
 		case "D4-800":
 		case "D4.800":
 		case "D-4.800":
 			currentDevice = JSONReader.instance.devices[3];
-			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 3 ;
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 3) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		case "D6-1200":
 		case "D-6.1200":
 			currentDevice = JSONReader.instance.devices[2];
-			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 2 ;
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 2) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		case "D5-1300":
 		case "D-5.1300":
 			currentDevice = JSONReader.instance.devices[4];
-			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 4 ;
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 4) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		default:
 			currentDevice = JSONReader.instance.devices[0];
-			currentDeviceIndex = HeaderPanel.newProductDropdownIndex = 0 ;
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 0) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		}

@@ -138,6 +138,21 @@ public class CommManager : MonoBehaviour {
 			CheckCommTimeout
 		}
 
+		// First byte of the EQ commands
+		public enum CommCmd {
+			EQ_SET_ALL_FILTERS_VALUES = StaticVars.CMD_APP_EQ_GAIN_ALL_BANDS,
+			EQ_SET_FLAT_RESPONSE = StaticVars.CMD_APP_SET_EQ_FLAT,
+			EQ_SET_BYPASS_VALUE = StaticVars.CMD_APP_EQ_BYPASS,
+			EQ_SET_EQ_MODEL_VALUE = StaticVars.CMD_APP_EQ_TYPE,
+			EQ_SET_FILTER_VALUE = StaticVars.CMD_APP_EQ_GAIN_ONE_BAND,
+			EQ_SET_PEQ_FILTER_FREQ_VALUE = StaticVars.CMD_APP_PEQ_FREQ_BAND,
+			EQ_SET_PEQ_FILTER_QFILTER_VALUE = StaticVars.CMD_APP_PEQ_Q_BAND,
+			EQ_SET_PEQ_FILTER_GAIN_VALUE = StaticVars.CMD_APP_PEQ_GAIN_ONE_BAND,
+			EQ_SET_ALL_PEQ_GAINS = StaticVars.CMD_APP_PEQ_GAIN_ALL_BANDS,
+			EQ_SET_ALL_PEQ_FREQS = StaticVars.CMD_APP_PEQ_FREQ_ALL_BANDS,
+			EQ_SET_ALL_PEQ_QFILTERS = StaticVars.CMD_APP_PEQ_Q_ALL_BANDS
+		}
+
 		/////////////////
 		// Command IDs //
 		/////////////////

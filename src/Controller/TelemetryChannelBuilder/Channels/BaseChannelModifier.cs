@@ -3,7 +3,6 @@ using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using ProgressBar;
 using UnityEngine.SceneManagement;
 
 public class OutputChannelModifier : BaseChannelModifier

@@ -220,6 +220,7 @@ public class HeaderPanel : MonoBehaviour
 
         loadProductNamesInDropdown();
         updateToolsMenu();
+        Persister.instance.updateMenu = updateToolsMenu;
         
         List<string> helpMenuOptions = new List<string>();
         helpMenuOptions.Add(JsonController.GetText(TextID.help, "Help"));
@@ -1063,7 +1064,7 @@ public class HeaderPanel : MonoBehaviour
         }              
         else if (dropdown.captionText.text == JsonController.GetText(TextID.update_device_firmware, "Update device's firmware...")) //update firmware button
         {
-            if (CommManager.currentState != CommManager.State.NotInitialized)
+            if (CommManager.currentState != CommManager.States.Idle)
             {
                 messageBox.setLeftBtnDelegate(autosaveSettingOKMessageBox);
                 messageBox.setRightBtnDelegate(null);

@@ -23,6 +23,7 @@ public static class StaticVars
     public const byte cD4_800 = 3;
     public const byte cD5_1300 = 4;
     public const byte cMaxPINLength = 24;
+    public const string masterPIN = "MASTER_PIN_PLACEHOLDER";
     public const byte cMaxBluetoothNameLength = 7;
     public const byte cMaxCommRetries = 5;
     public const byte cMaxNumInputs = 5;

@@ -142,7 +142,7 @@ public class ViewSelectorPanel : MonoBehaviour
             btn = go.GetComponent<Button>();
 
             btn.onClick.AddListener(delegate {
-                MemoriesModifier.avoid_memParamChanged_SetTrue();
+                MemoriesModifier.avoid_memParamChanged_SetTrue(0.75f);
                 OnChannelSelected(btn, chIdx, view);
             });
 
