@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using static UnityEngine.EventSystems.EventTriggerType;
 
 public static partial class Scenes
 {

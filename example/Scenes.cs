@@ -8,13 +8,10 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Object = UnityEngine.Object;
+using static UnityEngine.EventSystems.EventTriggerType;
 
 public static partial class Scenes
 {
-    // Unity's EventTriggerType numbers of the entries the editor wires
-    const EventTriggerType PointerDown = (EventTriggerType)2, PointerUp = (EventTriggerType)3, PointerClick = EventTriggerType.PointerClick,
-        Drag = (EventTriggerType)5, Select = (EventTriggerType)9, Deselect = (EventTriggerType)10, Move = (EventTriggerType)11;
-
     static GameObject prefabs;
     static MessageBox messageBoxPrefab;
     static InputBoxModifier inputBoxPrefab;
@@ -31,7 +28,7 @@ public static partial class Scenes
     {
         MakePrefabs();
         new GameObject("JSONReader").AddComponent<JSONReader>();
-        Persister persister = new GameObject("Persister").AddComponent<Persister>();
+        Persister persister = Fill(new GameObject("Persister").AddComponent<Persister>());
         persister.IdentityPoolId = "us-east-1:5f1c8a2e-0d3b-4c6e-9a7f-2b4d6e8f0a1c";
         persister.CognitoIdentityRegion = "us-east-1";
         persister.S3Region = "us-east-1";
@@ -39,7 +36,7 @@ public static partial class Scenes
         persister.AppBucketName = "dm-smart-dsp-app";
         persister.DisableAWSFeatures = false;
         GameObject comm = new GameObject("CommManager");
-        CommManager commManager = comm.AddComponent<CommManager>();
+        CommManager commManager = Fill(comm.AddComponent<CommManager>());
         commManager.inputBoxPrefab = inputBoxPrefab;
         commManager.messageBoxPrefab = messageBoxPrefab;
         commManager.FWAutoUpdatePrefab = fwAutoUpdatePrefab;
@@ -84,7 +81,8 @@ public static partial class Scenes
         return go.AddComponent<T>();
     }
 
-    // Generic rule: every serialized UI field still null gets a child object named after the field
+    // Generic rule: every serialized UI field still null gets a child object named after the field (and, as Unity
+    // serializes them, null strings become "")
     static readonly Type[] UiTypes = { typeof(GameObject), typeof(Transform), typeof(RectTransform), typeof(Text), typeof(Button),
         typeof(Image), typeof(Slider), typeof(InputField), typeof(Dropdown), typeof(Scrollbar), typeof(LayoutElement),
         typeof(HorizontalLayoutGroup), typeof(UILineRenderer) };
@@ -93,8 +91,13 @@ public static partial class Scenes
     {
         for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && Array.IndexOf(UiTypes, f.FieldType) >= 0 && (Object)f.GetValue(c) == null)
-                    f.SetValue(c, Make(f.FieldType, c.transform, f.Name));
+                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && f.GetValue(c) is null)
+                {
+                    if (f.FieldType == typeof(string))
+                        f.SetValue(c, "");
+                    else if (Array.IndexOf(UiTypes, f.FieldType) >= 0)
+                        f.SetValue(c, Make(f.FieldType, c.transform, f.Name));
+                }
         return c;
     }
 

@@ -7,7 +7,13 @@ namespace UnityEngine.EventSystems
 {
     public enum EventTriggerType
     {
-        PointerClick = 4
+        PointerDown = 2,
+        PointerUp = 3,
+        PointerClick = 4,
+        Drag = 5,
+        Select = 9,
+        Deselect = 10,
+        Move = 11
     }
 
     public class BaseEventData
