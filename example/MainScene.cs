@@ -191,7 +191,7 @@ public static partial class Scenes
         return eq;
     }
 
-    // 30 band sliders (-12..12 dB); the PEQ ones also start a frequency drag on pointer down
+    // 30 band sliders (-12..12 dB); the PEQ ones also start a frequency drag on pointer down and end it on pointer up
     static Transform Bands(EQBaseController eq, string name, bool peq)
     {
         Transform bands = Add<HorizontalLayoutGroup>(eq.transform, name).transform;
@@ -203,7 +203,10 @@ public static partial class Scenes
             On(slider, Select, () => eq.sliderEQOnSelect(band));
             On(slider, Deselect, eq.sliderEQOnDeselect);
             if (peq)
+            {
                 On(slider, PointerDown, eq.sliderEQPointerDown);
+                On(slider, PointerUp, () => eq.sendPEQBandToDSP(band));
+            }
         }
         return bands;
     }
