@@ -378,11 +378,11 @@ public class Persister : MonoBehaviour
 					return;
 				case 25:
 					int orderO1Left =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionLeft[0];
-					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 0, 0, orderO1Left);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 0, 0, orderO1Left);
 					return;
 				case 26:
 					int orderO1Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionRight[0];
-					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 1, 0, orderO1Right);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 1, 0, orderO1Right);
 					return;
 
 				case 27:
@@ -403,11 +403,11 @@ public class Persister : MonoBehaviour
 					return;
 				case 31:
 					int orderO2Left =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionLeft[1];
-					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 0, 1, orderO2Left);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 0, 1, orderO2Left);
 					return;
 				case 32:
 					int orderO2Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionRight[1];
-					OutputAllPassModifier.sendAPFOrderToDSP(_inputChFileIdx, 1, 1, orderO2Right);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 1, 1, orderO2Right);
 					return;
 
 				case 33:	// EQ Type
