@@ -1124,7 +1124,7 @@ public class EQBaseController : MonoBehaviour
                             else
                             {
                                 autoEQMessage.Hide();
-                                errorAutoEQMessage.Show(JsonController.GetText(TextID.no_eq_bands_included, "There was an error while calculating the Auto EQ values.\n\nPlease check there is audio signal at the input and that pink noise is playing.\n\nAuto EQ process aborted!"), "", JsonController.GetText(TextID.ok, "OK"));
+                                errorAutoEQMessage.Show(JsonController.GetText(TextID.error_calculating_auto_eq_values, "There was an error while calculating the Auto EQ values.\n\nPlease check there is audio signal at the input and that pink noise is playing.\n\nAuto EQ process aborted!"), "", JsonController.GetText(TextID.ok, "OK"));
                                 exitAutoEQ = true;
                             }
 
