@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue "Firmware updates": the DSP's .bin from Tools and from the automatic prompt, and the AC-BT24's .dfu.
+public class FirmwareTests : App
+{
+    readonly FakeDsp dsp;
+    int binStart = -1;
+
+    public FirmwareTests()
+    {
+        dsp = new FakeDsp();
+        // The DSP answers resets with alive and the update command (31) with a DFU ack (14).
+        dsp.answer = p => p[0] == 0 ? new[] { new byte[] { 3, 128 } } : p[0] == 31 ? Ack31(p) : new byte[0][];
+        Start();
+        dsp.Until(() => dsp.received.Any(p => p[0] == 0) && Persister.instance.hardwareIsAlive);
+    }
+
+    Func<byte[], byte[][]> onUpdateCmd = p => new[] { new byte[] { 14 } };
+
+    byte[][] Ack31(byte[] p)
+    {
+        binStart = dsp.raw.Count;
+        return onUpdateCmd(p);
+    }
+
+    public override void Dispose()
+    {
+        Console.SetIn(new StringReader(""));
+        dsp.Dispose();
+        base.Dispose();
+    }
+
+    static void Tools(string item)
+    {
+        Dropdown tools = Find<HeaderPanel>().ToolsDropdown;
+        tools.value = tools.options.FindIndex(o => o.text == "Language...");
+        tools.value = tools.options.FindIndex(o => o.text == item);
+    }
+
+    // A file with none of the frame's special bytes (0x12, 0x13, 0x7d), so the DSP side counts it as raw bytes.
+    string Bin(string name, int length)
+    {
+        string path = Path.Combine(dir, name);
+        File.WriteAllBytes(path, Enumerable.Range(0, length).Select(i => (byte)(0x20 + i % 80)).ToArray());
+        return path;
+    }
+
+    // Acks every whole packet (and the last one) that arrived raw after the update command, until done.
+    void AckPackets(int packet, Func<bool> done, int length, byte[] ack)
+    {
+        int acked = 0;
+        dsp.Until(() =>
+        {
+            int sent = binStart < 0 ? 0 : dsp.raw.Count - binStart;
+            if (sent > acked && (sent % packet == 0 || sent >= length))
+            {
+                acked = sent;
+                dsp.Send(ack);
+            }
+            return done();
+        });
+    }
+
+    static bool Showing(string text) => Shown().Any(m => m.messageToShow.text.Contains(text));
+
+    [Fact]
+    public void DeviceFirmwareFromToolsSendsTheBinAfterTheSafetySave()
+    {
+        string bin = Bin("DM-810_TIVA_v1.4.01.bin", 150), auc = Path.Combine(dir, "before.auc");
+        Console.SetIn(new StringReader(auc + "\n" + bin + "\n"));
+        Tools("Update device's firmware...");
+        Box("For safety").centerButton.onClick.Invoke();
+        Frames(3);
+        Assert.True(File.Exists(auc));
+        Box("unit getting bricked").rightButton.onClick.Invoke();
+
+        AckPackets(64, () => Showing("Firmware was updated successfully"), 150, new byte[] { 14 });
+        Assert.Equal(File.ReadAllBytes(bin), dsp.raw.Skip(binStart));
+        Assert.Equal(1, PlayerPrefs.GetInt("recallSiteFileSavedBeforeFWupdate"));
+        Assert.True(CommManager.firmwareUpgradeMode);
+
+        // OK: the power-cycled DSP is looked for again on the same link.
+        int resets = dsp.received.Count(p => p[0] == 0);
+        Box("Firmware was updated successfully").centerButton.onClick.Invoke();
+        dsp.Until(() => dsp.received.Count(p => p[0] == 0) > resets);
+        Assert.False(CommManager.firmwareUpgradeMode);
+    }
+
+    [Fact]
+    public void DeviceFirmwareStopsWhenTheSaveIsCancelledOrTheDspRefuses()
+    {
+        Console.SetIn(new StringReader("\n"));
+        Tools("Update device's firmware...");
+        Box("For safety").centerButton.onClick.Invoke();
+        Frames(3);
+        Assert.True(Showing("can't continue without first saving settings"));
+        Assert.DoesNotContain(dsp.received, p => p[0] == 31);
+
+        onUpdateCmd = p => new[] { new byte[] { 15 } };
+        Console.SetIn(new StringReader(Path.Combine(dir, "before.auc") + "\n" + Bin("DM-810_TIVA_v1.4.01.bin", 150) + "\n"));
+        Tools("Update device's firmware...");
+        Box("For safety").centerButton.onClick.Invoke();
+        Frames(3);
+        Box("unit getting bricked").rightButton.onClick.Invoke();
+        dsp.Until(() => Showing("error while upgrading the firmware"));
+        Assert.Equal(binStart, dsp.raw.Count);
+    }
+}
