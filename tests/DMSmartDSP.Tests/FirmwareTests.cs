@@ -10,15 +10,18 @@ public class FirmwareTests : App
 {
     readonly FakeDsp dsp;
     int binStart = -1;
+    byte resetReply = 128;
+    string Data => Path.Combine(dir, "DM Smart DSP_Data");
 
     public FirmwareTests()
     {
         dsp = new FakeDsp();
-        // The DSP answers resets with alive and the update command (31) with a DFU ack (14).
-        dsp.answer = p => p[0] == 0 ? new[] { new byte[] { 3, 128 } } : p[0] == 31 ? Ack31(p) : new byte[0][];
+        // The DSP answers resets with one byte (128 = alive) and the update command (31) with a DFU ack (14).
+        dsp.answer = p => p[0] == 0 ? new[] { new byte[] { 3, resetReply } } : p[0] == 31 ? Ack31(p) : new byte[0][];
         Start();
-        dsp.Until(() => dsp.received.Any(p => p[0] == 0) && Persister.instance.hardwareIsAlive);
     }
+
+    void Alive() => dsp.Until(() => Persister.instance.hardwareIsAlive);
 
     Func<byte[], byte[][]> onUpdateCmd = p => new[] { new byte[] { 14 } };
 
@@ -43,9 +46,9 @@ public class FirmwareTests : App
     }
 
     // A file with none of the frame's special bytes (0x12, 0x13, 0x7d), so the DSP side counts it as raw bytes.
-    string Bin(string name, int length)
+    string Bin(string folder, string name, int length)
     {
-        string path = Path.Combine(dir, name);
+        string path = Path.Combine(folder, name);
         File.WriteAllBytes(path, Enumerable.Range(0, length).Select(i => (byte)(0x20 + i % 80)).ToArray());
         return path;
     }
@@ -71,7 +74,8 @@ public class FirmwareTests : App
     [Fact]
     public void DeviceFirmwareFromToolsSendsTheBinAfterTheSafetySave()
     {
-        string bin = Bin("DM-810_TIVA_v1.4.01.bin", 150), auc = Path.Combine(dir, "before.auc");
+        Alive();
+        string bin = Bin(dir, "DM-810_TIVA_v1.4.01.bin", 150), auc = Path.Combine(dir, "before.auc");
         Console.SetIn(new StringReader(auc + "\n" + bin + "\n"));
         Tools("Update device's firmware...");
         Box("For safety").centerButton.onClick.Invoke();
@@ -94,6 +98,7 @@ public class FirmwareTests : App
     [Fact]
     public void DeviceFirmwareStopsWhenTheSaveIsCancelledOrTheDspRefuses()
     {
+        Alive();
         Console.SetIn(new StringReader("\n"));
         Tools("Update device's firmware...");
         Box("For safety").centerButton.onClick.Invoke();
@@ -102,12 +107,51 @@ public class FirmwareTests : App
         Assert.DoesNotContain(dsp.received, p => p[0] == 31);
 
         onUpdateCmd = p => new[] { new byte[] { 15 } };
-        Console.SetIn(new StringReader(Path.Combine(dir, "before.auc") + "\n" + Bin("DM-810_TIVA_v1.4.01.bin", 150) + "\n"));
+        Console.SetIn(new StringReader(Path.Combine(dir, "before.auc") + "\n" + Bin(dir, "DM-810_TIVA_v1.4.01.bin", 150) + "\n"));
         Tools("Update device's firmware...");
         Box("For safety").centerButton.onClick.Invoke();
         Frames(3);
         Box("unit getting bricked").rightButton.onClick.Invoke();
         dsp.Until(() => Showing("error while upgrading the firmware"));
         Assert.Equal(binStart, dsp.raw.Count);
+    }
+
+    FWAutoUpdateModifier AskedForFirmware()
+    {
+        resetReply = 0xA1;
+        FWAutoUpdateModifier list = null;
+        dsp.Until(() => (list = Player.FindAll<FWAutoUpdateModifier>().FirstOrDefault(m => m.gameObject.activeInHierarchy)) != null && list.FirmareList.options.Count > 0);
+        return list;
+    }
+
+    [Fact]
+    public void DspAskingForFirmwareListsTheBinFilesAndYesUpdatesTheChosenOne()
+    {
+        Bin(Data, "DM-810_TIVA_v1.4.01.bin", 150);
+        Bin(Data, "DM-608_TIVA_v1.4.01.bin", 70);
+        FWAutoUpdateModifier list = AskedForFirmware();
+        Assert.Equal(2, list.FirmareList.options.Count);
+
+        list.FirmareList.value = 1;
+        list.OkBtn.onClick.Invoke();
+        Box("unit getting bricked").rightButton.onClick.Invoke();
+        Assert.False(list.gameObject.activeSelf);
+        byte[] chosen = File.ReadAllBytes(Directory.GetFiles(Data, "*.bin")[1]);
+        AckPackets(64, () => Showing("Firmware was updated successfully"), chosen.Length, new byte[] { 14 });
+        Assert.Equal(chosen, dsp.raw.Skip(binStart));
+    }
+
+    [Fact]
+    public void NoClosesTheFirmwareListAndNothingIsSent()
+    {
+        Bin(Data, "DM-810_TIVA_v1.4.01.bin", 150);
+        FWAutoUpdateModifier list = AskedForFirmware();
+        list.OkBtn.onClick.Invoke();
+        Box("unit getting bricked").leftButton.onClick.Invoke();
+        int resets = dsp.received.Count(p => p[0] == 0);
+        dsp.Until(() => dsp.received.Count(p => p[0] == 0) > resets + 1);
+        Assert.False(list.gameObject.activeSelf);
+        Assert.DoesNotContain(dsp.received, p => p[0] == 31);
+        Assert.Equal(FWBinaryManager.UpdateState.idle, FWBinaryManager.state);
     }
 }
