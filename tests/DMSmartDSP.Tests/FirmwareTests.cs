@@ -16,16 +16,18 @@ public class FirmwareTests : App
     public FirmwareTests()
     {
         dsp = new FakeDsp();
-        // The DSP answers resets with one byte (128 = alive) and the update command (31) with a DFU ack (14).
-        dsp.answer = p => p[0] == 0 ? new[] { new byte[] { 3, resetReply } } : p[0] == 31 ? Ack31(p) : new byte[0][];
+        // The DSP answers resets with one byte (128 = alive), the AC-BT24 version read (60) with success (0),
+        // the update command (31) with a DFU ack (14) and the AC-BT24's DFU command (';') with 17 and a packet request.
+        dsp.answer = p => p[0] == 0 ? new[] { new byte[] { 3, resetReply } } : p[0] == 60 ? new[] { new byte[] { 0 } }
+            : p[0] == 31 || p[0] == ';' ? UpdateCmd(p) : new byte[0][];
         Start();
     }
 
     void Alive() => dsp.Until(() => Persister.instance.hardwareIsAlive);
 
-    Func<byte[], byte[][]> onUpdateCmd = p => new[] { new byte[] { 14 } };
+    Func<byte[], byte[][]> onUpdateCmd = p => p[0] == 31 ? new[] { new byte[] { 14 } } : new[] { new byte[] { 17 }, new byte[] { 18, 64, 0 } };
 
-    byte[][] Ack31(byte[] p)
+    byte[][] UpdateCmd(byte[] p)
     {
         binStart = dsp.raw.Count;
         return onUpdateCmd(p);
@@ -53,8 +55,8 @@ public class FirmwareTests : App
         return path;
     }
 
-    // Acks every whole packet (and the last one) that arrived raw after the update command, until done.
-    void AckPackets(int packet, Func<bool> done, int length, byte[] ack)
+    // Answers every whole packet (and the last one) that arrived raw after the update command, until done.
+    void AckPackets(int packet, Func<bool> done, int length, params byte[][] replies)
     {
         int acked = 0;
         dsp.Until(() =>
@@ -63,7 +65,8 @@ public class FirmwareTests : App
             if (sent > acked && (sent % packet == 0 || sent >= length))
             {
                 acked = sent;
-                dsp.Send(ack);
+                foreach (byte[] reply in replies)
+                    dsp.Send(reply);
             }
             return done();
         });
@@ -153,5 +156,47 @@ public class FirmwareTests : App
         Assert.False(list.gameObject.activeSelf);
         Assert.DoesNotContain(dsp.received, p => p[0] == 31);
         Assert.Equal(FWBinaryManager.UpdateState.idle, FWBinaryManager.state);
+    }
+
+    void BC127Connected(string version)
+    {
+        dsp.Send(new byte[] { 16 }.Concat(System.Text.Encoding.ASCII.GetBytes(version)).ToArray());
+        dsp.Until(() => Persister.instance.BC127FWVersion == version);
+    }
+
+    [Fact]
+    public void AcBt24FirmwareOfTheAppsVersionRunsTheDfuExchange()
+    {
+        Alive();
+        BC127Connected("V1.0.4");
+        string dfu = Bin(dir, "AC-BT24_V1.0.5.dfu", 150);
+        Console.SetIn(new StringReader(dfu + "\n"));
+        Tools("Update AC-BT24 firmware...");
+        Frames(2);
+        Box("Do you want to update the bluetooth device (AC-BT24) firmware?").rightButton.onClick.Invoke();
+
+        AckPackets(64, () => BC127UpdaterManager.state == BC127UpdaterManager.UpdateState.finishedFWUpdate, 150, new byte[] { 14 }, new byte[] { 18, 64, 0 });
+        dsp.Send(14);
+        dsp.Until(() => Showing("AC-BT24 firmware was updated successfully"));
+        Assert.Equal(File.ReadAllBytes(dfu), dsp.raw.Skip(binStart).Take(150));
+        Assert.Equal(3 * 64, dsp.raw.Count - binStart);
+    }
+
+    [Fact]
+    public void AcBt24UpdateRefusesWithoutTheModuleAndFilesOfAnotherOrTheSameVersion()
+    {
+        Alive();
+        Tools("Update AC-BT24 firmware...");
+        Assert.True(Showing("No hardware has been detected!"));
+
+        BC127Connected("V1.0.5");
+        Console.SetIn(new StringReader(Bin(dir, "AC-BT24_V1.0.6.dfu", 10) + "\n" + Bin(dir, "AC-BT24_V1.0.5.dfu", 10) + "\n"));
+        Tools("Update AC-BT24 firmware...");
+        Frames(2);
+        Assert.True(Showing("doesn't match the one expected by the app"));
+        Tools("Update AC-BT24 firmware...");
+        Frames(2);
+        Assert.True(Showing("same as the one already installed"));
+        Assert.DoesNotContain(dsp.received, p => p[0] == ';');
     }
 }
