@@ -1,0 +1,235 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue "Every editing job works offline": memories 1-4, site and RTA files, Help and About, quit.
+public class MemoryFileTests : App
+{
+    HeaderPanel Header => Find<HeaderPanel>();
+    ViewSelectorPanel Views => Find<ViewSelectorPanel>();
+    MemoriesModifier Memories => Find<MemoriesModifier>();
+    InputGainModifier Gain => Views.inputPanel.gain;
+    InputChannel In1 => Persister.instance.currentDevice.inputChannels[0];
+
+    public MemoryFileTests() { Start(); }
+
+    static void Fire(Component c, EventTriggerType type)
+    {
+        foreach (EventTrigger.Entry e in c.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == type).ToList())
+            e.callback.Invoke(new PointerEventData());
+    }
+
+    // A press on a memory button held for some frames (60 = 2 s), then released
+    static void Press(Button memory, int frames = 2)
+    {
+        Input.SetMouseButton(0, true);
+        Fire(memory, EventTriggerType.PointerDown);
+        Frames(frames);
+        Input.SetMouseButton(0, false);
+        Fire(memory, EventTriggerType.PointerClick);
+        Frames(2);
+    }
+
+    static void Choose(Dropdown menu, string text)
+    {
+        int i = menu.options.FindIndex(o => o.text.Trim() == text);
+        Assert.True(i >= 0, text);
+        if (menu.value == i)
+            menu.value = 0;
+        menu.value = i;
+        Frames(2);
+    }
+
+    static void Dialog(string answer) => Console.SetIn(new StringReader(answer + "\n"));
+
+    static string[] Menu(Dropdown menu) => menu.options.Select(o => o.text.Trim()).ToArray();
+
+    // Every parameter of the 4 memories and their names, as the file keeps them: input summing as a set, and
+    // the channel names once (memory 1's, for all memories)
+    static string Stored() => Regex.Replace(JsonSerializer.Serialize(new { MemoriesModifier.memories, Persister.instance.memoriesNames },
+        new JsonSerializerOptions { IncludeFields = true }), "\"inputSummingChannels\":\"([^\"]*)\"|\"chName\":\"[^\"]*\"",
+        m => string.Join(",", m.Groups[1].Value.Split(',').Where(s => s != "").OrderBy(s => s)));
+
+    static string[] ChannelNames(Memory m) => m.inputChannelMemories.Concat<Channel>(m.outputChannelMemories).Select(c => c.chName).ToArray();
+
+    [Fact]
+    public void MemoryLongPressStoresSelectRecallsAndDoubleClickRenames()
+    {
+        Gain.inputGainSlider.value = 6;
+        Press(Memories.memory2Btn, 70);
+        Box("overwrite memory location 2").rightButton.onClick.Invoke();
+        Frames(2);
+        Assert.Equal(6, MemoriesModifier.memories[1].inputChannelMemories[0].inputGain);
+        Assert.Equal(1, MemoriesModifier.currentPreset);
+        Assert.Equal(StaticVars.UI_GRAY, Memories.memory2Btn.image.color);
+
+        Gain.inputGainSlider.value = -4;
+        Press(Memories.memory1Btn);
+        Box("Current changes will be discarded").leftButton.onClick.Invoke();
+        Frames(3);
+        Assert.Equal(0, MemoriesModifier.currentPreset);
+        Assert.Equal(0, In1.inputGain);
+        Assert.Equal(0, Gain.inputGainSlider.value);
+
+        Press(Memories.memory2Btn);
+        Frames(2);
+        Assert.Equal(1, MemoriesModifier.currentPreset);
+        Assert.Equal(6, In1.inputGain);
+        Assert.Equal(6, Gain.inputGainSlider.value);
+
+        Fire(Memories.textMem3, EventTriggerType.PointerClick);
+        Fire(Memories.textMem3, EventTriggerType.PointerClick);
+        Assert.False(Memories.textMem3.gameObject.activeSelf);
+        Assert.True(Memories.inputField_mem3.isFocused);
+        Memories.inputField_mem3.text = "Party";
+        Memories.inputField_mem3.onEndEdit.Invoke("Party");
+        Assert.Equal("Party", Persister.instance.memoriesNames[2]);
+        Assert.Equal("Party", Memories.textMem3.text);
+    }
+
+    [Fact]
+    public void MemoryQuestionsAnsweredNoAndAnEmptyNameChangeNothing()
+    {
+        Gain.inputGainSlider.value = 6;
+        Press(Memories.memory2Btn, 70);
+        Box("overwrite memory location 2").leftButton.onClick.Invoke();
+        Press(Memories.memory2Btn);
+        Box("Current changes will be discarded").rightButton.onClick.Invoke();
+        Frames(2);
+        Assert.Equal(0, MemoriesModifier.memories[1].inputChannelMemories[0].inputGain);
+        Assert.Equal(0, MemoriesModifier.currentPreset);
+        Assert.Equal(6, In1.inputGain);
+        Assert.True(Persister.instance.memParamChanged);
+
+        Fire(Memories.textMem1, EventTriggerType.PointerClick);
+        Fire(Memories.textMem1, EventTriggerType.PointerClick);
+        Memories.inputField_mem1.text = "";
+        Memories.inputField_mem1.onEndEdit.Invoke("");
+        Assert.Equal("Memory 1", Persister.instance.memoriesNames[0]);
+        Assert.True(Memories.textMem1.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SiteFileSaveAsThenOpenRestoresTheFourMemoriesAndTheirNames()
+    {
+        Gain.inputGainSlider.value = 3;
+        Press(Memories.memory1Btn, 70);
+        Box("overwrite memory location 1").rightButton.onClick.Invoke();
+        Gain.inputGainSlider.value = 6;
+        Gain.muteBtn.onClick.Invoke();
+        Views.outputViewBtn.onClick.Invoke();
+        Views.outputChannelsCont.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+        Frames(2);
+        OutputPanel output = Views.outputPanel;
+        output.summing.monoBtn.onClick.Invoke();
+        output.crossover.lowSlope12Btn.onClick.Invoke();
+        output.crossover.degBtnLeft.onClick.Invoke();
+        output.accuBass.bypassBtn.onClick.Invoke();
+        output.accuBass.levelSlider.value = 0.5f;
+        output.eq.SlidersContainer.GetChild(3).GetComponent<Slider>().value = 4;
+        Press(Memories.memory2Btn, 70);
+        Box("overwrite memory location 2").rightButton.onClick.Invoke();
+        Fire(Memories.textMem3, EventTriggerType.PointerClick);
+        Fire(Memories.textMem3, EventTriggerType.PointerClick);
+        Memories.inputField_mem3.onEndEdit.Invoke(Memories.inputField_mem3.text = "Party");
+        Assert.DoesNotContain("Save", Menu(Header.SiteFileDropdown));
+
+        string path = Path.Combine(dir, "site.auc");
+        Dialog(Path.Combine(dir, "site"));
+        Choose(Header.SiteFileDropdown, "Save as...");
+        Assert.True(File.Exists(path));
+        Assert.Equal(path, Persister.instance.currentFileName);
+        Assert.Contains("Save", Menu(Header.SiteFileDropdown));
+
+        Gain.inputGainSlider.value = 2;
+        Choose(Header.SiteFileDropdown, "Save");
+        Box("overwrite current memory and the selected Site File").rightButton.onClick.Invoke();
+        string stored = Stored();
+        string[] names = ChannelNames(MemoriesModifier.memories[0]);
+
+        Choose(Header.SiteFileDropdown, "New");
+        Assert.DoesNotContain("Save", Menu(Header.SiteFileDropdown));
+        Assert.Equal("Memory 3", Memories.textMem3.text);
+        Press(Memories.memory1Btn);
+        Press(Memories.memory2Btn, 70);
+        Box("overwrite memory location 2").rightButton.onClick.Invoke();
+        Assert.NotEqual(stored, Stored());
+
+        Dialog(path);
+        Choose(Header.SiteFileDropdown, "Open");
+        Frames(2);
+        Assert.Equal(stored, Stored());
+        Assert.All(MemoriesModifier.memories, m => Assert.Equal(names, ChannelNames(m)));
+        Assert.Equal("Party", Memories.textMem3.text);
+        Assert.Equal(2, In1.inputGain);
+        Assert.Equal(2, Gain.inputGainSlider.value);
+        Assert.True(Persister.instance.currentDevice.outputChannels[1].monoOn);
+        Assert.Contains("Save", Menu(Header.SiteFileDropdown));
+    }
+
+    [Fact]
+    public void RtaFileSaveAsSaveAndOpenRoundTripTheStoredRtaMemories()
+    {
+        RTABaseController rta = Views.outputPanel.rta;
+        byte[] reading = Persister.instance.outputRTA.rtaData;
+        Choose(Header.SiteFileDropdown, "Save as RTA file...");
+        Assert.NotNull(Box("There is no memory stored!"));
+
+        for (int i = 0; i < 30; i++)
+            reading[i] = (byte)(100 + i);
+        Choose(rta.RTARecallDropdown, "Store 1");
+        Box("to memory 1?").leftButton.onClick.Invoke();
+        for (int i = 0; i < 30; i++)
+            reading[i] = (byte)(200 - i);
+        Choose(rta.RTARecallDropdown, "Store 3");
+        Box("to memory 3?").leftButton.onClick.Invoke();
+        string path = Path.Combine(dir, "room.rta");
+        Dialog(path);
+        Choose(Header.SiteFileDropdown, "Save as RTA file...");
+        Assert.Contains("Save RTA file", Menu(Header.SiteFileDropdown));
+
+        reading[0] = 77;
+        Choose(rta.RTARecallDropdown, "Store 6");
+        Box("to memory 6?").leftButton.onClick.Invoke();
+        Choose(Header.SiteFileDropdown, "Save RTA file");
+        Box("overwrite current file").rightButton.onClick.Invoke();
+        double[,] stored = (double[,])Persister.instance.RecallMemory.Clone();
+
+        Choose(rta.RTARecallDropdown, "Clear all memories");
+        Box("clear all memories?").leftButton.onClick.Invoke();
+        Assert.Equal(0, Persister.instance.RecallMemory[0, 0]);
+        Dialog(path);
+        Choose(Header.SiteFileDropdown, "Open RTA file...");
+        Box("overwrite stored memories").rightButton.onClick.Invoke();
+        Frames(2);
+        Assert.Equal(stored, Persister.instance.RecallMemory);
+        Assert.Equal(new double[] { 100, 0, 200, 0, 0, 77 }, Enumerable.Range(0, 6).Select(m => Persister.instance.RecallMemory[m, 0]));
+    }
+
+    [Fact]
+    public void CancelledFileDialogsChangeNothing()
+    {
+        Gain.inputGainSlider.value = 6;
+        Press(Memories.memory2Btn, 70);
+        Box("overwrite memory location 2").rightButton.onClick.Invoke();
+        string stored = Stored();
+        double[,] rta = (double[,])Persister.instance.RecallMemory.Clone();
+        foreach (string choice in new[] { "Save as...", "Open", "Open RTA file..." })
+        {
+            Dialog("");
+            Choose(Header.SiteFileDropdown, choice);
+        }
+        Assert.Equal(stored, Stored());
+        Assert.Equal(rta, Persister.instance.RecallMemory);
+        Assert.Empty(Directory.GetFiles(dir, "*.auc"));
+        Assert.True(string.IsNullOrEmpty(Persister.instance.currentFileName));
+        Assert.True(string.IsNullOrEmpty(Persister.instance.currentRTAFileName));
+        Assert.DoesNotContain("Save", Menu(Header.SiteFileDropdown));
+    }
+}
