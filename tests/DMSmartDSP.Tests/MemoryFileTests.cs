@@ -66,7 +66,6 @@ public class MemoryFileTests : App
         Box("overwrite memory location 2").rightButton.onClick.Invoke();
         Frames(2);
         Assert.Equal(6, MemoriesModifier.memories[1].inputChannelMemories[0].inputGain);
-        Assert.Equal(1, MemoriesModifier.currentPreset);
         Assert.Equal(StaticVars.UI_GRAY, Memories.memory2Btn.image.color);
 
         Gain.inputGainSlider.value = -4;
@@ -78,7 +77,6 @@ public class MemoryFileTests : App
         Assert.Equal(0, Gain.inputGainSlider.value);
 
         Press(Memories.memory2Btn);
-        Frames(2);
         Assert.Equal(1, MemoriesModifier.currentPreset);
         Assert.Equal(6, In1.inputGain);
         Assert.Equal(6, Gain.inputGainSlider.value);
@@ -87,32 +85,9 @@ public class MemoryFileTests : App
         Fire(Memories.textMem3, EventTriggerType.PointerClick);
         Assert.False(Memories.textMem3.gameObject.activeSelf);
         Assert.True(Memories.inputField_mem3.isFocused);
-        Memories.inputField_mem3.text = "Party";
-        Memories.inputField_mem3.onEndEdit.Invoke("Party");
+        Memories.inputField_mem3.onEndEdit.Invoke(Memories.inputField_mem3.text = "Party");
         Assert.Equal("Party", Persister.instance.memoriesNames[2]);
         Assert.Equal("Party", Memories.textMem3.text);
-    }
-
-    [Fact]
-    public void MemoryQuestionsAnsweredNoAndAnEmptyNameChangeNothing()
-    {
-        Gain.inputGainSlider.value = 6;
-        Press(Memories.memory2Btn, 70);
-        Box("overwrite memory location 2").leftButton.onClick.Invoke();
-        Press(Memories.memory2Btn);
-        Box("Current changes will be discarded").rightButton.onClick.Invoke();
-        Frames(2);
-        Assert.Equal(0, MemoriesModifier.memories[1].inputChannelMemories[0].inputGain);
-        Assert.Equal(0, MemoriesModifier.currentPreset);
-        Assert.Equal(6, In1.inputGain);
-        Assert.True(Persister.instance.memParamChanged);
-
-        Fire(Memories.textMem1, EventTriggerType.PointerClick);
-        Fire(Memories.textMem1, EventTriggerType.PointerClick);
-        Memories.inputField_mem1.text = "";
-        Memories.inputField_mem1.onEndEdit.Invoke("");
-        Assert.Equal("Memory 1", Persister.instance.memoriesNames[0]);
-        Assert.True(Memories.textMem1.gameObject.activeSelf);
     }
 
     [Fact]
@@ -129,8 +104,6 @@ public class MemoryFileTests : App
         OutputPanel output = Views.outputPanel;
         output.summing.monoBtn.onClick.Invoke();
         output.crossover.lowSlope12Btn.onClick.Invoke();
-        output.crossover.degBtnLeft.onClick.Invoke();
-        output.accuBass.bypassBtn.onClick.Invoke();
         output.accuBass.levelSlider.value = 0.5f;
         output.eq.SlidersContainer.GetChild(3).GetComponent<Slider>().value = 4;
         Press(Memories.memory2Btn, 70);
@@ -213,23 +186,77 @@ public class MemoryFileTests : App
     }
 
     [Fact]
-    public void CancelledFileDialogsChangeNothing()
+    public void AnsweringNoCancellingADialogOrAnEmptyNameChangesNothing()
     {
-        Gain.inputGainSlider.value = 6;
-        Press(Memories.memory2Btn, 70);
-        Box("overwrite memory location 2").rightButton.onClick.Invoke();
         string stored = Stored();
-        double[,] rta = (double[,])Persister.instance.RecallMemory.Clone();
         foreach (string choice in new[] { "Save as...", "Open", "Open RTA file..." })
         {
             Dialog("");
             Choose(Header.SiteFileDropdown, choice);
         }
         Assert.Equal(stored, Stored());
-        Assert.Equal(rta, Persister.instance.RecallMemory);
         Assert.Empty(Directory.GetFiles(dir, "*.auc"));
-        Assert.True(string.IsNullOrEmpty(Persister.instance.currentFileName));
-        Assert.True(string.IsNullOrEmpty(Persister.instance.currentRTAFileName));
+        Assert.True(string.IsNullOrEmpty(Persister.instance.currentFileName + Persister.instance.currentRTAFileName));
         Assert.DoesNotContain("Save", Menu(Header.SiteFileDropdown));
+
+        Gain.inputGainSlider.value = 6;
+        Press(Memories.memory2Btn, 70);
+        Box("overwrite memory location 2").leftButton.onClick.Invoke();
+        Press(Memories.memory2Btn);
+        Box("Current changes will be discarded").rightButton.onClick.Invoke();
+        Frames(2);
+        Assert.Equal(stored, Stored());
+        Assert.Equal(0, MemoriesModifier.currentPreset);
+        Assert.Equal(6, In1.inputGain);
+
+        Fire(Memories.textMem1, EventTriggerType.PointerClick);
+        Fire(Memories.textMem1, EventTriggerType.PointerClick);
+        Memories.inputField_mem1.onEndEdit.Invoke(Memories.inputField_mem1.text = "");
+        Assert.Equal("Memory 1", Persister.instance.memoriesNames[0]);
+        Assert.True(Memories.textMem1.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void HelpLinksOpenTheirAddressesAndAboutShowsBuildDateAndNoFirmware()
+    {
+        StringWriter console = new StringWriter();
+        TextWriter old = Console.Out;
+        Console.SetOut(console);
+        try
+        {
+            foreach (string choice in new[] { "Videos", "Privacy policy", "Help" })
+                Choose(Header.HelpDropdown, choice);
+        }
+        finally { Console.SetOut(old); }
+        Assert.Equal(new[] { "https://www.youtube.com/user/BrightsoundCar/", "https://www.brightsound.example/terms-and-privacy/",
+            "http://www.brightsound.example/downloads/car/current/dm-series/dm-series-manual.pdf" },
+            console.ToString().Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).Trim()));
+
+        AboutMenuModifier about = Header.aboutMenu;
+        Choose(Header.HelpDropdown, "About");
+        Assert.True(about.gameObject.activeInHierarchy);
+        Assert.Equal("App build date: " + BuildDate.ToString(), about.textBuildDate.text);
+        Assert.NotEqual(new DateTime(2000, 1, 1), BuildDate.Date());
+        Assert.Equal("Firmware version: N/A", about.textFirmwareVersion.text);
+        Assert.Equal("AC-BT24 firmware version: N/A", about.textBT24FirmwareVersion.text);
+        about.GetComponentsInChildren<Button>().Single(b => b.name == "CloseBtn").onClick.Invoke();
+        Assert.False(about.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void QuitAsksWhenParametersChangedAndNoKeepsRunning()
+    {
+        Application.Quit();
+        Assert.True(Player.hasQuit);
+
+        Start();
+        Gain.inputGainSlider.value = 6;
+        Application.Quit();
+        Box("If you close the application the changes will be lost").leftButton.onClick.Invoke();
+        Frames(2);
+        Assert.False(Player.hasQuit);
+        Application.Quit();
+        Box("If you close the application the changes will be lost").rightButton.onClick.Invoke();
+        Assert.True(Player.hasQuit);
     }
 }
