@@ -56,8 +56,8 @@ public class InputGainModifier : InputChannelModifier
             if (!gainText.isFocused && gainTextWasFocused)
             {
                 float value = float.Parse(gainText.text);
-                channel.inputGain = value;
                 inputGainSlider.value = value;
+                channel.inputGain = inputGainSlider.value;
                 gainText.text = gainText.text + "dB";
             }
             else if (!gainText.isFocused)
