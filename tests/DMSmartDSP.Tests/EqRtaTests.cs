@@ -22,27 +22,6 @@ public class EqRtaTests : App
 
     static Slider Band(Transform container, int i) => container.GetChild(i).GetComponent<Slider>();
 
-    static void Fire(Component c, EventTriggerType type)
-    {
-        foreach (EventTrigger.Entry e in c.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == type))
-            e.callback.Invoke(new PointerEventData());
-    }
-
-    static void Type(InputField field, string text)
-    {
-        field.isFocused = true;
-        Frames(1);
-        field.text = text;
-        field.isFocused = false;
-        Frames(1);
-    }
-
-    static void Choose(Dropdown dropdown, string text)
-    {
-        dropdown.value = dropdown.options.FindIndex(o => o.text == text);
-        Frames(1);
-    }
-
     static Button Named(Component parent, string name) => parent.GetComponentsInChildren<Button>().First(b => b.name == name);
 
     static bool Blue(Component c) => c.GetComponent<Image>().color.Equals(StaticVars.UI_BLUE);

@@ -40,12 +40,7 @@ public class FirmwareTests : App
         base.Dispose();
     }
 
-    static void Tools(string item)
-    {
-        Dropdown tools = Find<HeaderPanel>().ToolsDropdown;
-        tools.value = tools.options.FindIndex(o => o.text == "Language...");
-        tools.value = tools.options.FindIndex(o => o.text == item);
-    }
+    static void Tools(string item) => Choose(Find<HeaderPanel>().ToolsDropdown, item);
 
     // A file with none of the frame's special bytes (0x12, 0x13, 0x7d), so the DSP side counts it as raw bytes.
     string Bin(string folder, string name, int length)
@@ -79,7 +74,7 @@ public class FirmwareTests : App
     {
         Alive();
         string bin = Bin(dir, "DM-810_TIVA_v1.4.01.bin", 150), auc = Path.Combine(dir, "before.auc");
-        Console.SetIn(new StringReader(auc + "\n" + bin + "\n"));
+        Dialog(auc, bin);
         Tools("Update device's firmware...");
         Box("For safety").centerButton.onClick.Invoke();
         Frames(3);
@@ -102,7 +97,7 @@ public class FirmwareTests : App
     public void DeviceFirmwareStopsWhenTheSaveIsCancelledOrTheDspRefuses()
     {
         Alive();
-        Console.SetIn(new StringReader("\n"));
+        Dialog("");
         Tools("Update device's firmware...");
         Box("For safety").centerButton.onClick.Invoke();
         Frames(3);
@@ -110,7 +105,7 @@ public class FirmwareTests : App
         Assert.DoesNotContain(dsp.received, p => p[0] == 31);
 
         onUpdateCmd = p => new[] { new byte[] { 15 } };
-        Console.SetIn(new StringReader(Path.Combine(dir, "before.auc") + "\n" + Bin(dir, "DM-810_TIVA_v1.4.01.bin", 150) + "\n"));
+        Dialog(Path.Combine(dir, "before.auc"), Bin(dir, "DM-810_TIVA_v1.4.01.bin", 150));
         Tools("Update device's firmware...");
         Box("For safety").centerButton.onClick.Invoke();
         Frames(3);
@@ -170,7 +165,7 @@ public class FirmwareTests : App
         Alive();
         BC127Connected("V1.0.4");
         string dfu = Bin(dir, "AC-BT24_V1.0.5.dfu", 150);
-        Console.SetIn(new StringReader(dfu + "\n"));
+        Dialog(dfu);
         Tools("Update AC-BT24 firmware...");
         Frames(2);
         Box("Do you want to update the bluetooth device (AC-BT24) firmware?").rightButton.onClick.Invoke();
@@ -190,7 +185,7 @@ public class FirmwareTests : App
         Assert.True(Showing("No hardware has been detected!"));
 
         BC127Connected("V1.0.5");
-        Console.SetIn(new StringReader(Bin(dir, "AC-BT24_V1.0.6.dfu", 10) + "\n" + Bin(dir, "AC-BT24_V1.0.5.dfu", 10) + "\n"));
+        Dialog(Bin(dir, "AC-BT24_V1.0.6.dfu", 10), Bin(dir, "AC-BT24_V1.0.5.dfu", 10));
         Tools("Update AC-BT24 firmware...");
         Frames(2);
         Assert.True(Showing("doesn't match the one expected by the app"));

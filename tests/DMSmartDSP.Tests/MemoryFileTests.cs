@@ -19,12 +19,6 @@ public class MemoryFileTests : App
 
     public MemoryFileTests() { Start(); }
 
-    static void Fire(Component c, EventTriggerType type)
-    {
-        foreach (EventTrigger.Entry e in c.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == type).ToList())
-            e.callback.Invoke(new PointerEventData());
-    }
-
     // A press on a memory button held for some frames (60 = 2 s), then released
     static void Press(Button memory, int frames = 2)
     {
@@ -36,17 +30,6 @@ public class MemoryFileTests : App
         Frames(2);
     }
 
-    static void Choose(Dropdown menu, string text)
-    {
-        int i = menu.options.FindIndex(o => o.text.Trim() == text);
-        Assert.True(i >= 0, text);
-        if (menu.value == i)
-            menu.value = 0;
-        menu.value = i;
-        Frames(2);
-    }
-
-    static void Dialog(string answer) => Console.SetIn(new StringReader(answer + "\n"));
 
     static string[] Menu(Dropdown menu) => menu.options.Select(o => o.text.Trim()).ToArray();
 

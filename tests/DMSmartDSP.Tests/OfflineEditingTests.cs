@@ -12,27 +12,12 @@ public class OfflineEditingTests : App
 
     public OfflineEditingTests() { Start(); }
 
-    static void Fire(Component c, EventTriggerType type)
-    {
-        foreach (EventTrigger.Entry e in c.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == type).ToList())
-            e.callback.Invoke(new PointerEventData());
-    }
-
     static void Arrow(Slider slider, KeyCode key)
     {
         Input.SetKey(key, true);
         Fire(slider, EventTriggerType.Move);
         Frames(1);
         Input.SetKey(key, false);
-    }
-
-    static void Type(InputField field, string text)
-    {
-        field.isFocused = true;
-        Frames(1);
-        field.text = text;
-        field.isFocused = false;
-        Frames(1);
     }
 
     static void Drag(Slider slider, float value)
