@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue "Connect to the DSP over USB": the jobs that need the device, the DSP played by FakeDsp.
+public class DeviceTests : App
+{
+    readonly FakeDsp dsp;
+    string pin = "4321";
+    byte[] status;   // the status frame the DSP streams each frame once connected (null: none)
+
+    HeaderPanel Header => Find<HeaderPanel>();
+    ViewSelectorPanel Views => Find<ViewSelectorPanel>();
+    static Device Current => Persister.instance.currentDevice;
+
+    public DeviceTests()
+    {
+        dsp = new FakeDsp();
+        dsp.answer = Dsp;
+        Start();
+    }
+
+    public override void Dispose()
+    {
+        dsp.Dispose();
+        base.Dispose();
+    }
+
+    static byte[] Ascii(byte cmd, string text, params byte[] tail) => new[] { cmd }.Concat(Encoding.ASCII.GetBytes(text)).Concat(tail).ToArray();
+
+    // A DM-810 on firmware v1.4.00: alive, PIN, its data for the load sequence, [0] for every other command.
+    byte[][] Dsp(byte[] p) => new[] { p[0] switch
+    {
+        0 => new byte[] { 3, 128 },
+        17 => Ascii(1, pin.PadRight(24, (char)0)),
+        158 => Ascii(8, "DM-810/v1.4.00", 1),
+        160 => Preset(p[1]),
+        162 => new byte[] { 11 }.Concat(Enumerable.Range(0, 60).Select(i => (byte)(i % 15 == 6 ? 1 : 0))).ToArray(),
+        159 => new byte[] { 3, 1 },
+        156 => Ascii(6, (p[1] == 0 ? "Src " : "Spk ") + (p[2] + 1)),
+        157 => Ascii(7, "Mem " + (char)('A' + p[1])),
+        _ => new byte[] { 0 },
+    } };
+
+    static byte GainByte(int preset, int ch) => (byte)(80 + 30 * preset + ch);
+
+    static byte[] Preset(int preset)
+    {
+        List<byte> d = new List<byte> { 9 };
+        for (int ch = 0; ch < 5; ch++)
+            d.AddRange(new byte[] { GainByte(preset, ch), 0, 0, 0, 0, 0, 0, 0 });
+        for (int ch = 0; ch < 6; ch++)
+        {
+            d.AddRange(new byte[] { 255, 255, 0, 0, 0, 0, 0, 0, 0, 0 });
+            d.AddRange(Enumerable.Range(0, 5).Select(i => (byte)(i == ch % 5 ? 1 : 0)));
+            d.AddRange(new byte[] { 0, 0, 24, 24, 20, 0, 0, 0, 0x20, 0x4e, 0, 0, 0, 0 });
+            d.AddRange(Enumerable.Repeat((byte)128, 60));
+            d.AddRange(new byte[] { 1, 0, 0, 0 });
+            for (int i = 0; i < 2; i++)
+                d.AddRange(new byte[] { 0xe8, 3, 0xe8, 3, 0, 0, 0, 0, 0, 0 });
+            d.AddRange(Enumerable.Repeat((byte)0, 40));
+            for (int i = 0; i < 20; i++)
+                d.AddRange(new byte[] { 0xe8, 3 });
+            d.AddRange(Enumerable.Repeat((byte)128, 20));
+        }
+        if (preset == 3)
+            d.AddRange(new byte[] { 0, 0, 0 });
+        return d.ToArray();
+    }
+
+    // Status stream [5, input RTA x30, output RTA x30, ADS online, preset, AccuBass LEDs x6, MILC, levels x6 (L, R), last cmd ok, autoconnect, -, AC-BT24].
+    static byte[] Status(byte rta, byte preset, byte level, bool led)
+    {
+        List<byte> d = new List<byte> { 5 };
+        d.AddRange(Enumerable.Repeat(rta, 60));
+        d.AddRange(new byte[] { 0, preset });
+        d.AddRange(Enumerable.Repeat((byte)(led ? 1 : 0), 7));
+        d.AddRange(Enumerable.Repeat(level, 12));
+        d.AddRange(new byte[] { 1, 0, 0, 0 });
+        return d.ToArray();
+    }
+
+    void Pin(string text)
+    {
+        InputBoxModifier form = Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy);
+        Frames(1);
+        form.inputFieldText.text = text;
+        form.OkButton.onClick.Invoke();
+        Frames(1);
+    }
+
+    // Runs frames, the DSP streaming its status, until the condition holds.
+    void Run(Func<bool> done, int ms = 5000) => dsp.Until(() =>
+    {
+        if (status != null && dsp.Connected && Persister.instance.userEnteredCorrectPIN)
+            dsp.Send(status);
+        return done();
+    }, ms);
+
+    // Plays the DSP until the app has loaded everything and is online.
+    void Connect()
+    {
+        dsp.Until(() => dsp.received.Any(p => p[0] == 17));
+        Pin(pin);
+        status = Status(0, 0, 255, false);
+        Run(() => dsp.received.Any(p => p[0] == 40) && !BaseChannelModifier.updateInProgress && !Persister.instance.txInProgress, 15000);
+    }
+
+    [Fact]
+    public void ConnectAsksThePinLoadsTheDeviceAndFollowsTheStatusStream()
+    {
+        dsp.Until(() => dsp.received.Any(p => p[0] == 17));
+        Assert.Equal(new byte[] { 0 }, dsp.received[0]);
+        Assert.True(Persister.instance.hardwareIsAlive);
+        Assert.Contains("PIN", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+
+        Pin("1111");
+        Box("Wrong PIN!").leftButton.onClick.Invoke();
+        Assert.False(Persister.instance.userEnteredCorrectPIN);
+
+        dsp.received.Clear();
+        Connect();
+        int[] order = new byte[] { 158, 160, 162, 159, 156, 157, 46, 40 }.Select(c => dsp.received.FindIndex(p => p[0] == c)).ToArray();
+        Assert.Equal(order.OrderBy(i => i), order);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, dsp.received.Where(p => p[0] == 160).Select(p => (int)p[1]));
+        Assert.Equal(11, dsp.received.Count(p => p[0] == 156));
+        Assert.Equal(4, dsp.received.Count(p => p[0] == 157));
+
+        Assert.Equal("DM-810", Persister.instance.hardwareProduct);
+        Assert.Equal("Src 2", Current.inputChannels[1].chName);
+        Assert.Equal("Spk 6", Current.outputChannels[5].chName);
+        Assert.Equal(new[] { "Mem A", "Mem B", "Mem C", "Mem D" }, Persister.instance.memoriesNames);
+        Assert.Equal(0.12549 * GainByte(2, 3) - 20, MemoriesModifier.memories[2].inputChannelMemories[3].inputGain, 3);
+        Assert.Equal(0.12549 * GainByte(0, 1) - 20, Current.inputChannels[1].inputGain, 3);
+        Assert.True(MemoriesModifier.memories[0].outputChannelMemories[0].EQBypass);
+        Assert.Equal("Src 1", Views.inputChannelsCont.transform.GetChild(0).GetComponentsInChildren<Text>().First(t => t.name == "HoverText").text);
+        Assert.Equal("Mem C", Find<MemoriesModifier>().textMem3.text);
+
+        InputGainModifier gain = Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy);
+        RTABaseController rta = Player.FindAll<RTABaseController>().First(r => r.gameObject.activeInHierarchy);
+        Assert.Equal("ledMILCActive", gain.milcLED.sprite.name);
+        status = Status(200, 0, 128, true);
+        Run(() => Persister.instance.outputRTA.rtaData[7] == 200);
+        Frames(1);
+        Assert.Equal(200, Persister.instance.inputRTA.rtaData[0]);
+        Assert.True(Get<List<LayoutElement>>(rta, "_bars")[0].preferredHeight > 0);
+        Assert.Equal(48 * (128 - 255f) / 255f, Current.outputChannels[0].levelLeft, 3);
+        Assert.Equal("ledMILCInactive", gain.milcLED.sprite.name);
+        Views.outputViewBtn.onClick.Invoke();
+        Frames(2);
+        Assert.Equal("ledAccuBassActive", Views.outputPanel.accuBass.accubassLED.sprite.name);
+
+        status = Status(200, 2, 128, true);
+        Run(() => MemoriesModifier.currentPreset == 2);
+        Assert.Equal(0.12549 * GainByte(2, 1) - 20, Current.inputChannels[1].inputGain, 3);
+    }
+}
