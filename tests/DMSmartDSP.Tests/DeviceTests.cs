@@ -159,4 +159,23 @@ public class DeviceTests : App
         Run(() => MemoriesModifier.currentPreset == 2);
         Assert.Equal(0.12549 * GainByte(2, 1) - 20, Current.inputChannels[1].inputGain, 3);
     }
+
+    [Fact]
+    public void MemorySelectionAndGainMoveReachTheDevice()
+    {
+        Connect();
+        MemoriesModifier memories = Find<MemoriesModifier>();
+        foreach (EventTrigger.Entry e in memories.memory3Btn.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == EventTriggerType.PointerDown))
+            e.callback.Invoke(new PointerEventData());
+        status = Status(0, 2, 255, false);
+        Run(() => dsp.received.Any(p => p[0] == 13));
+        Assert.Equal(new byte[] { 13, 2, 1 }, dsp.received.Last(p => p[0] == 13));
+        Assert.Equal(2, MemoriesModifier.currentPreset);
+
+        Run(() => !BaseChannelModifier.updateInProgress);
+        Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy).inputGainSlider.value = 4;
+        Run(() => dsp.received.Any(p => p[0] == 1));
+        Assert.Equal(new byte[] { 1, 0, 191 }, dsp.received.Last(p => p[0] == 1));
+        Assert.Equal(4, Current.inputChannels[0].inputGain);
+    }
 }
