@@ -178,4 +178,23 @@ public class DeviceTests : App
         Assert.Equal(new byte[] { 1, 0, 191 }, dsp.received.Last(p => p[0] == 1));
         Assert.Equal(4, Current.inputChannels[0].inputGain);
     }
+
+    [Fact]
+    public void LostConnectionIsShownAndOkReconnects()
+    {
+        Connect();
+        status = null;
+        Run(() => Shown().Any(m => m.messageToShow.text.Contains("Connection with hardware has been lost!")), 10000);
+        Assert.False(Persister.instance.hardwareIsAlive);
+        Assert.False(dsp.Connected);
+
+        dsp.received.Clear();
+        Box("Connection with hardware has been lost!").leftButton.onClick.Invoke();
+        status = Status(0, 0, 255, false);
+        Run(() => dsp.received.Any(p => p[0] == 40), 10000);
+        Assert.True(dsp.Connected);
+        Assert.True(Persister.instance.hardwareIsAlive);
+        Assert.Equal(new byte[] { 0 }, dsp.received[0]);
+        Assert.Contains(dsp.received, p => p[0] == 158);
+    }
 }
