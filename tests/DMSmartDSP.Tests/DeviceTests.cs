@@ -197,4 +197,37 @@ public class DeviceTests : App
         Assert.Equal(new byte[] { 0 }, dsp.received[0]);
         Assert.Contains(dsp.received, p => p[0] == 158);
     }
+
+    [Fact]
+    public void ChangePinAsksTheCurrentPinThenTheNewOneTwice()
+    {
+        Connect();
+        dsp.received.Clear();
+        Header.ToolsDropdown.value = 1;
+        Run(() => dsp.received.Any(p => p[0] == 17));
+        Assert.Contains("current PIN", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+        Pin("9999");
+        Assert.NotNull(Box("Wrong PIN!"));
+
+        Header.ToolsDropdown.value = 2;
+        Header.ToolsDropdown.value = 1;
+        Run(() => !Persister.instance.txInProgress);
+        Pin(pin);
+        Pin("5555");
+        Pin("5555");
+        Run(() => dsp.received.Any(p => p[0] == 16));
+        Assert.Equal(Ascii(16, "5555").Concat(new byte[20]), dsp.received.Single(p => p[0] == 16));
+        Assert.NotNull(Box("PIN has been changed successfully!"));
+
+        pin = "5555";
+        Header.ToolsDropdown.value = 2;
+        Header.ToolsDropdown.value = 1;
+        Run(() => !Persister.instance.txInProgress);
+        Pin(pin);
+        Pin("1111");
+        Pin("2222");
+        Run(() => !Persister.instance.txInProgress);
+        Assert.NotNull(Box("PINs don't match!"));
+        Assert.Single(dsp.received, p => p[0] == 16);
+    }
 }
