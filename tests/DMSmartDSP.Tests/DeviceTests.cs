@@ -42,6 +42,7 @@ public class DeviceTests : App
         160 => Preset(p[1]),
         162 => new byte[] { 11 }.Concat(Enumerable.Range(0, 60).Select(i => (byte)(i % 15 == 6 ? 1 : 0))).ToArray(),
         159 => new byte[] { 3, 1 },
+        15 => new byte[] { 13 },
         156 => Ascii(6, (p[1] == 0 ? "Src " : "Spk ") + (p[2] + 1)),
         157 => Ascii(7, "Mem " + (char)('A' + p[1])),
         _ => new byte[] { 0 },
@@ -229,5 +230,33 @@ public class DeviceTests : App
         Run(() => !Persister.instance.txInProgress);
         Assert.NotNull(Box("PINs don't match!"));
         Assert.Single(dsp.received, p => p[0] == 16);
+    }
+
+    [Fact]
+    public void ResetHardwareSettingsFromToolsAndFromNewWhileOnline()
+    {
+        Connect();
+        Header.ToolsDropdown.value = 2;
+        Header.ToolsDropdown.value = 0;
+        Pin(pin);
+        Box("Are you sure you'd like to reset H/W to factory settings?").rightButton.onClick.Invoke();
+        Run(() => dsp.received.Any(p => p[0] == 15) && !BaseChannelModifier.updateInProgress);
+        Assert.Equal(new byte[] { 15, 1 }, dsp.received.Last(p => p[0] == 15));
+        Assert.Equal(0, Current.inputChannels[1].inputGain);
+        Assert.Equal(0, MemoriesModifier.memories[2].inputChannelMemories[3].inputGain);
+        Assert.Equal("1234", Persister.instance.hardwarePIN);
+
+        InputGainModifier gain = Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy);
+        gain.inputGainSlider.value = 4;
+        dsp.received.Clear();
+        Header.SiteFileDropdown.value = 1;
+        Assert.Contains("PIN", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+        Pin("1234");
+        Box("This will reset the current hardware settings").rightButton.onClick.Invoke();
+        Box("Parameters have changed!").leftButton.onClick.Invoke();
+        Run(() => dsp.received.Any(p => p[0] == 15) && !BaseChannelModifier.updateInProgress);
+        Assert.Equal(new byte[] { 15, 0 }, dsp.received.Last(p => p[0] == 15));
+        Assert.Equal(0, Current.inputChannels[0].inputGain);
+        Assert.Equal(0f, gain.inputGainSlider.value);
     }
 }
