@@ -104,10 +104,10 @@ public class DeviceTests : App
     }, ms);
 
     // Plays the DSP until the app has loaded everything and is online.
-    void Connect()
+    void Connect(string entered = null)
     {
         dsp.Until(() => dsp.received.Any(p => p[0] == 17));
-        Pin(pin);
+        Pin(entered ?? pin);
         status = Status(0, 0, 255, false);
         Run(() => dsp.received.Any(p => p[0] == 40) && !BaseChannelModifier.updateInProgress && !Persister.instance.txInProgress, 15000);
     }
@@ -258,5 +258,34 @@ public class DeviceTests : App
         Assert.Equal(new byte[] { 15, 0 }, dsp.received.Last(p => p[0] == 15));
         Assert.Equal(0, Current.inputChannels[0].inputGain);
         Assert.Equal(0f, gain.inputGainSlider.value);
+    }
+
+    static void CtrlAC()
+    {
+        KeyCode[] keys = { KeyCode.LeftControl, KeyCode.A, KeyCode.C };
+        foreach (KeyCode k in keys)
+            Input.SetKey(k, true);
+        Frames(1);
+        foreach (KeyCode k in keys)
+            Input.SetKey(k, false);
+    }
+
+    [Fact]
+    public void BluetoothRenameAfterTheMasterPinTakesUpToSevenChars()
+    {
+        Connect(StaticVars.masterPIN);
+        Assert.True(Persister.instance.masterPINWasEntered);
+        CtrlAC();
+        Assert.Contains("Bluetooth module", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+        Pin("BT-1234");
+        Run(() => dsp.received.Any(p => p[0] == 45));
+        Assert.Equal(Ascii(45, "BT-1234"), dsp.received.Single(p => p[0] == 45));
+        Assert.NotNull(Box("successfully changed"));
+
+        CtrlAC();
+        Pin("BT-12345");
+        Run(() => !Persister.instance.txInProgress);
+        Assert.NotNull(Box("can't have more than 7 characters"));
+        Assert.Single(dsp.received, p => p[0] == 45);
     }
 }
