@@ -82,7 +82,7 @@ public class DeviceTests : App
         d.AddRange(new byte[] { 0, preset });
         d.AddRange(Enumerable.Repeat((byte)(led ? 1 : 0), 7));
         d.AddRange(Enumerable.Repeat(level, 12));
-        d.AddRange(new byte[] { 1, 0, 0, 0 });
+        d.AddRange(new byte[] { 0, 0, 0, 0 });
         return d.ToArray();
     }
 
@@ -287,5 +287,36 @@ public class DeviceTests : App
         Run(() => !Persister.instance.txInProgress);
         Assert.NotNull(Box("can't have more than 7 characters"));
         Assert.Single(dsp.received, p => p[0] == 45);
+    }
+
+    [Fact]
+    public void SiteFileOpenedWhileOnlineIsSentToTheDeviceAndAnotherProductsIsRefused()
+    {
+        Connect();
+        string file = System.IO.Path.Combine(dir, "site.auc"), other = System.IO.Path.Combine(dir, "dm608.auc");
+        using (System.IO.FileStream fs = System.IO.File.Create(file))
+            Persister.instance.writeXMLFile(fs);
+        System.IO.File.WriteAllText(other, System.IO.File.ReadAllText(file).Replace("\"DM-810\"", "\"DM-608\""));
+        float gain2 = MemoriesModifier.memories[2].inputChannelMemories[3].inputGain;
+        Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy).inputGainSlider.value = 4;
+
+        dsp.received.Clear();
+        Console.SetIn(new System.IO.StringReader(other + "\n"));
+        Header.SiteFileDropdown.value = 2;
+        Box("Parameters have changed!").leftButton.onClick.Invoke();
+        Frames(2);
+        Assert.NotNull(Box("doesn't match the hardware currently connected"));
+        Assert.Equal(4, Current.inputChannels[0].inputGain);
+        Assert.Empty(dsp.received.Where(p => p[0] == 0));
+
+        Console.SetIn(new System.IO.StringReader(file + "\n"));
+        Header.SiteFileDropdown.value = 0;
+        Header.SiteFileDropdown.value = 2;
+        Run(() => Shown().Any(m => m.messageToShow.text.Contains("while Site File is loaded")));
+        Run(() => !Persister.instance.sendingLoadedFileToHW, 60000);
+        Assert.Equal(0.12549 * GainByte(0, 0) - 20, Current.inputChannels[0].inputGain, 3);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, dsp.received.Where(p => p[0] == 13).Select(p => (int)p[1]).Take(4));
+        Assert.Contains(dsp.received, p => p.SequenceEqual(new byte[] { 1, 3, (byte)(255.0 * ((gain2 + 20f) / 32f)) }));
+        Assert.Equal(40, dsp.received.Last()[0]);
     }
 }
