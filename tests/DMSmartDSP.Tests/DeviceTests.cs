@@ -41,7 +41,7 @@ public class DeviceTests : App
         158 => Ascii(8, "DM-810/v1.4.00", 1),
         160 => Preset(p[1]),
         162 => new byte[] { 11 }.Concat(Enumerable.Range(0, 60).Select(i => (byte)(i % 15 == 6 ? 1 : 0))).ToArray(),
-        159 => new byte[] { 3, 1 },
+        159 => new byte[] { 3, 0 },
         15 => new byte[] { 13 },
         156 => Ascii(6, (p[1] == 0 ? "Src " : "Spk ") + (p[2] + 1)),
         157 => Ascii(7, "Mem " + (char)('A' + p[1])),
@@ -75,10 +75,11 @@ public class DeviceTests : App
     }
 
     // Status stream [5, input RTA x30, output RTA x30, ADS online, preset, AccuBass LEDs x6, MILC, levels x6 (L, R), last cmd ok, autoconnect, -, AC-BT24].
-    static byte[] Status(byte rta, byte preset, byte level, bool led)
+    static byte[] Status(byte rta, byte preset, byte level, bool led, Func<int, byte> outputRta = null)
     {
         List<byte> d = new List<byte> { 5 };
-        d.AddRange(Enumerable.Repeat(rta, 60));
+        d.AddRange(Enumerable.Repeat(rta, 30));
+        d.AddRange(Enumerable.Range(0, 30).Select(outputRta ?? (i => rta)));
         d.AddRange(new byte[] { 0, preset });
         d.AddRange(Enumerable.Repeat((byte)(led ? 1 : 0), 7));
         d.AddRange(Enumerable.Repeat(level, 12));
@@ -318,5 +319,43 @@ public class DeviceTests : App
         Assert.Equal(new[] { 0, 1, 2, 3 }, dsp.received.Where(p => p[0] == 13).Select(p => (int)p[1]).Take(4));
         Assert.Contains(dsp.received, p => p.SequenceEqual(new byte[] { 1, 3, (byte)(255.0 * ((gain2 + 20f) / 32f)) }));
         Assert.Equal(40, dsp.received.Last()[0]);
+    }
+
+    [Fact]
+    public void AutoEqWhileConnectedMovesTheBandsInsideTheCrossoverTowardTheAverage()
+    {
+        Views.outputViewBtn.onClick.Invoke();
+        EQBaseController eq = Views.outputPanel.eq;
+        Frames(2);
+        Assert.False(eq.autoEQBtn.gameObject.activeSelf);
+        Connect();
+        status = Status(0, 0, 255, false, i => (byte)(60 + 6 * i));
+        Run(() => eq.autoEQBtn.gameObject.activeSelf);
+
+        eq.autoEQBtn.onClick.Invoke();
+        Box("Would you like to continue?").rightButton.onClick.Invoke();
+        Run(() => Shown().Any(m => m.messageToShow.text.Contains("Do you accept the new EQ settings?")), 20000);
+        Box("Do you accept the new EQ settings?").rightButton.onClick.Invoke();
+        List<float> bands = Current.outputChannels[0].EQValuesLeft;
+        Assert.Equal(20 * Math.Log10(147 / 66.0), bands[1], 1);
+        Assert.Equal(20 * Math.Log10(147 / 222.0), bands[27], 1);
+        Assert.Equal(0, bands[0]);
+        Assert.Equal(0, bands[29]);
+
+        float[] before = bands.ToArray();
+        CrossoverOutDelayModifier crossover = Views.outputPanel.crossover;
+        foreach ((InputField field, string hz) in new[] { (crossover.highFreqText, "30"), (crossover.lowFreqText, "26") })
+        {
+            field.isFocused = true;
+            Frames(1);
+            field.text = hz;
+            field.isFocused = false;
+            Frames(1);
+        }
+        Assert.Equal(26, Current.outputChannels[0].xoverLowFreq, 1);
+        eq.autoEQBtn.onClick.Invoke();
+        Box("Would you like to continue?").rightButton.onClick.Invoke();
+        Run(() => Shown().Any(m => m.messageToShow.text.Contains("No EQ bands are included within the XOver freqs.")), 20000);
+        Assert.Equal(before, bands);
     }
 }
