@@ -17,6 +17,9 @@ public class DeviceTests : App
     HeaderPanel Header => Find<HeaderPanel>();
     ViewSelectorPanel Views => Find<ViewSelectorPanel>();
     static Device Current => Persister.instance.currentDevice;
+    static InputBoxModifier Form => Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy);
+    static InputGainModifier Gain => Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy);
+    static bool Showing(string text) => Shown().Any(m => m.messageToShow.text.Contains(text));
 
     public DeviceTests()
     {
@@ -89,7 +92,7 @@ public class DeviceTests : App
 
     void Pin(string text)
     {
-        InputBoxModifier form = Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy);
+        InputBoxModifier form = Form;
         Frames(1);
         form.inputFieldText.text = text;
         form.OkButton.onClick.Invoke();
@@ -119,7 +122,7 @@ public class DeviceTests : App
         dsp.Until(() => dsp.received.Any(p => p[0] == 17));
         Assert.Equal(new byte[] { 0 }, dsp.received[0]);
         Assert.True(Persister.instance.hardwareIsAlive);
-        Assert.Contains("PIN", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+        Assert.Contains("PIN", Form.promptText.text);
 
         Pin("1111");
         Box("Wrong PIN!").leftButton.onClick.Invoke();
@@ -143,7 +146,7 @@ public class DeviceTests : App
         Assert.Equal("Src 1", Views.inputChannelsCont.transform.GetChild(0).GetComponentsInChildren<Text>().First(t => t.name == "HoverText").text);
         Assert.Equal("Mem C", Find<MemoriesModifier>().textMem3.text);
 
-        InputGainModifier gain = Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy);
+        InputGainModifier gain = Gain;
         RTABaseController rta = Player.FindAll<RTABaseController>().First(r => r.gameObject.activeInHierarchy);
         Assert.Equal("ledMILCActive", gain.milcLED.sprite.name);
         status = Status(200, 0, 128, true);
@@ -175,7 +178,7 @@ public class DeviceTests : App
         Assert.Equal(2, MemoriesModifier.currentPreset);
 
         Run(() => !BaseChannelModifier.updateInProgress);
-        Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy).inputGainSlider.value = 4;
+        Gain.inputGainSlider.value = 4;
         Run(() => dsp.received.Any(p => p[0] == 1));
         Assert.Equal(new byte[] { 1, 0, 191 }, dsp.received.Last(p => p[0] == 1));
         Assert.Equal(4, Current.inputChannels[0].inputGain);
@@ -186,7 +189,7 @@ public class DeviceTests : App
     {
         Connect();
         status = null;
-        Run(() => Shown().Any(m => m.messageToShow.text.Contains("Connection with hardware has been lost!")), 10000);
+        Run(() => Showing("Connection with hardware has been lost!"), 10000);
         Assert.False(Persister.instance.hardwareIsAlive);
         Assert.False(dsp.Connected);
 
@@ -207,7 +210,7 @@ public class DeviceTests : App
         dsp.received.Clear();
         Header.ToolsDropdown.value = 1;
         Run(() => dsp.received.Any(p => p[0] == 17));
-        Assert.Contains("current PIN", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+        Assert.Contains("current PIN", Form.promptText.text);
         Pin("9999");
         Assert.NotNull(Box("Wrong PIN!"));
 
@@ -247,11 +250,11 @@ public class DeviceTests : App
         Assert.Equal(0, MemoriesModifier.memories[2].inputChannelMemories[3].inputGain);
         Assert.Equal("1234", Persister.instance.hardwarePIN);
 
-        InputGainModifier gain = Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy);
+        InputGainModifier gain = Gain;
         gain.inputGainSlider.value = 4;
         dsp.received.Clear();
         Header.SiteFileDropdown.value = 1;
-        Assert.Contains("PIN", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+        Assert.Contains("PIN", Form.promptText.text);
         Pin("1234");
         Box("This will reset the current hardware settings").rightButton.onClick.Invoke();
         Box("Parameters have changed!").leftButton.onClick.Invoke();
@@ -277,7 +280,7 @@ public class DeviceTests : App
         Connect(StaticVars.masterPIN);
         Assert.True(Persister.instance.masterPINWasEntered);
         CtrlAC();
-        Assert.Contains("Bluetooth module", Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy).promptText.text);
+        Assert.Contains("Bluetooth module", Form.promptText.text);
         Pin("BT-1234");
         Run(() => dsp.received.Any(p => p[0] == 45));
         Assert.Equal(Ascii(45, "BT-1234"), dsp.received.Single(p => p[0] == 45));
@@ -299,7 +302,7 @@ public class DeviceTests : App
             Persister.instance.writeXMLFile(fs);
         System.IO.File.WriteAllText(other, System.IO.File.ReadAllText(file).Replace("\"DM-810\"", "\"DM-608\""));
         float gain2 = MemoriesModifier.memories[2].inputChannelMemories[3].inputGain;
-        Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy).inputGainSlider.value = 4;
+        Gain.inputGainSlider.value = 4;
 
         dsp.received.Clear();
         Console.SetIn(new System.IO.StringReader(other + "\n"));
@@ -313,7 +316,7 @@ public class DeviceTests : App
         Console.SetIn(new System.IO.StringReader(file + "\n"));
         Header.SiteFileDropdown.value = 0;
         Header.SiteFileDropdown.value = 2;
-        Run(() => Shown().Any(m => m.messageToShow.text.Contains("while Site File is loaded")));
+        Run(() => Showing("while Site File is loaded"));
         Run(() => !Persister.instance.sendingLoadedFileToHW, 60000);
         Assert.Equal(0.12549 * GainByte(0, 0) - 20, Current.inputChannels[0].inputGain, 3);
         Assert.Equal(new[] { 0, 1, 2, 3 }, dsp.received.Where(p => p[0] == 13).Select(p => (int)p[1]).Take(4));
@@ -334,7 +337,7 @@ public class DeviceTests : App
 
         eq.autoEQBtn.onClick.Invoke();
         Box("Would you like to continue?").rightButton.onClick.Invoke();
-        Run(() => Shown().Any(m => m.messageToShow.text.Contains("Do you accept the new EQ settings?")), 20000);
+        Run(() => Showing("Do you accept the new EQ settings?"), 20000);
         Box("Do you accept the new EQ settings?").rightButton.onClick.Invoke();
         List<float> bands = Current.outputChannels[0].EQValuesLeft;
         Assert.Equal(20 * Math.Log10(147 / 66.0), bands[1], 1);
@@ -355,7 +358,7 @@ public class DeviceTests : App
         Assert.Equal(26, Current.outputChannels[0].xoverLowFreq, 1);
         eq.autoEQBtn.onClick.Invoke();
         Box("Would you like to continue?").rightButton.onClick.Invoke();
-        Run(() => Shown().Any(m => m.messageToShow.text.Contains("No EQ bands are included within the XOver freqs.")), 20000);
+        Run(() => Showing("No EQ bands are included within the XOver freqs."), 20000);
         Assert.Equal(before, bands);
     }
 }
