@@ -19,7 +19,6 @@ public class DeviceTests : App
     static Device Current => Persister.instance.currentDevice;
     static InputBoxModifier Form => Player.FindAll<InputBoxModifier>().Last(f => f.gameObject.activeInHierarchy);
     static InputGainModifier Gain => Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy);
-    static bool Showing(string text) => Shown().Any(m => m.messageToShow.text.Contains(text));
 
     public DeviceTests()
     {
@@ -170,8 +169,7 @@ public class DeviceTests : App
     {
         Connect();
         MemoriesModifier memories = Find<MemoriesModifier>();
-        foreach (EventTrigger.Entry e in memories.memory3Btn.GetComponent<EventTrigger>().triggers.Where(e => e.eventID == EventTriggerType.PointerDown))
-            e.callback.Invoke(new PointerEventData());
+        Fire(memories.memory3Btn, EventTriggerType.PointerDown);
         status = Status(0, 2, 255, false);
         Run(() => dsp.received.Any(p => p[0] == 13));
         Assert.Equal(new byte[] { 13, 2, 1 }, dsp.received.Last(p => p[0] == 13));
@@ -305,7 +303,7 @@ public class DeviceTests : App
         Gain.inputGainSlider.value = 4;
 
         dsp.received.Clear();
-        Console.SetIn(new System.IO.StringReader(other + "\n"));
+        Dialog(other);
         Header.SiteFileDropdown.value = 2;
         Box("Parameters have changed!").leftButton.onClick.Invoke();
         Frames(2);
@@ -313,7 +311,7 @@ public class DeviceTests : App
         Assert.Equal(4, Current.inputChannels[0].inputGain);
         Assert.Empty(dsp.received.Where(p => p[0] == 0));
 
-        Console.SetIn(new System.IO.StringReader(file + "\n"));
+        Dialog(file);
         Header.SiteFileDropdown.value = 0;
         Header.SiteFileDropdown.value = 2;
         Run(() => Showing("while Site File is loaded"));
@@ -348,13 +346,7 @@ public class DeviceTests : App
         float[] before = bands.ToArray();
         CrossoverOutDelayModifier crossover = Views.outputPanel.crossover;
         foreach ((InputField field, string hz) in new[] { (crossover.highFreqText, "30"), (crossover.lowFreqText, "26") })
-        {
-            field.isFocused = true;
-            Frames(1);
-            field.text = hz;
-            field.isFocused = false;
-            Frames(1);
-        }
+            Type(field, hz);
         Assert.Equal(26, Current.outputChannels[0].xoverLowFreq, 1);
         eq.autoEQBtn.onClick.Invoke();
         Box("Would you like to continue?").rightButton.onClick.Invoke();

@@ -67,7 +67,6 @@ public class FirmwareTests : App
         });
     }
 
-    static bool Showing(string text) => Shown().Any(m => m.messageToShow.text.Contains(text));
 
     [Fact]
     public void DeviceFirmwareFromToolsSendsTheBinAfterTheSafetySave()
