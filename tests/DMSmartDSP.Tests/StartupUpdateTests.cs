@@ -17,7 +17,7 @@ public class StartupUpdateTests : App
         Directory.CreateDirectory(Path.Combine(dir, "Documents"));
     }
 
-    static bool Offered() => Shown().Any(m => m.messageToShow.text.Contains("new version of the app"));
+    static bool Offered() => Showing("new version of the app");
 
     [Fact]
     public void ANewerAppInTheBucketIsOfferedAndYesDownloadsIt()
