@@ -106,6 +106,7 @@ public static partial class Scenes
     {
         CrossoverOutDelayModifier crossover = Add<CrossoverOutDelayModifier>(parent, "CrossoverOutDelay");
         crossover.crossoverSlider = Fill(Add<DualSliderController>(crossover.transform, "crossoverSlider"));
+        crossover.crossoverSlider.maxSlider.value = 1;
         Fill(crossover);
         Wire(crossover.crossoverSlider.minSlider, null, crossover.sliderXOverLowMove, crossover.sliderXOverLowPointerUp);
         Wire(crossover.crossoverSlider.maxSlider, null, crossover.sliderXOverHighMove, crossover.sliderXOverHighPointerUp);

@@ -61,7 +61,7 @@ public class DeviceTests : App
         {
             d.AddRange(new byte[] { 255, 255, 0, 0, 0, 0, 0, 0, 0, 0 });
             d.AddRange(Enumerable.Range(0, 5).Select(i => (byte)(i == ch % 5 ? 1 : 0)));
-            d.AddRange(new byte[] { 0, 0, 24, 24, 20, 0, 0, 0, 0x20, 0x4e, 0, 0, 0, 0 });
+            d.AddRange(ch == 1 ? new byte[] { 0, 0, 24, 24, 26, 0, 0, 0, 30, 0, 0, 0, 0, 0 } : new byte[] { 0, 0, 24, 24, 20, 0, 0, 0, 0x20, 0x4e, 0, 0, 0, 0 });   // output 2: 26-30 Hz crossover
             d.AddRange(Enumerable.Repeat((byte)128, 60));
             d.AddRange(new byte[] { 1, 0, 0, 0 });
             for (int i = 0; i < 2; i++)
@@ -330,6 +330,8 @@ public class DeviceTests : App
         Frames(2);
         Assert.False(eq.autoEQBtn.gameObject.activeSelf);
         Connect();
+        OutputChannel loaded = MemoriesModifier.memories[0].outputChannelMemories[1];
+        Assert.Equal((26f, 30f, 26f, 30f), (loaded.xoverLowFreq, loaded.xoverHighFreq, Current.outputChannels[1].xoverLowFreq, Current.outputChannels[1].xoverHighFreq));
         status = Status(0, 0, 255, false, i => (byte)(60 + 6 * i));
         Run(() => eq.autoEQBtn.gameObject.activeSelf);
 
