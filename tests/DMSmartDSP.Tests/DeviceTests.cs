@@ -251,7 +251,7 @@ public class DeviceTests : App
         InputGainModifier gain = Gain;
         gain.inputGainSlider.value = 4;
         dsp.received.Clear();
-        Header.SiteFileDropdown.value = 1;
+        Choose(Header.SiteFileDropdown, "New");
         Assert.Contains("PIN", Form.promptText.text);
         Pin("1234");
         Box("This will reset the current hardware settings").rightButton.onClick.Invoke();
@@ -304,7 +304,7 @@ public class DeviceTests : App
 
         dsp.received.Clear();
         Dialog(other);
-        Header.SiteFileDropdown.value = 2;
+        Choose(Header.SiteFileDropdown, "Open");
         Box("Parameters have changed!").leftButton.onClick.Invoke();
         Frames(2);
         Assert.NotNull(Box("doesn't match the hardware currently connected"));
@@ -312,8 +312,7 @@ public class DeviceTests : App
         Assert.Empty(dsp.received.Where(p => p[0] == 0));
 
         Dialog(file);
-        Header.SiteFileDropdown.value = 0;
-        Header.SiteFileDropdown.value = 2;
+        Choose(Header.SiteFileDropdown, "Open");
         Run(() => Showing("while Site File is loaded"));
         Run(() => !Persister.instance.sendingLoadedFileToHW, 60000);
         Assert.Equal(0.12549 * GainByte(0, 0) - 20, Current.inputChannels[0].inputGain, 3);
