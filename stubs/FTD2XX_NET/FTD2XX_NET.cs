@@ -77,7 +77,7 @@ namespace FTD2XX_NET
             return FT_STATUS.FT_OK;
         }
 
-        // Bytes waiting to be read; a device that went away (peer closed) is an I/O error.
+        // Bytes waiting to be read; a device that went away (peer closed: readable, yet nothing available after the poll) is an I/O error.
         public FT_STATUS GetRxBytesAvailable(ref uint rxQueue)
         {
             rxQueue = 0;
@@ -89,7 +89,7 @@ namespace FTD2XX_NET
             {
                 Socket s = client.Client;
                 int available = s.Available;
-                if (available == 0 && s.Poll(0, SelectMode.SelectRead))
+                if (available == 0 && s.Poll(0, SelectMode.SelectRead) && (available = s.Available) == 0)
                 {
                     return FT_STATUS.FT_IO_ERROR;
                 }

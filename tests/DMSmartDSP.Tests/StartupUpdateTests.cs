@@ -52,9 +52,9 @@ public class StartupUpdateTests : App
     [Fact]
     public void TheDriverInstallerRunsOnceAndItsErrorCodeIsShown()
     {
-        string setup = Path.Combine(dir, "X_Setup.exe");
-        File.WriteAllText(setup, "#!/bin/sh\nexit 1\n");
-        File.SetUnixFileMode(setup, (UnixFileMode)0x1ed);
+        // the stand-in from stubs/, which the build puts beside the program
+        string setup = Path.Combine(dir, "CDM21228_Setup.exe");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "CDM21228_Setup.exe"), setup);
         Start();
         Box("drivers will be updated").centerButton.onClick.Invoke();
         Assert.NotNull(Box("installed successfully"));
@@ -70,7 +70,7 @@ public class StartupUpdateTests : App
         Start();
         Box("drivers will be updated").centerButton.onClick.Invoke();
         Assert.EndsWith("Error code: 2", Box("could not be installed").messageToShow.text);
-        Assert.Equal(Path.Combine(dir, "X_Setup.exe"), PlayerPrefs.GetString("FTDIDriverInstalledVersion"));
+        Assert.Equal(Path.Combine(dir, "CDM21228_Setup.exe"), PlayerPrefs.GetString("FTDIDriverInstalledVersion"));
     }
 
     public override void Dispose()
