@@ -288,7 +288,7 @@ public class EQBaseController : MonoBehaviour
                 channel.EQLinkState = (byte)LinkStateEnum.LEFT;
                 Persister.instance.memParamChanged = true;
                 UpdateEQSliders();
-                if (EQObject.eqType == (byte)EQTypeEnum.PEQ) sendPEQBandToDSP(0); else sendEQBandToDSP(0);
+                if (EQObject.eqType == (byte)EQTypeEnum.PEQ) sendPEQBandToDSP(1); else sendEQBandToDSP(0);
             });
 
             linkEQBtn.onClick.AddListener(delegate
@@ -318,7 +318,7 @@ public class EQBaseController : MonoBehaviour
                 channel.EQLinkState = (byte)LinkStateEnum.RIGHT;
                 Persister.instance.memParamChanged = true;
                 UpdateEQSliders();
-                if (EQObject.eqType == (byte)EQTypeEnum.PEQ) sendPEQBandToDSP(0); else sendEQBandToDSP(0);
+                if (EQObject.eqType == (byte)EQTypeEnum.PEQ) sendPEQBandToDSP(1); else sendEQBandToDSP(0);
             });
         }
 

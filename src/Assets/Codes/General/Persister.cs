@@ -1209,7 +1209,7 @@ public class Persister : MonoBehaviour
 	
         XmlNode siteFile = doc.CreateElement("WelneVan_Site_File");
 		XmlAttribute product = doc.CreateAttribute("product");
-		product.Value = instance.hardwareProduct;
+		product.Value = instance.currentDevice.name;
 		siteFile.Attributes.Append(product);
 		
 		XmlAttribute firmwareVersion = doc.CreateAttribute("FW_Version");

@@ -1064,7 +1064,7 @@ public class HeaderPanel : MonoBehaviour
         }              
         else if (dropdown.captionText.text == JsonController.GetText(TextID.update_device_firmware, "Update device's firmware...")) //update firmware button
         {
-            if (CommManager.currentState != CommManager.States.Idle)
+            if (Persister.instance.hardwareIsAlive)
             {
                 messageBox.setLeftBtnDelegate(autosaveSettingOKMessageBox);
                 messageBox.setRightBtnDelegate(null);
