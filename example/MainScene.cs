@@ -180,6 +180,12 @@ public static partial class Scenes
             eq.tapToExpand = maximize.GetComponentInChildren<Text>();
         }
         Fill(eq);
+        // the layout Unity would give: the band sliders across a 600 x 240 area (0 dB at y = 0), which the draw area and
+        // the PEQ curve limits cover; the Q bubbles on the 0 dB line
+        foreach (Component area in new Component[] { eq.SlidersContainer, eq.PEQSlidersContainer, eq.DrawEQArea, eq.PEQCurveLimits, eq.PEQCurveYLimits })
+            Place(area, 300, 0, 600, 240);
+        Place(eq.LeftQBubble, 0, 0, 20, 20);
+        Place(eq.RightQBubble, 0, 0, 20, 20);
         Range(eq.QFilterSlider, StaticVars.cMinQValue, StaticVars.cMaxQValue);
         Wire(eq.QFilterSlider, eq.sliderQFilterMainDrag, eq.sliderQFilterMainMove, eq.sliderQFilterMainPointerUp);
         On(eq.QFilterSlider, PointerClick, eq.sliderQFilterMainOnClick);
@@ -192,7 +198,15 @@ public static partial class Scenes
         return eq;
     }
 
-    // 30 band sliders (-12..12 dB); the PEQ ones also start a frequency drag on pointer down and end it on pointer up
+    // A Unity layout's result as plain numbers: the object's centre and size
+    static void Place(Component c, float x, float y, float width, float height)
+    {
+        RectTransform rect = (RectTransform)c.transform;
+        rect.position = new Vector3(x, y);
+        rect.sizeDelta = new Vector2(width, height);
+    }
+
+    // 30 band sliders (-12..12 dB) side by side, 20 wide; the PEQ ones also start a frequency drag on pointer down and end it on pointer up
     static Transform Bands(EQBaseController eq, string name, bool peq)
     {
         Transform bands = Add<HorizontalLayoutGroup>(eq.transform, name).transform;
@@ -200,6 +214,8 @@ public static partial class Scenes
         {
             int band = i;
             Slider slider = Range(Make<Slider>(bands, "Band" + i), StaticVars.cMinEQGain, StaticVars.cMaxEQGain);
+            Place(slider, 20 * i + 10, 0, 20, 240);
+            slider.handleRect.position = slider.transform.position;
             On(slider, PointerClick, () => eq.sliderEQOnClick(band));
             On(slider, Select, () => eq.sliderEQOnSelect(band));
             On(slider, Deselect, eq.sliderEQOnDeselect);

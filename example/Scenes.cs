@@ -22,6 +22,9 @@ public static partial class Scenes
     {
         Player.RegisterScene("AppLoader", BuildAppLoader);
         Player.RegisterScene("MainScene", BuildMainScene);
+        // the project's Script Execution Order: the view selector refreshes the panels from the channels (after a
+        // recall or an Open) before the EQs copy their sliders into the channels
+        Player.SetExecutionOrder(typeof(ViewSelectorPanel), -100);
     }
 
     static void BuildAppLoader()

@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: scene registry, frames, script messages, coroutines, Destroy and Instantiate cloning.
+// Stand-in for Unity's player loop: scene registry, frames, script messages and their execution order, coroutines, Destroy and Instantiate cloning.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
         static string pendingScene;
         static int suppress;
         internal static double now;
@@ -22,6 +23,9 @@ namespace UnityEngine
         public static bool hasQuit { get; internal set; }
 
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
+
+        // Unity's Script Execution Order (a project setting): Update runs by it, lower first, then in creation order.
+        public static void SetExecutionOrder(Type type, int order) { executionOrder[type] = order; }
 
         public static void Frame()
         {
@@ -41,7 +45,7 @@ namespace UnityEngine
                     Send(m, "Start");
                 }
             }
-            foreach (Component c in components.ToArray())
+            foreach (Component c in components.OrderBy(c => executionOrder.GetValueOrDefault(c.GetType())).ToArray())
                 if (c is MonoBehaviour m && !m.destroyed && m.started && m.isEnabled && m.go.activeInHierarchy)
                     Send(m, "Update");
             foreach (Coroutine co in coroutines.ToArray())

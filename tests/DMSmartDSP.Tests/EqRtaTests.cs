@@ -114,22 +114,19 @@ public class EqRtaTests : App
         Fire(eq.QFilterSlider, EventTriggerType.Drag);
         Assert.Equal(8, Ch.QValuesLeft[1]);
 
-        // a scene's layout: the curve 233 units wide from x = 0, the sliders 10 wide
-        eq.PEQCurveLimits.GetComponent<RectTransform>().sizeDelta = new Vector2(233, 100);
-        eq.PEQCurveLimits.position = new Vector3(116.5f, 0);
-        foreach (Transform t in eq.PEQSlidersContainer)
-            t.GetComponent<RectTransform>().sizeDelta = new Vector2(10, 100);
+        // a drag of 40 px on the scene's 600 px wide curve: 500 Hz to about 790 Hz
         Frames(3);
-        Input.mousePosition = band.transform.position;
+        float x = band.transform.position.x;
+        Input.mousePosition = new Vector3(x, 0);
         Fire(band, EventTriggerType.Select);
         Fire(band, EventTriggerType.PointerDown);
         Frames(3);
-        Input.mousePosition = new Vector3(150, 0);
+        Input.mousePosition = new Vector3(x + 40, 0);
         Frames(3);
         Fire(band, EventTriggerType.PointerUp);
         Frames(3);
-        Assert.InRange(Ch.PEQFrequencyLeft[1], 1800, 2100);
-        Assert.Equal(150, band.transform.position.x, 2f);
+        Assert.InRange(Ch.PEQFrequencyLeft[1], 700, 900);
+        Assert.Equal(x + 40, band.transform.position.x, 3f);
     }
 
     [Fact]
@@ -139,20 +136,16 @@ public class EqRtaTests : App
         eq.drawEQBtn.onClick.Invoke();
         Frames(3);
         Assert.True(eq.DrawEQArea.gameObject.activeSelf);
-        // a scene's layout: the area 300 x 100 around y = 0, band i at x = 10 i
-        eq.DrawEQArea.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
-        for (int i = 0; i < 30; i++)
-            Band(eq.SlidersContainer, i).transform.position = new Vector3(10 * i, 0);
-        Input.mousePosition = new Vector3(55, 25);
+        // a rising line over bands 10-18 on the scene's layout (band i from x = 20 i + 10, 10 px a dB)
         Fire(eq.DrawEQArea, EventTriggerType.PointerDown);
-        Frames(3);
-        Input.mousePosition = new Vector3(75, -50);
-        Frames(3);
+        for (int i = 10; i <= 18; i++)
+        {
+            Input.mousePosition = new Vector3(20 * i + 20, 10 * (i - 9));
+            Frames(1);
+        }
         Fire(eq.DrawEQArea, EventTriggerType.PointerUp);
         Frames(3);
-        Assert.Equal(6, Ch.EQValuesLeft[5]);
-        Assert.Equal(-12, Ch.EQValuesLeft[7]);
-        Assert.Equal(0, Ch.EQValuesLeft[6]);
+        Assert.Equal(new float[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 0 }, Ch.EQValuesLeft.Skip(9).Take(11));
     }
 
     [Fact]

@@ -74,6 +74,29 @@ public class MemoryFileTests : App
     }
 
     [Fact]
+    public void RecallWithTheEqOnScreenShowsAndKeepsTheMemorysValues()
+    {
+        Views.outputViewBtn.onClick.Invoke();
+        Frames(2);
+        Slider band = Views.outputPanel.eq.SlidersContainer.GetChild(4).GetComponent<Slider>();
+        band.value = 4;
+        Press(Memories.memory2Btn, 70);
+        Box("overwrite memory location 2").rightButton.onClick.Invoke();
+        for (int phase = 0; phase < 3; phase++)   // the EQ copies its sliders into the channel every 0.05 s: each frame's turn
+        {
+            band.value = 11;
+            Frames(3 + phase);
+            Press(Memories.memory2Btn);
+            Box("Current changes will be discarded").leftButton.onClick.Invoke();
+            for (int i = 0; i < 4; i++)
+            {
+                Frames(1);
+                Assert.Equal((4f, 4f), (band.value, Persister.instance.currentDevice.outputChannels[0].EQValuesLeft[4]));
+            }
+        }
+    }
+
+    [Fact]
     public void SiteFileSaveAsThenOpenRestoresTheFourMemoriesAndTheirNames()
     {
         Gain.inputGainSlider.value = 3;
