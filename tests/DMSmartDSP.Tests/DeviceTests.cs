@@ -96,6 +96,48 @@ public class DeviceTests : App
         Assert.Equal(4, Current.inputChannels[0].inputGain);
     }
 
+    OutputPanel Output(int channel)
+    {
+        Views.outputViewBtn.onClick.Invoke();
+        Views.outputChannelsCont.transform.GetChild(channel).GetComponent<Button>().onClick.Invoke();
+        Frames(2);
+        return Views.outputPanel;
+    }
+
+    [Fact]
+    public void AdsRoutingShowsOnlyWhileTheStatusStreamReportsAdsHardware()
+    {
+        Connect(dsp);
+        SummingModifier summing = Output(0).summing;
+        Assert.False(summing.ADSRoutingLeft.gameObject.activeInHierarchy);
+        dsp.status = Status(0, 0, 255, false, ads: true);
+        dsp.Until(() => summing.ADSRoutingLeft.gameObject.activeInHierarchy);
+        Assert.NotNull(Box("ADS Maestro hardware has been detected!"));
+        Assert.False(summing.inputChannelsCont.gameObject.activeSelf);
+
+        summing.ADSRoutingLeft.value = 3;
+        dsp.Until(() => dsp.received.Any(p => p[0] == StaticVars.CMD_APP_SET_ADS_OUTPUT_ROUTING) && !Persister.instance.txInProgress);
+        summing.ADSRoutingRight.value = 4;
+        Assert.Equal((3, 4), (Current.outputChannels[0].ADSOutputRoutingLeft, Current.outputChannels[0].ADSOutputRoutingRight));
+        Assert.Equal("Front Left Tweeter", summing.ADSRoutingLeft.captionText.text);
+        dsp.Until(() => dsp.received.Count(p => p[0] == StaticVars.CMD_APP_SET_ADS_OUTPUT_ROUTING) == 2);
+    }
+
+    [Fact]
+    public void PeqOddAndEvenTellTheDeviceTheNewLinkState()
+    {
+        Connect(dsp);
+        EQBaseController eq = Output(0).eq;
+        eq.bands10Btn.onClick.Invoke();
+        dsp.Until(() => !Persister.instance.txInProgress && !BaseChannelModifier.updateInProgress);
+        eq.oddEQBtn.onClick.Invoke();
+        dsp.Until(() => dsp.received.Any(p => p[0] == StaticVars.CMD_APP_PEQ_GAIN_ONE_BAND) && !Persister.instance.txInProgress);
+        eq.evenEQBtn.onClick.Invoke();
+        dsp.Until(() => dsp.received.Count(p => p[0] == StaticVars.CMD_APP_PEQ_GAIN_ONE_BAND) == 2);
+        Assert.Equal(new[] { (byte)LinkStateEnum.LEFT, (byte)LinkStateEnum.RIGHT },
+            dsp.received.Where(p => p[0] == StaticVars.CMD_APP_PEQ_GAIN_ONE_BAND).Select(p => p[4]));
+    }
+
     [Fact]
     public void LostConnectionIsShownAndOkReconnects()
     {

@@ -273,11 +273,13 @@ public class EqRtaTests : App
     [Fact]
     public void RtaMemoriesStoreRecallAverageTargetAndClear()
     {
+        using FakeDsp dsp = new FakeDsp();
+        Connect(dsp);
         OutputEq();
         RTABaseController rta = Views.outputPanel.rta;
         Dropdown menu = rta.RTARecallDropdown;
         LayoutElement memBar = rta.MemBarsContainer.GetChild(0).GetComponent<LayoutElement>();
-        Persister.instance.outputRTA.rtaData[0] = 102;
+        StreamOutputRta(dsp, i => (byte)(i == 0 ? 102 : 0));
 
         Choose(menu, "Store 2");
         Box("store the current RTA reading to memory 2?").leftButton.onClick.Invoke();
@@ -307,9 +309,11 @@ public class EqRtaTests : App
     [Fact]
     public void RtaMemoryQuestionsAnsweredNoChangeNothing()
     {
+        using FakeDsp dsp = new FakeDsp();
+        Connect(dsp);
         OutputEq();
         Dropdown menu = Views.outputPanel.rta.RTARecallDropdown;
-        Persister.instance.outputRTA.rtaData[0] = 50;
+        StreamOutputRta(dsp, i => 50);
         Choose(menu, "Store 1");
         Box("memory 1?").rightButton.onClick.Invoke();
         Assert.Equal(0, Persister.instance.RecallMemory[0, 0]);

@@ -93,8 +93,11 @@ public class FirmwareTests : App
     }
 
     [Fact]
-    public void DeviceFirmwareStopsWhenTheSaveIsCancelledOrTheDspRefuses()
+    public void DeviceFirmwareStopsWithoutHardwareWhenTheSaveIsCancelledOrTheDspRefuses()
     {
+        Tools("Update device's firmware...");   // the DSP has not answered yet
+        Assert.True(Showing("No hardware has been detected!"));
+        Assert.False(Showing("For safety"));
         Alive();
         Dialog("");
         Tools("Update device's firmware...");

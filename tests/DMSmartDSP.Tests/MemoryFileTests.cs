@@ -153,19 +153,42 @@ public class MemoryFileTests : App
     }
 
     [Fact]
+    public void SiteFileOfAnotherProductChosenOfflineOpensAgain()
+    {
+        Header.ProductDropdown.value = 1;
+        Box("Changing product").rightButton.onClick.Invoke();
+        Frames(3);
+        Views.outputViewBtn.onClick.Invoke();
+        Frames(2);
+        Views.outputPanel.summing.monoBtn.onClick.Invoke();
+        string path = Path.Combine(dir, "dm608.auc");
+        Dialog(path);
+        Choose(Header.SiteFileDropdown, "Save as...");
+        Box("Parameters have changed!").rightButton.onClick.Invoke();
+        Views.outputPanel.summing.monoBtn.onClick.Invoke();
+        Assert.False(Persister.instance.currentDevice.outputChannels[0].monoOn);
+
+        Dialog(path);
+        Choose(Header.SiteFileDropdown, "Open");
+        Box("Parameters have changed!").leftButton.onClick.Invoke();
+        Frames(2);
+        Assert.Equal("DM-608", Persister.instance.currentDevice.name);
+        Assert.True(Persister.instance.currentDevice.outputChannels[0].monoOn);
+    }
+
+    [Fact]
     public void RtaFileSaveAsSaveAndOpenRoundTripTheStoredRtaMemories()
     {
         RTABaseController rta = Views.outputPanel.rta;
-        byte[] reading = Persister.instance.outputRTA.rtaData;
+        using FakeDsp dsp = new FakeDsp();
+        Connect(dsp);
         Choose(Header.SiteFileDropdown, "Save as RTA file...");
         Assert.NotNull(Box("There is no memory stored!"));
 
-        for (int i = 0; i < 30; i++)
-            reading[i] = (byte)(100 + i);
+        StreamOutputRta(dsp, i => (byte)(100 + i));
         Choose(rta.RTARecallDropdown, "Store 1");
         Box("to memory 1?").leftButton.onClick.Invoke();
-        for (int i = 0; i < 30; i++)
-            reading[i] = (byte)(200 - i);
+        StreamOutputRta(dsp, i => (byte)(200 - i));
         Choose(rta.RTARecallDropdown, "Store 3");
         Box("to memory 3?").leftButton.onClick.Invoke();
         string path = Path.Combine(dir, "room.rta");
@@ -173,7 +196,7 @@ public class MemoryFileTests : App
         Choose(Header.SiteFileDropdown, "Save as RTA file...");
         Assert.Contains("Save RTA file", Menu(Header.SiteFileDropdown));
 
-        reading[0] = 77;
+        StreamOutputRta(dsp, i => (byte)(i == 0 ? 77 : 200 - i));
         Choose(rta.RTARecallDropdown, "Store 6");
         Box("to memory 6?").leftButton.onClick.Invoke();
         Choose(Header.SiteFileDropdown, "Save RTA file");

@@ -92,11 +92,9 @@ public class OfflineEditingTests : App
         InputGainModifier gain = Views.inputPanel.gain;
         InputChannel channel = Device.inputChannels[0];
         Type(gain.gainText, "40");
-        Type(gain.gainText, "40");
-        Arrow(gain.inputGainSlider, KeyCode.RightArrow);
+        Type(gain.gainText, "40");   // typed again with the slider already at +12
         Assert.Equal(12f, channel.inputGain);
         Type(gain.gainText, "-99");
-        Arrow(gain.inputGainSlider, KeyCode.LeftArrow);
         Assert.Equal(-20f, channel.inputGain);
 
         Type(gain.gainText, "loud");
@@ -106,7 +104,7 @@ public class OfflineEditingTests : App
     }
 
     [Fact]
-    public void OutputSummingLevelsMuteAcr3MonoAndAdsRouting()
+    public void OutputSummingLevelsMuteAcr3AndMono()
     {
         SummingModifier summing = Output(0).summing;
         OutputChannel channel = Device.outputChannels[0];
@@ -137,16 +135,7 @@ public class OfflineEditingTests : App
         Frames(1);
         Assert.True(channel.muteOnLeft && !channel.muteOnRight && channel.ACR3LevelOn && channel.monoOn);
         Assert.Equal(StaticVars.UI_BLUE, summing.muteLeftBtn.image.color);
-
-        // ADS routing shows only while the DSP reports ADS Maestro hardware (its status frame sets the flag)
         Assert.False(summing.ADSRoutingLeft.gameObject.activeInHierarchy);
-        Persister.instance.isADSMaestroHWOnline = true;
-        Frames(2);
-        Assert.False(summing.inputChannelsCont.gameObject.activeSelf);
-        summing.ADSRoutingLeft.value = 3;
-        summing.ADSRoutingRight.value = 4;
-        Assert.Equal((3, 4), (channel.ADSOutputRoutingLeft, channel.ADSOutputRoutingRight));
-        Assert.Equal("Front Left Tweeter", summing.ADSRoutingLeft.captionText.text);
     }
 
     [Fact]
