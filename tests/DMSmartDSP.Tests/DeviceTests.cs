@@ -96,14 +96,6 @@ public class DeviceTests : App
         Assert.Equal(4, Current.inputChannels[0].inputGain);
     }
 
-    OutputPanel Output(int channel)
-    {
-        Views.outputViewBtn.onClick.Invoke();
-        Views.outputChannelsCont.transform.GetChild(channel).GetComponent<Button>().onClick.Invoke();
-        Frames(2);
-        return Views.outputPanel;
-    }
-
     [Fact]
     public void AdsRoutingShowsOnlyWhileTheStatusStreamReportsAdsHardware()
     {

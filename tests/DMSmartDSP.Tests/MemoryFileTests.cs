@@ -104,10 +104,7 @@ public class MemoryFileTests : App
         Box("overwrite memory location 1").rightButton.onClick.Invoke();
         Gain.inputGainSlider.value = 6;
         Gain.muteBtn.onClick.Invoke();
-        Views.outputViewBtn.onClick.Invoke();
-        Views.outputChannelsCont.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
-        Frames(2);
-        OutputPanel output = Views.outputPanel;
+        OutputPanel output = Output(1);
         output.summing.monoBtn.onClick.Invoke();
         output.crossover.lowSlope12Btn.onClick.Invoke();
         output.accuBass.levelSlider.value = 0.5f;

@@ -26,14 +26,6 @@ public class OfflineEditingTests : App
         Fire(slider, EventTriggerType.Drag);
     }
 
-    OutputPanel Output(int channel)
-    {
-        Views.outputViewBtn.onClick.Invoke();
-        Views.outputChannelsCont.transform.GetChild(channel).GetComponent<Button>().onClick.Invoke();
-        Frames(2);
-        return Views.outputPanel;
-    }
-
     static Text Hover(Transform strip) => strip.GetComponentsInChildren<Text>(true).First(t => t.name == "HoverText");
 
     static void Rename(Transform strip, string name)
