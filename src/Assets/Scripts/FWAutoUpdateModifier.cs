@@ -31,7 +31,7 @@ public class FWAutoUpdateModifier : MonoBehaviour
 		i = 0;
         foreach (string eachPath in filesInPath)
 	    {
-	        string[] pathArray = eachPath.Split(new string[] { "\\" }, System.StringSplitOptions.None);
+	        string[] pathArray = eachPath.Split(new string[] { "\\", "/" }, System.StringSplitOptions.None);
 			string fileName = pathArray[pathArray.Length - 1].Split(new string[]{"_"}, System.StringSplitOptions.None)[0];
             firmwareFullPathList.Add(fileName.ToString());
 	        firmwareFullPath[i] = eachPath;

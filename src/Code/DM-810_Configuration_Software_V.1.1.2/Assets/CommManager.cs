@@ -1442,7 +1442,7 @@ public class CommManager : MonoBehaviour {
 				
 				foreach(string fileNameWithDir in files)
 				{
-					string[] partsDir = fileNameWithDir.Split(new string[] { @"\" }, StringSplitOptions.None);
+					string[] partsDir = fileNameWithDir.Split(new string[] { @"\", "/" }, StringSplitOptions.None);
 					string fileName = partsDir[partsDir.Length - 1];
 					
 					string localFirmwareProduct = fileName.Split(new string[] { "_" }, StringSplitOptions.None)[0];

@@ -89,7 +89,7 @@ public class HeaderPanel : MonoBehaviour
                 {
                     Debug.Log("Found installer! " + file);
                     FTDIDriverInstallerPath = file;
-                    var temp1 = file.Split('\\');
+                    var temp1 = file.Split('\\', '/');
                     FTDIDriverInstaller = temp1[temp1.Length - 1];
                 }
             }
@@ -1152,7 +1152,7 @@ public class HeaderPanel : MonoBehaviour
         if (FileBrowser.Success) {
             
             binaryPaths = FileBrowser.Result;
-            var splitName = binaryPaths[0].Split(new string[] { "\\" }, StringSplitOptions.None);
+            var splitName = binaryPaths[0].Split(new string[] { "\\", "/" }, StringSplitOptions.None);
             var devicePID = splitName[splitName.Length - 1].Split(new string[] { "_" }, StringSplitOptions.None)[0];
 
             messageBox.setLeftBtnDelegate(null);
