@@ -9,6 +9,7 @@ using Xunit;
 public class FirmwareTests : App
 {
     readonly FakeDsp dsp;
+    readonly Func<byte[], byte[][]> dm810;
     int binStart = -1;
     byte resetReply = 128;
     string Data => Path.Combine(dir, "DM Smart DSP_Data");
@@ -16,6 +17,7 @@ public class FirmwareTests : App
     public FirmwareTests()
     {
         dsp = new FakeDsp();
+        dm810 = dsp.answer;
         // The DSP answers resets with one byte (128 = alive), the AC-BT24 version read (60) with success (0),
         // the update command (31) with a DFU ack (14) and the AC-BT24's DFU command (';') with 17 and a packet request.
         dsp.answer = p => p[0] == 0 ? new[] { new byte[] { 3, resetReply } } : p[0] == 60 ? new[] { new byte[] { 0 } }
@@ -78,6 +80,7 @@ public class FirmwareTests : App
         Box("For safety").centerButton.onClick.Invoke();
         Frames(3);
         Assert.True(File.Exists(auc));
+        Assert.EndsWith("correct: DM-810", Box("unit getting bricked").messageToShow.text);
         Box("unit getting bricked").rightButton.onClick.Invoke();
 
         AckPackets(64, () => Showing("Firmware was updated successfully"), 150, new byte[] { 14 });
@@ -130,15 +133,24 @@ public class FirmwareTests : App
         Bin(Data, "DM-810_TIVA_v1.4.01.bin", 150);
         Bin(Data, "DM-608_TIVA_v1.4.01.bin", 70);
         FWAutoUpdateModifier list = AskedForFirmware();
-        Assert.Equal(2, list.FirmareList.options.Count);
+        Assert.Equal(new[] { "DM-608", "DM-810" }, list.FirmareList.options.Select(o => o.text).OrderBy(t => t));
 
         list.FirmareList.value = 1;
         list.OkBtn.onClick.Invoke();
+        Assert.EndsWith("correct: " + list.FirmareList.options[1].text, Box("unit getting bricked").messageToShow.text);
         Box("unit getting bricked").rightButton.onClick.Invoke();
         Assert.False(list.gameObject.activeSelf);
         byte[] chosen = File.ReadAllBytes(Directory.GetFiles(Data, "*.bin")[1]);
         AckPackets(64, () => Showing("Firmware was updated successfully"), chosen.Length, new byte[] { 14 });
         Assert.Equal(chosen, dsp.raw.Skip(binStart));
+    }
+
+    [Fact]
+    public void ANewerBinInTheDataFolderIsOfferedWhenTheDspConnects()
+    {
+        dsp.answer = dm810;   // a DM-810 on v1.4.00
+        Bin(Data, "DM-810_TIVA_v1.5.00.bin", 150);
+        Connect(dsp, loaded: () => Showing("new firmware version ready"));
     }
 
     [Fact]

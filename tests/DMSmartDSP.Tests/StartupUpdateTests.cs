@@ -58,7 +58,7 @@ public class StartupUpdateTests : App
         Start();
         Box("drivers will be updated").centerButton.onClick.Invoke();
         Assert.NotNull(Box("installed successfully"));
-        Assert.Equal(setup, PlayerPrefs.GetString("FTDIDriverInstalledVersion"));
+        Assert.Equal("CDM21228_Setup.exe", PlayerPrefs.GetString("FTDIDriverInstalledVersion"));
 
         Start();
         Assert.DoesNotContain(Shown(), m => m.messageToShow.text.Contains("drivers will be updated"));
@@ -70,7 +70,7 @@ public class StartupUpdateTests : App
         Start();
         Box("drivers will be updated").centerButton.onClick.Invoke();
         Assert.EndsWith("Error code: 2", Box("could not be installed").messageToShow.text);
-        Assert.Equal(Path.Combine(dir, "CDM21228_Setup.exe"), PlayerPrefs.GetString("FTDIDriverInstalledVersion"));
+        Assert.Equal("CDM21228_Setup.exe", PlayerPrefs.GetString("FTDIDriverInstalledVersion"));
     }
 
     public override void Dispose()
