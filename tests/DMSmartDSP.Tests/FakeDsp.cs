@@ -142,7 +142,7 @@ public sealed class FakeDsp : IDisposable
     public static byte[] Ascii(byte cmd, string text, params byte[] tail) => new[] { cmd }.Concat(Encoding.ASCII.GetBytes(text)).Concat(tail).ToArray();
 
     // A DM-810 on firmware v1.4.00: alive, PIN, its data for the load sequence, [0] for every other command.
-    byte[][] Dm810(byte[] p) => new[] { p[0] switch
+    public byte[][] Dm810(byte[] p) => new[] { p[0] switch
     {
         0 => new byte[] { 3, 128 },
         17 => Ascii(1, pin.PadRight(24, (char)0)),

@@ -9,7 +9,6 @@ using Xunit;
 public class FirmwareTests : App
 {
     readonly FakeDsp dsp;
-    readonly Func<byte[], byte[][]> dm810;
     int binStart = -1;
     byte resetReply = 128;
     string Data => Path.Combine(dir, "DM Smart DSP_Data");
@@ -17,7 +16,6 @@ public class FirmwareTests : App
     public FirmwareTests()
     {
         dsp = new FakeDsp();
-        dm810 = dsp.answer;
         // The DSP answers resets with one byte (128 = alive), the AC-BT24 version read (60) with success (0),
         // the update command (31) with a DFU ack (14) and the AC-BT24's DFU command (';') with 17 and a packet request.
         dsp.answer = p => p[0] == 0 ? new[] { new byte[] { 3, resetReply } } : p[0] == 60 ? new[] { new byte[] { 0 } }
@@ -148,7 +146,7 @@ public class FirmwareTests : App
     [Fact]
     public void ANewerBinInTheDataFolderIsOfferedWhenTheDspConnects()
     {
-        dsp.answer = dm810;   // a DM-810 on v1.4.00
+        dsp.answer = dsp.Dm810;   // a DM-810 on v1.4.00
         Bin(Data, "DM-810_TIVA_v1.5.00.bin", 150);
         Connect(dsp, loaded: () => Showing("new firmware version ready"));
     }
