@@ -171,22 +171,30 @@ public class FirmwareTests : App
         dsp.Until(() => Persister.instance.BC127FWVersion == version);
     }
 
+    void UpdateAcBt24(string dfu)
+    {
+        Dialog(dfu);
+        Tools("Update AC-BT24 firmware...");
+        Frames(2);
+        Box("Do you want to update the bluetooth device (AC-BT24) firmware?").rightButton.onClick.Invoke();
+    }
+
+    // Acks each packet of the 150-byte .dfu and asks for the next, until the updater has sent it all.
+    void SendDfu() => AckPackets(64, () => BC127UpdaterManager.state == BC127UpdaterManager.UpdateState.finishedFWUpdate, 150, new byte[] { 14 }, new byte[] { 18, 64, 0 });
+
     [Fact]
     public void AcBt24FirmwareOfTheAppsVersionRunsTheDfuExchange()
     {
         Alive();
         BC127Connected("V1.0.4");
         string dfu = Bin(dir, "AC-BT24_V1.0.5.dfu", 150);
-        Dialog(dfu);
-        Tools("Update AC-BT24 firmware...");
-        Frames(2);
-        Box("Do you want to update the bluetooth device (AC-BT24) firmware?").rightButton.onClick.Invoke();
+        UpdateAcBt24(dfu);
 
-        AckPackets(64, () => BC127UpdaterManager.state == BC127UpdaterManager.UpdateState.finishedFWUpdate, 150, new byte[] { 14 }, new byte[] { 18, 64, 0 });
+        SendDfu();
+        Assert.EndsWith("100%\n\nBytes sent 150 to 150", Box("Bytes sent").messageToShow.text);
         dsp.Send(14);
         dsp.Until(() => Showing("AC-BT24 firmware was updated successfully"));
-        Assert.Equal(File.ReadAllBytes(dfu), dsp.raw.Skip(binStart).Take(150));
-        Assert.Equal(3 * 64, dsp.raw.Count - binStart);
+        Assert.Equal(File.ReadAllBytes(dfu), dsp.raw.Skip(binStart));
     }
 
     [Fact]

@@ -258,7 +258,7 @@ public class BC127UpdaterManager : MonoBehaviour {
 			//Send BC127_DFU_COMMAND = ';'
 			CommManager.sendDataToHardware(new byte[]{(byte)';'}, false);
 			
-			DFUFileRemainingBytes = 1877950;
+			DFUFileRemainingBytes = getDFUImageSize();
 			DFUFileSize = DFUFileRemainingBytes;
 		}
 	} //putBC127onDFU
