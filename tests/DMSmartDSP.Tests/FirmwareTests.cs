@@ -197,6 +197,32 @@ public class FirmwareTests : App
         Assert.Equal(File.ReadAllBytes(dfu), dsp.raw.Skip(binStart));
     }
 
+    // Connected and loaded, as a user is when updating; the module answers its DFU command as the constructor says.
+    void Online()
+    {
+        dsp.answer = p => p[0] == ';' ? UpdateCmd(p) : dsp.Dm810(p);
+        Connect(dsp);
+    }
+
+    [Fact]
+    public void AcBt24UpdateRefusedByTheModuleCanBeRetried()
+    {
+        Online();
+        BC127Connected("V1.0.4");
+        string dfu = Bin(dir, "AC-BT24_V1.0.5.dfu", 150);
+        Func<byte[], byte[][]> module = onUpdateCmd;
+        onUpdateCmd = p => new[] { new byte[] { 15 } };
+        UpdateAcBt24(dfu);
+        dsp.Until(() => Showing("error while upgrading the AC-BT24"));
+        Box("error while upgrading the AC-BT24").centerButton.onClick.Invoke();
+
+        onUpdateCmd = module;
+        UpdateAcBt24(dfu);
+        SendDfu();
+        Assert.Equal(2, dsp.received.Count(p => p[0] == ';'));
+        Assert.Equal(File.ReadAllBytes(dfu), dsp.raw.Skip(binStart));
+    }
+
     [Fact]
     public void AcBt24UpdateRefusesWithoutTheModuleAndFilesOfAnotherOrTheSameVersion()
     {

@@ -153,6 +153,10 @@ public class BC127UpdaterManager : MonoBehaviour {
 
 			case UpdateState.gotErrors:
 				Debug.Log("WARNING!!! Entered gotErrors...");
+				if (dfuBinary != null) {
+					dfuBinary.Close();
+					dfuBinary = null;
+				}
 				genericMessageBox.Show(JsonController.GetText(TextID.error_upgrading_BC127, "There was an error while upgrading the AC-BT24 firmware!"), JsonController.GetText(TextID.ok, "OK"), "");
 				genericMessageBox.setLeftBtnDelegate(new MessageBox.callbackFncs(MessageErrorOKButtonCallbak));
 				break;
