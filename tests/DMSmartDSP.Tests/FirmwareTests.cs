@@ -224,6 +224,15 @@ public class FirmwareTests : App
     }
 
     [Fact]
+    public void AcBt24ConnectingOffersTheAppsDfuFromTheDataFolder()
+    {
+        Bin(Data, "AC-BT24_V1.0.5.dfu", 150);
+        Online();
+        BC127Connected("V1.0.4");
+        Assert.EndsWith("(FW file version= V1.0.5)", Box("new AC-BT24 firmware version ready").messageToShow.text);
+    }
+
+    [Fact]
     public void AcBt24UpdateRefusesWithoutTheModuleAndFilesOfAnotherOrTheSameVersion()
     {
         Alive();

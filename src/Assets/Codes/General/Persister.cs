@@ -84,7 +84,7 @@ public class Persister : MonoBehaviour
 
 	// BC127
 	[HideInInspector] public bool isBC127Connected;
-	[HideInInspector] public bool shouldCheckBC127FWVersion = false;
+	[HideInInspector] public bool shouldCheckBC127FWVersion = true;
 	[HideInInspector] public string BC127FWVersion = "";
 	[HideInInspector] public string BC127FWFilePath = "";
 	[HideInInspector] public bool shouldCheckBC127AutoRecovery = true;

@@ -1298,10 +1298,10 @@ public class CommManager : MonoBehaviour {
 							Persister.instance.txInProgress = false;
 							waitingForReplyFromHW = false;
 							sendDataToHardware(new byte[]{CMD_APP_BC127_FWVERSION_READ});
-							Persister.instance.shouldCheckBC127FWVersion = false;
 							if ((Persister.instance.shouldCheckBC127FWVersion) && checkBC127FirmwareVersion(false)){
 								currentState = States.Idle;
 							}
+							Persister.instance.shouldCheckBC127FWVersion = false;
 							break;
 				}
 			}
@@ -1509,7 +1509,7 @@ public class CommManager : MonoBehaviour {
 				
 				foreach(string fileNameWithDir in files)
 				{
-					string[] partsDir = fileNameWithDir.Split(new string[] { @"\" }, StringSplitOptions.None);
+					string[] partsDir = fileNameWithDir.Split(new string[] { @"\", "/" }, StringSplitOptions.None);
 					string fileName = partsDir[partsDir.Length - 1];
 
 					string[] localFirmwareVersion = fileName.Split(new string[] { "_" }, StringSplitOptions.None);
