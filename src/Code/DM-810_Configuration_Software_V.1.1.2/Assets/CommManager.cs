@@ -1657,7 +1657,7 @@ public class CommManager : MonoBehaviour {
 					pleaseWaitMessage.Hide();
 					GetObjectResponse objAWSResult = responseObj.Response;
 					string savedAppFullPath = string.Empty;
-					if (objAWSResult.ResponseStream != null) {
+					if (objAWSResult != null && objAWSResult.ResponseStream != null) {
 						using (BinaryReader reader = new BinaryReader (objAWSResult.ResponseStream)) {
 							byte[] awsObjBinContent = reader.ReadBytes ((int)objAWSResult.ResponseStream.Length);
 
