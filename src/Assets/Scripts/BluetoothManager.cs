@@ -134,27 +134,27 @@ public class BluetoothManager : MonoBehaviour {
 				_rxDataLength = 0;
 				_rxBluetooth.Clear();
 			}
-		}
-		
-		if (_rxSuccessful) {
-			int rxDataSum = 0;
-			int rxDataCheckSum = 0;
-			for (int i = 0; i < _rxDataLength - 1; i++) {
-				rxDataSum += (int)_rxBluetooth [i];
-			}
 
-			if (_rxDataLength > 1) {
-				rxDataCheckSum = rxDataSum / (_rxDataLength - 1);
-			} else {
-				rxDataCheckSum = 0;
-			}
+			if (_rxSuccessful) {
+				int rxDataSum = 0;
+				int rxDataCheckSum = 0;
+				for (int i = 0; i < _rxDataLength - 1; i++) {
+					rxDataSum += (int)_rxBluetooth [i];
+				}
 
-			if (rxDataCheckSum == (int)_rxBluetooth [_rxDataLength - 1]) {
-				CommManager.processCmd (_rxDataLength, _rxBluetooth);
-			} else {
-				Debug.Log ("Bluetooth manager >> Wrong checksum.");
+				if (_rxDataLength > 1) {
+					rxDataCheckSum = rxDataSum / (_rxDataLength - 1);
+				} else {
+					rxDataCheckSum = 0;
+				}
+
+				if (_rxDataLength > 0 && rxDataCheckSum == (int)_rxBluetooth [_rxDataLength - 1]) {
+					CommManager.processCmd (_rxDataLength, _rxBluetooth);
+				} else {
+					Debug.Log ("Bluetooth manager >> Wrong checksum.");
+				}
+				_rxSuccessful = false;
 			}
-			_rxSuccessful = false;
 		}
 	}
 	
