@@ -42,6 +42,11 @@ public class FWAutoUpdateModifier : MonoBehaviour
 
     public void OkButtonCallback()
     {
+        if (FirmareList.options.Count == 0)
+        {
+            updateFirmwareNoMessageBox();
+            return;
+        }
         genericMessageBox.setLeftBtnDelegate(updateFirmwareNoMessageBox);
         genericMessageBox.setRightBtnDelegate(updateFirmwareYesMessageBox);
         genericMessageBox.Show(JsonController.GetText(TextID.firmware_autoupdate_confirmation, "Selecting the wrong hardware can lead to unexpected and dangerous results such as the unit getting bricked.")+ "\n"
