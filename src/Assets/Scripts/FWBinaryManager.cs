@@ -69,7 +69,7 @@ public class FWBinaryManager : MonoBehaviour {
 			case UpdateState.waitingForAck:
 				if (getAckState()) {
 					state = UpdateState.sendBinary;
-				} else if (getNakState()) {
+				} else if (getNakState() || !USB_FTDI.instance.isConnected()) {
 					state = UpdateState.gotErrors;
 				}
 				break;
@@ -94,7 +94,7 @@ public class FWBinaryManager : MonoBehaviour {
 						genericMessageBox.Show(JsonController.GetText(TextID.firmware_updated_successfully, "Firmware was updated successfully!\n\nPlease, power cycle your hardware and restart the app in order to complete the process."), JsonController.GetText(TextID.ok, "OK"), "");
 						state = UpdateState.finishedFWUpdate;
 					}
-				} else if (getNakState()) {
+				} else if (getNakState() || !USB_FTDI.instance.isConnected()) {
 					state = UpdateState.gotErrors;
 				}
 				break;
