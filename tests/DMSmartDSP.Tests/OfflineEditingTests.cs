@@ -111,6 +111,8 @@ public class OfflineEditingTests : App
         Frames(1);
         Assert.Equal((-10f, -10f), (channel.levelLeft, channel.levelRight));
         Assert.Equal("-10.0dB", summing.levelStereoText.text);
+        Type(summing.levelStereoText, "6");
+        Assert.Equal((0f, 0f), (channel.levelLeft, channel.levelRight));
 
         // odd/even EQ shows the left and right levels
         Views.outputPanel.eq.oddEQBtn.onClick.Invoke();
@@ -120,6 +122,8 @@ public class OfflineEditingTests : App
         Type(summing.levelRightText, "-30");
         Arrow(summing.levelRightSlider, KeyCode.RightArrow);
         Assert.Equal((-20f, -29.5f), (channel.levelLeft, channel.levelRight));
+        Type(summing.levelLeftText, "-60");
+        Assert.Equal(-48f, channel.levelLeft);
 
         summing.muteLeftBtn.onClick.Invoke();
         summing.ACR3LevelBtn.onClick.Invoke();

@@ -673,8 +673,8 @@ public class SummingModifier : OutputChannelModifier
 				if(!levelStereoText.isFocused && _levelStereoTextWasFocused)
 				{
 					float s = float.Parse(levelStereoText.text);
-					outputChannel.levelLeft = outputChannel.levelRight = s;
 					levelStereoSlider.value = s;
+					outputChannel.levelLeft = outputChannel.levelRight = levelStereoSlider.value;
 					levelStereoText.text += JsonController.GetText(TextID.db, "dB");
 
 					sendOutputLevelToDSPs(outputChannel.chNumber, outputChannel.levelLeft, outputChannel.levelRight);
@@ -687,8 +687,8 @@ public class SummingModifier : OutputChannelModifier
 				if(!levelLeftText.isFocused && _levelLeftTextWasFocused)
 				{
 					float l = float.Parse(levelLeftText.text);
-					outputChannel.levelLeft = l;
 					levelLeftSlider.value = l;
+					outputChannel.levelLeft = levelLeftSlider.value;
 					levelLeftText.text += JsonController.GetText(TextID.db, "dB");
 
 					sendOutputLevelToDSPs(outputChannel.chNumber, outputChannel.levelLeft, outputChannel.levelRight);
@@ -701,8 +701,8 @@ public class SummingModifier : OutputChannelModifier
 				if(!levelRightText.isFocused && _levelRightTextWasFocused)
 				{
 					float r = float.Parse(levelRightText.text);
-					outputChannel.levelRight = r;
 					levelRightSlider.value = r;
+					outputChannel.levelRight = levelRightSlider.value;
 					levelRightText.text += JsonController.GetText(TextID.db, "dB");
 
 					sendOutputLevelToDSPs(outputChannel.chNumber, outputChannel.levelLeft, outputChannel.levelRight);
