@@ -641,7 +641,7 @@ public class SummingModifier : OutputChannelModifier
 		if(Persister.instance.isADSMaestroHWOnline || Persister.instance.isADSMaestroOfflineEditingOn)
 		{
 			ADSRoutingLeft.gameObject.SetActive(true);
-			ADSRoutingRight.gameObject.SetActive(true);
+			ADSRoutingRight.gameObject.SetActive(!outputChannel.isChMono);
 			inputChannelsCont.gameObject.SetActive(false);
 			outputSummingLabel.gameObject.SetActive(false);
 		}
