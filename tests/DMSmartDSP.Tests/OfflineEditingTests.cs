@@ -52,6 +52,13 @@ public class OfflineEditingTests : App
         Rename(strip, "");
         Assert.Equal("Tweeter L", Device.outputChannels[1].chName);
         Assert.True(Hover(strip).gameObject.activeSelf);
+
+        // after the rename's rebuild a click on the view button switches the view once
+        Output(1);
+        int runs = 0;
+        strip.GetComponent<Button>().onClick.AddListener(() => runs++);
+        Views.outputViewBtn.onClick.Invoke();
+        Assert.Equal(1, runs);
     }
 
     [Fact]

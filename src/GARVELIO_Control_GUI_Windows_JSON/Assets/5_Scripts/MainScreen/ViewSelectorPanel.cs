@@ -79,6 +79,9 @@ public class ViewSelectorPanel : MonoBehaviour
 
         inputChannelsCont.enabled = outputChannelsCont.enabled = true;
 
+        inputViewBtn.onClick.RemoveAllListeners();
+        outputViewBtn.onClick.RemoveAllListeners();
+        dashboardViewBtn.onClick.RemoveAllListeners();
         inputViewBtn.onClick.AddListener(delegate { OnViewSelected(ActiveView.Input); });
         outputViewBtn.onClick.AddListener(delegate { OnViewSelected(ActiveView.Output); });
         dashboardViewBtn.onClick.AddListener(delegate { OnViewSelected(ActiveView.Dashboard); });
