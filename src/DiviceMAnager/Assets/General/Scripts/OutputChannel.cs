@@ -47,7 +47,7 @@ public class OutputChannel : Channel {
         string[] arr = inputSummingChannels.Split(',');
         string inputSummingAux = "";
         foreach (string ch in arr) {
-            if (ch != channelIndex.ToString())
+            if (ch != channelIndex.ToString() && ch != "")
             {
                 inputSummingAux += ch + ",";
             }
@@ -65,7 +65,9 @@ public class OutputChannel : Channel {
     public override void resetValues()
     {
         levelLeft = 0f;
+        levelRight = 0f;
         muteOnLeft = false;
+        muteOnRight = false;
         ACR3LevelOn = false;
         monoOn = false;
         _180degOnLeft = false;
