@@ -41,6 +41,11 @@ public class DeviceTests : App
         Box("Wrong PIN!").leftButton.onClick.Invoke();
         Assert.False(Persister.instance.userEnteredCorrectPIN);
 
+        // Cancel, then OK on the box: the reconnection asks the PIN again
+        dsp.Until(() => dsp.received.Count(p => p[0] == 17) == 2 && !Persister.instance.txInProgress);
+        Form.CancelButton.onClick.Invoke();
+        Box("Hardware has not been connected.").leftButton.onClick.Invoke();
+
         dsp.received.Clear();
         Connect(dsp);
         int[] order = new byte[] { 158, 160, 162, 159, 156, 157, 46, 40 }.Select(c => dsp.received.FindIndex(p => p[0] == c)).ToArray();

@@ -22,6 +22,7 @@ public class InputBoxModifier : MonoBehaviour {
  
         CancelButton.onClick.AddListener(delegate {
             gameObject.SetActive(false);
+            _formIsOnScreen = false;
             if (_mustCallCallbackCancel && _CancelBtnCallback != null)
             {
                 _CancelBtnCallback();
@@ -65,6 +66,7 @@ public class InputBoxModifier : MonoBehaviour {
     {
         _userInputText = inputFieldText.text;
         gameObject.SetActive(false);
+        _formIsOnScreen = false;
         if (_mustCallCallbackOK && _OKBtnCallback != null)
         {
             _OKBtnCallback();
