@@ -98,6 +98,7 @@ public class EQBaseController : MonoBehaviour
     //Auto EQ
     bool _autoEQSamplingRunning = false;
     bool _runAutoEQ = false;
+    bool _autoEQAborted = false;
     float _autoEQSamplingTime = 0f;
     float[] _prevEQValues;
 
@@ -976,6 +977,7 @@ public class EQBaseController : MonoBehaviour
     void yesBtnAutoEQMessage()
     {
         _runAutoEQ = true;
+        _autoEQAborted = false;
 
         //Init timeout
         _autoEQSamplingTime = 0;
@@ -1094,11 +1096,6 @@ public class EQBaseController : MonoBehaviour
                         autoEQMessage.Hide();
                         errorAutoEQMessage.Show(JsonController.GetText(TextID.no_eq_bands_included, "No EQ bands are included within the XOver freqs.\nPlease change the XOver freqs and try again."), "", JsonController.GetText(TextID.ok, "OK"));
                         exitAutoEQ = true;
-
-                        _autoEQStateMachine = 0;
-                        eq.autoEQOn = false;
-                        _runAutoEQ = false;
-                        _autoEQStateMachineTimeout = 1.0f;
                     }
 
                     if (!exitAutoEQ)
@@ -1175,8 +1172,14 @@ public class EQBaseController : MonoBehaviour
                     }
                     else
                     {
+                        //Aborted: restore response time and bass bypass (steps 6 and 7), then finish without asking
                         eq.autoEQOn = false;
-                        _runAutoEQ = false;
+                        _autoEQAborted = true;
+                        _autoEQSamplingRunning = false;
+
+                        _autoEQStateMachineTimeout = 0.5f;
+
+                        _autoEQStateMachine = 6;
                     }
                 }
 
@@ -1221,9 +1224,10 @@ public class EQBaseController : MonoBehaviour
                 autoEQMessage.Hide();
                 _runAutoEQ = false;
 
-                acceptAutoEQMessage.Show(JsonController.GetText(TextID.accept_eq_settings, "Do you accept the new EQ settings?"),
-                                       JsonController.GetText(TextID.no, "No"),
-                                       JsonController.GetText(TextID.yes, "Yes"));
+                if (!_autoEQAborted)
+                    acceptAutoEQMessage.Show(JsonController.GetText(TextID.accept_eq_settings, "Do you accept the new EQ settings?"),
+                                           JsonController.GetText(TextID.no, "No"),
+                                           JsonController.GetText(TextID.yes, "Yes"));
                 break;
         }
     }

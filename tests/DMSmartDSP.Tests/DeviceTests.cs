@@ -302,9 +302,15 @@ public class DeviceTests : App
         foreach ((InputField field, string hz) in new[] { (crossover.highFreqText, "30"), (crossover.lowFreqText, "26") })
             Type(field, hz);
         Assert.Equal(26, Current.outputChannels[0].xoverLowFreq, 1);
+        int sent = dsp.received.Count;
         eq.autoEQBtn.onClick.Invoke();
         Box("Would you like to continue?").rightButton.onClick.Invoke();
         dsp.Until(() => Showing("No EQ bands are included within the XOver freqs."), 20000);
         Assert.Equal(before, bands);
+        // the abort still puts back the RTA response time and the AccuBass bypass, and asks nothing
+        dsp.Until(() => dsp.received.Skip(sent).Count(p => p[0] == 0x21) == 2 && dsp.received.Skip(sent).Count(p => p[0] == 23) == 2);
+        Assert.Equal(new byte[] { 23, 0, 0 }, dsp.received.Last(p => p[0] == 23));
+        Frames(5);
+        Assert.False(Showing("Do you accept the new EQ settings?"));
     }
 }
