@@ -845,7 +845,7 @@ public class EQBaseController : MonoBehaviour
                     {
                         channel.PEQFrequencyRight[i] = (float)ISOPEQBands[i];
                         channel.QValuesRight[i] = 2.87f;
-                        channel.EQValuesRight[i] = 0;
+                        channel.PEQValuesRight[i] = 0;
                     }
                     else if (channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
                     {
