@@ -172,7 +172,7 @@ public class RTABaseController : MonoBehaviour
 				recallRTAMemory(4);
 	  } else if (RTARecallDropdown.captionText.text == JsonController.GetText(TextID.recall, "Recall") + " 6") {
 				recallRTAMemory(5);
-	  } else if (RTARecallDropdown.captionText.text == JsonController.GetText(TextID.average_all_memories, "Average all memories")) {
+	  } else if (RTARecallDropdown.captionText.text.EndsWith(JsonController.GetText(TextID.average_all_memories, "Average all memories"))) {
 			for(int k = 0; k < 30; k++) {
 				double avg = 0;
                 for(int i = 0; i < 6; i++) {
@@ -188,7 +188,7 @@ public class RTABaseController : MonoBehaviour
 				messageBox.setLeftBtnDelegate (clearAllMemories);
 				messageBox.setRightBtnDelegate (null);
 				messageBox.Show ($"{JsonController.GetText(TextID.clear_all_memories_question, "Are you sure you want to clear all memories?")}", $"{JsonController.GetText(TextID.yes, "Yes")}", $"{JsonController.GetText(TextID.no, "No")}");
-	  } else if (RTARecallDropdown.captionText.text == JsonController.GetText(TextID.recall_target_curve, "Recall Target Curve")) {
+	  } else if (RTARecallDropdown.captionText.text == JsonController.GetText(TextID.recall_target_curve, "WelneVan House Curve")) {
 				recallRTAMemory (7);
 	  }
 	  updateRTARecallDropdown ();
