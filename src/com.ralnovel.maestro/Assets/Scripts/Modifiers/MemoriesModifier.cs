@@ -128,22 +128,22 @@ public class MemoriesModifier : MonoBehaviour
         // if custom labels have been updated
         if (mustUpdateMemoriesNamesTextBoxes)
         {
-            if (Persister.instance.memoriesNames[0] == JsonController.GetText(TextID.memory_lowercase, "Memory") + " 1")
+            if (inputField_mem1.text != Persister.instance.memoriesNames[0])
             {
                 inputField_mem1.text = "";
                 textMem1.gameObject.SetActive(true);
             }
-            if (Persister.instance.memoriesNames[1] == JsonController.GetText(TextID.memory_lowercase, "Memory") + " 2")
+            if (inputField_mem2.text != Persister.instance.memoriesNames[1])
             {
                 inputField_mem2.text = "";
                 textMem2.gameObject.SetActive(true);
             }
-            if (Persister.instance.memoriesNames[2] == JsonController.GetText(TextID.memory_lowercase, "Memory") + " 3")
+            if (inputField_mem3.text != Persister.instance.memoriesNames[2])
             {
                 inputField_mem3.text = "";
                 textMem3.gameObject.SetActive(true);
             }
-            if (Persister.instance.memoriesNames[3] == JsonController.GetText(TextID.memory_lowercase, "Memory") + " 4")
+            if (inputField_mem4.text != Persister.instance.memoriesNames[3])
             {
                 inputField_mem4.text = "";
                 textMem4.gameObject.SetActive(true);
