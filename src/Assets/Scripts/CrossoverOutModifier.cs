@@ -129,12 +129,14 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
         crossoverSlider.minSlider.onValueChanged.AddListener(delegate (float a)
         {
-            Persister.instance.memParamChanged = true;
+            if (!updateInProgress)
+                Persister.instance.memParamChanged = true;
         });
 
         crossoverSlider.maxSlider.onValueChanged.AddListener(delegate (float a)
         {
-            Persister.instance.memParamChanged = true;
+            if (!updateInProgress)
+                Persister.instance.memParamChanged = true;
         });
 
         degBtnLeft.onClick.AddListener(() =>
@@ -1042,7 +1044,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
     public static void sendXOverSlopeToDSPs(byte chNumber, byte xoverLowSlope,  byte xoverHighSlope)
     {
-        if (!updateInProgress && CommManager.wasLastCmdReceivedSuccessfully)
+        if (!updateInProgress)
         {
             byte LowSlope = (byte)xoverLowSlope;
             byte HighSlope = (byte)xoverHighSlope;
