@@ -577,7 +577,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 					outputChannel.APFQRight[0] = (float)set;
 				}
 
-				QText_1.text+= set.ToString("0.00") + "Q";
+				QText_1.text = set.ToString("0.00") + "Q";
 
 				if(outputChannel.APFChState == 0)
 				{
@@ -620,7 +620,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 					outputChannel.APFQRight[1] = (float)set;
 				}
 				
-				QText_2.text+= set.ToString("0.00") + "Q";
+				QText_2.text = set.ToString("0.00") + "Q";
 				
 				if(outputChannel.APFChState == 0)
 				{
