@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -171,6 +172,35 @@ public class MemoryFileTests : App
         Frames(2);
         Assert.Equal("DM-608", Persister.instance.currentDevice.name);
         Assert.True(Persister.instance.currentDevice.outputChannels[0].monoOn);
+    }
+
+    [Fact]
+    public void SiteFileSavedWithADecimalCommaOpensWithADecimalPoint()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        string path = Path.Combine(dir, "comma.auc");
+        Gain.inputGainSlider.value = 2.5f;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Dialog(path);
+            Choose(Header.SiteFileDropdown, "Save as...");
+            Box("Parameters have changed!").rightButton.onClick.Invoke();
+            Frames(2);
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            // and as earlier versions wrote it there
+            foreach (string text in new[] { File.ReadAllText(path), File.ReadAllText(path).Replace("\"2.5\"", "\"2,5\"") })
+            {
+                File.WriteAllText(path, text);
+                Gain.inputGainSlider.value = 0;
+                Dialog(path);
+                Choose(Header.SiteFileDropdown, "Open");
+                Box("Parameters have changed!").leftButton.onClick.Invoke();
+                Frames(2);
+                Assert.Equal(2.5f, In1.inputGain);
+            }
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

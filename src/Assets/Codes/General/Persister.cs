@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -868,7 +869,7 @@ public class Persister : MonoBehaviour
 				for (int b = 0; b < 30; b++)
 				{
 					int count = (b * 4) + (mem * 120);
-					instance.RecallMemory[mem, b] = (float)Convert.ToDouble(bands[count].Attributes["value"].Value);
+					instance.RecallMemory[mem, b] = (float)Convert.ToDouble(bands[count].Attributes["value"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -958,7 +959,7 @@ public class Persister : MonoBehaviour
 			{
 				int count = j + (i * 5);
 				XmlNode current = inputsFromFile[count];
-				MemoriesModifier.memories[i].inputChannelMemories[j].inputGain = (float)Convert.ToDouble(current.Attributes["gain"].Value);
+				MemoriesModifier.memories[i].inputChannelMemories[j].inputGain = (float)Convert.ToDouble(current.Attributes["gain"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 				MemoriesModifier.memories[i].inputChannelMemories[j].muteOn = Convert.ToBoolean(current.Attributes["mute"].Value);
 			}
 		}
@@ -972,11 +973,11 @@ public class Persister : MonoBehaviour
 				int count = j + (mem * 6);
 				XmlNode current = outputsFromFile[count];
 
-				MemoriesModifier.memories[mem].outputChannelMemories[j].levelLeft = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["level"].Value);
+				MemoriesModifier.memories[mem].outputChannelMemories[j].levelLeft = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["level"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 				MemoriesModifier.memories[mem].outputChannelMemories[j].muteOnLeft = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["mute"].Value);
 
 				if (current["sum_level"].ChildNodes[0].Attributes["levelRight"] != null)
-					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["levelRight"].Value);
+					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["levelRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 				else
 					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = 0 ;
 
@@ -1050,9 +1051,9 @@ public class Persister : MonoBehaviour
 
 					for (var i=0 ; i < 30 ; i++)
 					{
-						MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["value"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["value"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 						if (current["EQ"].ChildNodes[i].Attributes["valueRight"] != null)
-							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["valueRight"].Value);
+							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["valueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 						else
 							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i];
 					}
@@ -1063,12 +1064,12 @@ public class Persister : MonoBehaviour
 					MemoriesModifier.memories[mem].outputChannelMemories[j].APFChState = (byte) Convert.ToInt32 (current["allPass"].Attributes ["APFChState"].Value) ;
 					for (var i=0 ; i < 2 ; i++)
 					{
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqLeft"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqRight[i] = (float)Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqRight"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFQLeft"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQRight[i] = (float) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFQRight"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionLeft[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderLeft"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionRight[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqLeft"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqRight[i] = (float)Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFQLeft"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQRight[i] = (float) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFQRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionLeft[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderLeft"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionRight[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 					}
 				}
 
@@ -1076,45 +1077,45 @@ public class Persister : MonoBehaviour
 				{
 					for (var i=0 ; i < 10 ; i++)
 					{
-						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["Qvalue"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["QvalueRight"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValue"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValueRight"].Value);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["value"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["Qvalue"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["QvalueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValue"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["value"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 						if (current["PEQ"].ChildNodes[i].Attributes["valueRight"] != null)
-							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["valueRight"].Value);
+							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["valueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 						else
 							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i];
 					}
 				}
 
-				double lowFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["lo_freq"].Value) ;
+				double lowFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["lo_freq"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowFreq = (float)lowFreq ;
-				double highFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["hi_freq"].Value) ;
+				double highFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["hi_freq"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighFreq = (float) highFreq ;
-				double lowSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_lo"].Value) ;
+				double lowSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_lo"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowSlope = Convert.ToByte(lowSlope) ;
-				double highSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_hi"].Value) ;
+				double highSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_hi"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighSlope = Convert.ToByte(highSlope) ;
 
 				if (current["delay"].ChildNodes[0].Attributes["time_mono"] != null)
 				{
-					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_mono"].Value) / 21.295475f;
+					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_mono"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
 					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
 				}
 				else
 				{
-					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
+					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
 					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
 				}
-				var delayLeft = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
+				var delayLeft = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].leftDelay = (float) delayLeft ;
-				var delayRight = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_right"].Value) / 21.295475f;
+				var delayRight = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_right"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].rightDelay = (float) delayRight ;
 
-				var thresh = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["thres"].Value) / 255.0 ;
+				var thresh = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["thres"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 255.0 ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassThres = (float) thresh ;
-				var level = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["level"].Value) / 255.0 ;
+				var level = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["level"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 255.0 ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassLevel = (float) level ;
 				if (current["accubass"].ChildNodes[0].Attributes["bypass"] != null)
 				{
@@ -1177,13 +1178,13 @@ public class Persister : MonoBehaviour
 				band.Attributes.Append(bandNumber);
 
 				XmlAttribute freq = doc.CreateAttribute("freq");
-				freq.Value = StaticVars.ISOBands[b].ToString();
+				freq.Value = StaticVars.ISOBands[b].ToString(CultureInfo.InvariantCulture);
 				band.Attributes.Append(freq);
 
 				XmlAttribute value = doc.CreateAttribute("value");
 				if (StaticVars.ISOBands[b] != 0)
 				{
-					value.Value = instance.RecallMemory[mem, count].ToString();
+					value.Value = instance.RecallMemory[mem, count].ToString(CultureInfo.InvariantCulture);
 					count++;
 				}
 				else
@@ -1291,7 +1292,7 @@ public class Persister : MonoBehaviour
 				input.Attributes.Append(inputNumber);
 				
 				XmlAttribute gain = doc.CreateAttribute("gain");
-				gain.Value = MemoriesModifier.memories[mem].inputChannelMemories[i].inputGain.ToString();
+				gain.Value = MemoriesModifier.memories[mem].inputChannelMemories[i].inputGain.ToString(CultureInfo.InvariantCulture);
 				input.Attributes.Append(gain);
 				
 				XmlAttribute mute = doc.CreateAttribute("mute");
@@ -1317,11 +1318,11 @@ public class Persister : MonoBehaviour
 				
 				XmlNode parameters = doc.CreateElement("params");
 				XmlAttribute level = doc.CreateAttribute("level");
-				level.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].levelLeft.ToString();
+				level.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].levelLeft.ToString(CultureInfo.InvariantCulture);
 				parameters.Attributes.Append(level);
 
 				XmlAttribute levelRight = doc.CreateAttribute("levelRight");
-				levelRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].levelRight.ToString();
+				levelRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].levelRight.ToString(CultureInfo.InvariantCulture);
 				parameters.Attributes.Append(levelRight);
 
 				XmlAttribute mute = doc.CreateAttribute("mute");
@@ -1400,19 +1401,19 @@ public class Persister : MonoBehaviour
 					APFBand.Attributes.Append(bandNumber);					
 					
 					XmlAttribute APFFreqLeft = doc.CreateAttribute("APFFreqLeft");
-					APFFreqLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFFreqLeft[bi].ToString();
+					APFFreqLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFFreqLeft[bi].ToString(CultureInfo.InvariantCulture);
 					APFBand.Attributes.Append(APFFreqLeft);
 					
 					XmlAttribute APFFreqRight = doc.CreateAttribute("APFFreqRight");
-					APFFreqRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFFreqRight[bi].ToString();
+					APFFreqRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFFreqRight[bi].ToString(CultureInfo.InvariantCulture);
 					APFBand.Attributes.Append(APFFreqRight);
 					
 					XmlAttribute APFQLeft = doc.CreateAttribute("APFQLeft");
-					APFQLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFQLeft[bi].ToString();
+					APFQLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFQLeft[bi].ToString(CultureInfo.InvariantCulture);
 					APFBand.Attributes.Append(APFQLeft);
 					
 					XmlAttribute APFQRight = doc.CreateAttribute("APFQRight");
-					APFQRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFQRight[bi].ToString();
+					APFQRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFQRight[bi].ToString(CultureInfo.InvariantCulture);
 					APFBand.Attributes.Append(APFQRight);
 
 					XmlAttribute APFOrderLeft = doc.CreateAttribute("APFOrderLeft");
@@ -1444,15 +1445,15 @@ public class Persister : MonoBehaviour
 					eqBand.Attributes.Append(bandNumber);
 
 					XmlAttribute freq = doc.CreateAttribute("freq");
-					freq.Value = EQBaseController.ISOBands[2 * eqi].ToString();
+					freq.Value = EQBaseController.ISOBands[2 * eqi].ToString(CultureInfo.InvariantCulture);
 					eqBand.Attributes.Append(freq);
 
 					XmlAttribute value = doc.CreateAttribute("value");
-					value.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQValuesLeft[eqi].ToString();
+					value.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQValuesLeft[eqi].ToString(CultureInfo.InvariantCulture);
 					eqBand.Attributes.Append(value);
 					
 					XmlAttribute valueRight = doc.CreateAttribute("valueRight");
-					valueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQValuesRight[eqi].ToString();
+					valueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQValuesRight[eqi].ToString(CultureInfo.InvariantCulture);
 					eqBand.Attributes.Append(valueRight);
 
 					eqNode.AppendChild(eqBand);
@@ -1468,27 +1469,27 @@ public class Persister : MonoBehaviour
 					peqBand.Attributes.Append(bandNumber);
 
 					XmlAttribute value = doc.CreateAttribute("value");
-					value.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQValuesLeft[peqi].ToString();
+					value.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQValuesLeft[peqi].ToString(CultureInfo.InvariantCulture);
 					peqBand.Attributes.Append(value);
 
 					XmlAttribute valueRight = doc.CreateAttribute("valueRight");
-					valueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQValuesRight[peqi].ToString();
+					valueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQValuesRight[peqi].ToString(CultureInfo.InvariantCulture);
 					peqBand.Attributes.Append(valueRight);
 
 					XmlAttribute QValueLeft = doc.CreateAttribute("Qvalue");
-					QValueLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].QValuesLeft[peqi].ToString();
+					QValueLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].QValuesLeft[peqi].ToString(CultureInfo.InvariantCulture);
 					peqBand.Attributes.Append(QValueLeft);
 
 					XmlAttribute QValueRight = doc.CreateAttribute("QvalueRight");
-					QValueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].QValuesRight[peqi].ToString();
+					QValueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].QValuesRight[peqi].ToString(CultureInfo.InvariantCulture);
 					peqBand.Attributes.Append(QValueRight);
 
 					XmlAttribute FreqValueLeft = doc.CreateAttribute("FreqValue");
-					FreqValueLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQFrequencyLeft[peqi].ToString();
+					FreqValueLeft.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQFrequencyLeft[peqi].ToString(CultureInfo.InvariantCulture);
 					peqBand.Attributes.Append(FreqValueLeft);
 
 					XmlAttribute FreqValueRight = doc.CreateAttribute("FreqValueRight");
-					FreqValueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQFrequencyRight[peqi].ToString();
+					FreqValueRight.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].PEQFrequencyRight[peqi].ToString(CultureInfo.InvariantCulture);
 					peqBand.Attributes.Append(FreqValueRight);
 
 					peqNode.AppendChild(peqBand);
@@ -1499,11 +1500,11 @@ public class Persister : MonoBehaviour
 				XmlNode xFreqNode = doc.CreateElement("freq");
 
 				XmlAttribute loFreqAttrib = doc.CreateAttribute("lo_freq");
-				loFreqAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverLowFreq.ToString();
+				loFreqAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverLowFreq.ToString(CultureInfo.InvariantCulture);
 				xFreqNode.Attributes.Append(loFreqAttrib);
 
 				XmlAttribute hiFreqAttrib = doc.CreateAttribute("hi_freq");
-				hiFreqAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverHighFreq.ToString();
+				hiFreqAttrib.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].xoverHighFreq.ToString(CultureInfo.InvariantCulture);
 				xFreqNode.Attributes.Append(hiFreqAttrib);
 				xovers.AppendChild(xFreqNode);
 
@@ -1524,15 +1525,15 @@ public class Persister : MonoBehaviour
 				XmlNode delayTime = doc.CreateElement("delay_time");
 
 				XmlAttribute timeMono = doc.CreateAttribute("time_mono");
-				timeMono.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].monoDelay * 21.295475f).ToString();
+				timeMono.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].monoDelay * 21.295475f).ToString(CultureInfo.InvariantCulture);
 				delayTime.Attributes.Append(timeMono);
 
 				XmlAttribute timeLeft = doc.CreateAttribute("time_left");
-				timeLeft.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].leftDelay * 21.295475f).ToString();
+				timeLeft.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].leftDelay * 21.295475f).ToString(CultureInfo.InvariantCulture);
 				delayTime.Attributes.Append(timeLeft);
 
 				XmlAttribute timeRight = doc.CreateAttribute("time_right");
-				timeRight.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].rightDelay * 21.295475f).ToString();
+				timeRight.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].rightDelay * 21.295475f).ToString(CultureInfo.InvariantCulture);
 				delayTime.Attributes.Append(timeRight);
 				delay.AppendChild(delayTime);
 				
@@ -1544,11 +1545,11 @@ public class Persister : MonoBehaviour
 				accubassParams.Attributes.Append(accubassBypass);
 
 				XmlAttribute threshold = doc.CreateAttribute("thres");
-				threshold.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].accubassThres * 255.0).ToString();
+				threshold.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].accubassThres * 255.0).ToString(CultureInfo.InvariantCulture);
 				accubassParams.Attributes.Append(threshold);
 
 				XmlAttribute accuLevel = doc.CreateAttribute("level");
-				accuLevel.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].accubassLevel * 255.0).ToString();
+				accuLevel.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].accubassLevel * 255.0).ToString(CultureInfo.InvariantCulture);
 				accubassParams.Attributes.Append(accuLevel);
 				accubass.AppendChild(accubassParams);
 			}
