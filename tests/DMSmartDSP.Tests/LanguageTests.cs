@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,6 +15,7 @@ public class LanguageTests : App
     [Fact]
     public void SpanishFromToolsReloadsInSpanishSurvivesARestartAndEnglishRestores()
     {
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "CDM21228_Setup.exe"), Path.Combine(dir, "CDM21228_Setup.exe"));
         Start();
         Assert.Contains("    Spanish", Menu(Header.ToolsDropdown));
         Header.ToolsDropdown.value = 5;

@@ -52,6 +52,9 @@ public class StartupUpdateTests : App
     [Fact]
     public void TheDriverInstallerRunsOnceAndItsErrorCodeIsShown()
     {
+        Start();   // none beside the program: nothing to run, no question
+        Assert.False(Showing("drivers will be updated"));
+
         // the stand-in from stubs/, which the build puts beside the program
         string setup = Path.Combine(dir, "CDM21228_Setup.exe");
         File.Copy(Path.Combine(AppContext.BaseDirectory, "CDM21228_Setup.exe"), setup);

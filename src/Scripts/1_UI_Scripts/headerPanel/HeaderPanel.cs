@@ -97,7 +97,7 @@ public class HeaderPanel : MonoBehaviour
             Debug.Log("FTDIDriverInstaller = " + FTDIDriverInstaller);
             Debug.Log("FTDIDriverVersion = " + FTDIVersionOnDevice);
 
-            if (FTDIVersionOnDevice == null || FTDIVersionOnDevice == "" || !FTDIDriverInstaller.Equals(FTDIVersionOnDevice))
+            if (FTDIDriverInstaller != "" && (FTDIVersionOnDevice == null || FTDIVersionOnDevice == "" || !FTDIDriverInstaller.Equals(FTDIVersionOnDevice)))
             {
                 Debug.Log("FTDI driver started = " + HeaderPanel.wasFTDIInstallerStarted.ToString());
                 messageBox.setLeftBtnDelegate(OKButtonFTDIInstaller);
