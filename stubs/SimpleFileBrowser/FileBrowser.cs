@@ -72,7 +72,7 @@ namespace SimpleFileBrowser
             string initialFilename, string title, string saveButtonText)
         {
             Ask(true, pickMode, initialPath, initialFilename, title, saveButtonText);
-            yield break;
+            yield return null;   // as with the real dialog, the waiting coroutine goes on in a later frame
         }
 
         public static IEnumerator WaitForLoadDialog(PickMode pickMode, bool allowMultiSelection, string initialPath,

@@ -204,6 +204,23 @@ public class MemoryFileTests : App
     }
 
     [Fact]
+    public void NewWithChangesAndNoFileSavesBeforeTheNamesAreReset()
+    {
+        Fire(Memories.textMem3, EventTriggerType.PointerClick);
+        Fire(Memories.textMem3, EventTriggerType.PointerClick);
+        Memories.inputField_mem3.onEndEdit.Invoke(Memories.inputField_mem3.text = "Party");
+        Gain.inputGainSlider.value = 6;
+        string path = Path.Combine(dir, "before-new.auc");
+        Dialog(path);
+        Choose(Header.SiteFileDropdown, "New");
+        Box("Parameters have changed!").rightButton.onClick.Invoke();
+        Frames(2);
+        Assert.Contains("\"Party\"", File.ReadAllText(path));
+        Assert.Equal("Memory 3", Memories.textMem3.text);
+        Assert.DoesNotContain("Save", Menu(Header.SiteFileDropdown));
+    }
+
+    [Fact]
     public void RtaFileSaveAsSaveAndOpenRoundTripTheStoredRtaMemories()
     {
         RTABaseController rta = Views.outputPanel.rta;

@@ -31,7 +31,7 @@ public class HeaderPanel : MonoBehaviour
     public AboutMenuModifier aboutMenu;
     
 	//Flags
-	private bool _mustResetHardwareSettings, _mustResetPIN, _newFileOptionWasSelected, _openOptionWasSelected, _shouldOpenSiteFileOpenDialog, _saveOptionWasSelected, _saveAsOptionWasSelected;
+	private bool _mustResetHardwareSettings, _mustResetPIN, _newFileOptionWasSelected, _openOptionWasSelected, _shouldOpenSiteFileOpenDialog, _shouldCreateNewFile, _saveOptionWasSelected, _saveAsOptionWasSelected;
     private bool _openRTAOptionWasSelected, _saveRTAOptionWasSelected, _saveAsRTAOptionWasSelected;
     private bool _enableAudioStreamerAutoconnectWasSelected, _disableAudioStreamerAutoconnectWasSelected;
     private string FTDIDriverInstaller = "", FTDIDriverInstallerPath = "";
@@ -458,8 +458,10 @@ public class HeaderPanel : MonoBehaviour
 
         if (_newFileOptionWasSelected)
         {
+            _shouldCreateNewFile = String.IsNullOrEmpty(Persister.instance.currentFileName);
             saveToFile();
-            createNewFile();
+            if (!_shouldCreateNewFile)
+                createNewFile();
         }
         else if (_openOptionWasSelected)
         {
@@ -825,6 +827,12 @@ public class HeaderPanel : MonoBehaviour
                 Debug.LogError("Exception saving file: " + e);
             }
 		}		
+
+        if (_shouldCreateNewFile)
+        {
+            _shouldCreateNewFile = false;
+            createNewFile();
+        }
     }
 
     private void showRTAFileSaveDialog()
