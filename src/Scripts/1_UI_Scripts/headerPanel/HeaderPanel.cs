@@ -894,6 +894,9 @@ public class HeaderPanel : MonoBehaviour
             catch (Exception e)
             {
                 Debug.LogError("Exception loading site file: " + e);
+                messageBox.setLeftBtnDelegate(null);
+                messageBox.setRightBtnDelegate(null);
+                messageBox.Show(JsonController.GetText(TextID.file_not_loaded_warning_3, "File loading aborted!"), JsonController.GetText(TextID.ok, "OK"), "");
             }
 		}
     }
@@ -1203,7 +1206,8 @@ public class HeaderPanel : MonoBehaviour
             var fileName = FileBrowser.Result[0].Split(new string[] { "\\" }, StringSplitOptions.None);
             var fileNameWording = fileName[fileName.Length - 1].Split(new string[] { "_" }, StringSplitOptions.None);
             var fileNameNumber = fileNameWording[fileNameWording.Length - 1];
-            var firmwareVersionNumberFromFile = Int32.Parse(fileNameNumber.Substring(1, fileNameNumber.Length-4).Replace(".",""));
+            int firmwareVersionNumberFromFile;
+            Int32.TryParse(fileNameNumber.Length < 4 ? "" : fileNameNumber.Substring(1, fileNameNumber.Length-4).Replace(".",""), out firmwareVersionNumberFromFile);
 
             var BC127exampleRev = Persister.instance.BC127FWVersion.Substring(1, Persister.instance.BC127FWVersion.Length-1).Replace(".","");
             var BC127firmwareRev = Int32.Parse(BC127exampleRev);
