@@ -850,6 +850,12 @@ public class Persister : MonoBehaviour
 		}
 	}
 
+	// Files are written with a decimal point; those written where the separator is a comma are read too
+	static double readDouble(string value)
+	{
+		return Convert.ToDouble(value.Replace(',', '.'), CultureInfo.InvariantCulture);
+	}
+
 	public void readRTAXMLFile(Stream fileToLoad)
 	{
 		XmlDocument siteXML = new XmlDocument();
@@ -869,7 +875,7 @@ public class Persister : MonoBehaviour
 				for (int b = 0; b < 30; b++)
 				{
 					int count = (b * 4) + (mem * 120);
-					instance.RecallMemory[mem, b] = (float)Convert.ToDouble(bands[count].Attributes["value"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+					instance.RecallMemory[mem, b] = (float)readDouble(bands[count].Attributes["value"].Value);
 				}
 			}
 		}
@@ -959,7 +965,7 @@ public class Persister : MonoBehaviour
 			{
 				int count = j + (i * 5);
 				XmlNode current = inputsFromFile[count];
-				MemoriesModifier.memories[i].inputChannelMemories[j].inputGain = (float)Convert.ToDouble(current.Attributes["gain"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+				MemoriesModifier.memories[i].inputChannelMemories[j].inputGain = (float)readDouble(current.Attributes["gain"].Value);
 				MemoriesModifier.memories[i].inputChannelMemories[j].muteOn = Convert.ToBoolean(current.Attributes["mute"].Value);
 			}
 		}
@@ -973,11 +979,11 @@ public class Persister : MonoBehaviour
 				int count = j + (mem * 6);
 				XmlNode current = outputsFromFile[count];
 
-				MemoriesModifier.memories[mem].outputChannelMemories[j].levelLeft = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["level"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+				MemoriesModifier.memories[mem].outputChannelMemories[j].levelLeft = (float) readDouble(current["sum_level"].ChildNodes[0].Attributes["level"].Value);
 				MemoriesModifier.memories[mem].outputChannelMemories[j].muteOnLeft = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["mute"].Value);
 
 				if (current["sum_level"].ChildNodes[0].Attributes["levelRight"] != null)
-					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = (float) Convert.ToDouble(current["sum_level"].ChildNodes[0].Attributes["levelRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = (float) readDouble(current["sum_level"].ChildNodes[0].Attributes["levelRight"].Value);
 				else
 					MemoriesModifier.memories[mem].outputChannelMemories[j].levelRight = 0 ;
 
@@ -1051,9 +1057,9 @@ public class Persister : MonoBehaviour
 
 					for (var i=0 ; i < 30 ; i++)
 					{
-						MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["value"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i] = (float)readDouble(current["EQ"].ChildNodes[i].Attributes["value"].Value);
 						if (current["EQ"].ChildNodes[i].Attributes["valueRight"] != null)
-							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = (float)Convert.ToDouble(current["EQ"].ChildNodes[i].Attributes["valueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = (float)readDouble(current["EQ"].ChildNodes[i].Attributes["valueRight"].Value);
 						else
 							MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesRight[i] = MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i];
 					}
@@ -1064,12 +1070,12 @@ public class Persister : MonoBehaviour
 					MemoriesModifier.memories[mem].outputChannelMemories[j].APFChState = (byte) Convert.ToInt32 (current["allPass"].Attributes ["APFChState"].Value) ;
 					for (var i=0 ; i < 2 ; i++)
 					{
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqLeft"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqRight[i] = (float)Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFFreqRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQLeft[i] = (float) Convert.ToDouble (current["allPass"].ChildNodes[i].Attributes["APFQLeft"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQRight[i] = (float) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFQRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionLeft[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderLeft"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionRight[i] = (int) Convert.ToDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqLeft[i] = (float) readDouble(current["allPass"].ChildNodes[i].Attributes["APFFreqLeft"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqRight[i] = (float)readDouble(current["allPass"].ChildNodes[i].Attributes["APFFreqRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQLeft[i] = (float) readDouble(current["allPass"].ChildNodes[i].Attributes["APFQLeft"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFQRight[i] = (float) readDouble(current["allPass"].ChildNodes[i].Attributes["APFQRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionLeft[i] = (int) readDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderLeft"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].APFOrderOptionRight[i] = (int) readDouble(current["allPass"].ChildNodes[i].Attributes["APFOrderRight"].Value);
 					}
 				}
 
@@ -1077,45 +1083,45 @@ public class Persister : MonoBehaviour
 				{
 					for (var i=0 ; i < 10 ; i++)
 					{
-						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["Qvalue"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["QvalueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValue"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
-						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["value"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesLeft[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["Qvalue"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesRight[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["QvalueRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyLeft[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValue"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQFrequencyRight[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["FreqValueRight"].Value);
+						MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["value"].Value);
 						if (current["PEQ"].ChildNodes[i].Attributes["valueRight"] != null)
-							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = (float) Convert.ToDouble(current["PEQ"].ChildNodes[i].Attributes["valueRight"].Value.Replace(',', '.'), CultureInfo.InvariantCulture);
+							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["valueRight"].Value);
 						else
 							MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesRight[i] = MemoriesModifier.memories[mem].outputChannelMemories[j].PEQValuesLeft[i];
 					}
 				}
 
-				double lowFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["lo_freq"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
+				double lowFreq = readDouble(current["x-over"].ChildNodes[0].Attributes["lo_freq"].Value) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowFreq = (float)lowFreq ;
-				double highFreq = Convert.ToDouble (current["x-over"].ChildNodes[0].Attributes["hi_freq"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
+				double highFreq = readDouble(current["x-over"].ChildNodes[0].Attributes["hi_freq"].Value) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighFreq = (float) highFreq ;
-				double lowSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_lo"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
+				double lowSlope = readDouble(current["x-over"].ChildNodes[1].Attributes["slope_lo"].Value) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowSlope = Convert.ToByte(lowSlope) ;
-				double highSlope = Convert.ToDouble (current["x-over"].ChildNodes[1].Attributes["slope_hi"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) ;
+				double highSlope = readDouble(current["x-over"].ChildNodes[1].Attributes["slope_hi"].Value) ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighSlope = Convert.ToByte(highSlope) ;
 
 				if (current["delay"].ChildNodes[0].Attributes["time_mono"] != null)
 				{
-					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_mono"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
+					var d = readDouble(current["delay"].ChildNodes[0].Attributes["time_mono"].Value) / 21.295475f;
 					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
 				}
 				else
 				{
-					var d = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
+					var d = readDouble(current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
 					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
 				}
-				var delayLeft = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_left"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
+				var delayLeft = readDouble(current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].leftDelay = (float) delayLeft ;
-				var delayRight = Convert.ToDouble (current["delay"].ChildNodes[0].Attributes["time_right"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 21.295475f;
+				var delayRight = readDouble(current["delay"].ChildNodes[0].Attributes["time_right"].Value) / 21.295475f;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].rightDelay = (float) delayRight ;
 
-				var thresh = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["thres"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 255.0 ;
+				var thresh = readDouble(current["accubass"].ChildNodes[0].Attributes["thres"].Value) / 255.0 ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassThres = (float) thresh ;
-				var level = Convert.ToDouble (current["accubass"].ChildNodes[0].Attributes["level"].Value.Replace(',', '.'), CultureInfo.InvariantCulture) / 255.0 ;
+				var level = readDouble(current["accubass"].ChildNodes[0].Attributes["level"].Value) / 255.0 ;
 				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassLevel = (float) level ;
 				if (current["accubass"].ChildNodes[0].Attributes["bypass"] != null)
 				{
