@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using static FakeDsp;
 
-// Issue "Connect to the DSP over USB": the jobs that need the device, the DSP played by FakeDsp.
+// Connected to the DSP over USB, the DSP played by FakeDsp.
 public class DeviceTests : App
 {
     readonly FakeDsp dsp;

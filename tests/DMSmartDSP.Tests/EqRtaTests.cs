@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue "Every editing job works offline": EQ, all-pass filter, RTA scale and response, RTA memories.
+// Offline editing: EQ, all-pass filter, RTA scale and response, RTA memories.
 public class EqRtaTests : App
 {
     ViewSelectorPanel Views => Find<ViewSelectorPanel>();

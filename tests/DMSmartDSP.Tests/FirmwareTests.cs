@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue "Firmware updates": the DSP's .bin from Tools and from the automatic prompt, and the AC-BT24's .dfu.
+// Firmware updates: the DSP's .bin from Tools and from the automatic prompt, and the AC-BT24's .dfu.
 public class FirmwareTests : App
 {
     readonly FakeDsp dsp;

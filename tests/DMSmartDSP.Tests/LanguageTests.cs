@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue "Language: English, Chinese and Spanish texts".
+// Language: English, Chinese and Spanish texts.
 public class LanguageTests : App
 {
     static HeaderPanel Header => Player.FindAll<HeaderPanel>().Single(h => h.gameObject.activeInHierarchy);

@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue "Every editing job works offline": memories 1-4, site and RTA files, Help and About, quit.
+// Offline: memories 1-4, site and RTA files, Help and About, quit.
 public class MemoryFileTests : App
 {
     HeaderPanel Header => Find<HeaderPanel>();

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue "Every editing job works offline": rename, input gain, summing and levels, crossover, delay, AccuBass.
+// Offline editing: rename, input gain, summing and levels, crossover, delay, AccuBass.
 public class OfflineEditingTests : App
 {
     ViewSelectorPanel Views => Find<ViewSelectorPanel>();

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue "Make it build and start": start, choose product, views and channel selection.
+// Start, choose product, views and channel selection.
 public class StartTests : App
 {
     HeaderPanel Header => Find<HeaderPanel>();

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue "App update from S3, and the FTDI driver installer prompt".
+// App update from S3, and the FTDI driver installer prompt.
 public class StartupUpdateTests : App
 {
     readonly string home = Environment.GetEnvironmentVariable("HOME");
