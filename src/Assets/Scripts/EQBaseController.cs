@@ -618,7 +618,6 @@ public class EQBaseController : MonoBehaviour
             float xPos = Input.mousePosition.x;
             float yPos = 2 * (Input.mousePosition.y - DrawEQArea.transform.position.y) / height;
 
-            myRT = DrawEQArea.GetComponent<RectTransform>();
             float width = myRT.rect.width / 30;
             int idx = 0;
             if (EQObject.eqType == (byte)EQTypeEnum.PEQ || EQObject.eqType == (byte)EQTypeEnum.Simple)
@@ -1287,8 +1286,8 @@ public class EQBaseController : MonoBehaviour
 
     public void sliderEQOnDeselect()
     {
-        bool rightKeyDown = Input.GetKeyDown(KeyCode.LeftArrow);
-        bool leftKeyDown = Input.GetKeyDown(KeyCode.RightArrow);
+        bool leftKeyDown = Input.GetKeyDown(KeyCode.LeftArrow);
+        bool rightKeyDown = Input.GetKeyDown(KeyCode.RightArrow);
 
         if (!rightKeyDown && !leftKeyDown)
         {
@@ -1597,8 +1596,7 @@ public class EQBaseController : MonoBehaviour
                         dB_Text.gameObject.SetActive(true);
                         float xPos = PEQsliders[i].transform.position.x;
                         float yPos = PEQsliders[i].handleRect.position.y + PEQsliders[i].handleRect.rect.width + 4;
-                        Vector3 newTextPos = new Vector3(xPos, yPos);
-                        dB_Text.transform.position = newTextPos;
+                        dB_Text.transform.position = new Vector3(xPos, yPos);
 
                         double frequency;
 
@@ -1672,8 +1670,7 @@ public class EQBaseController : MonoBehaviour
                         dB_Text.gameObject.SetActive(true);
                         float xPos = sliders[i].transform.position.x;
                         float yPos = sliders[i].handleRect.position.y + sliders[i].handleRect.rect.width + 4;
-                        Vector3 newTextPos = new Vector3(xPos, yPos);
-                        dB_Text.transform.position = newTextPos;
+                        dB_Text.transform.position = new Vector3(xPos, yPos);
 
                         //Sets the band frequencies
                         double frequency;
@@ -1803,11 +1800,11 @@ public class EQBaseController : MonoBehaviour
         double fLeft = fcenter * (ka - kb);
         double fRight = fcenter * (ka + kb);
 
-        float newLeftXPosition = calcPositionFromFrequency(fLeft);
-        LeftQBubble.transform.position = new Vector3(newLeftXPosition, LeftQBubble.transform.position.y);
+        float newXPosition = calcPositionFromFrequency(fLeft);
+        LeftQBubble.transform.position = new Vector3(newXPosition, LeftQBubble.transform.position.y);
 
-        newLeftXPosition = calcPositionFromFrequency(fRight);
-        RightQBubble.transform.position = new Vector3(newLeftXPosition, RightQBubble.transform.position.y);
+        newXPosition = calcPositionFromFrequency(fRight);
+        RightQBubble.transform.position = new Vector3(newXPosition, RightQBubble.transform.position.y);
     }
 
     void EnableQFiltersAndSliders(bool state)
@@ -2232,10 +2229,10 @@ public class EQBaseController : MonoBehaviour
 
         double omegaLow_low = 0;
 
-        double tmp0 = 2 * Pi * omegaLow_low;
+        double K_low = 2 * Pi * omegaLow_low;
         double Q_low = 0.7;
-        double tmp1_low = tmp0 / Q_low;
-        double tmp2_low = Math.Pow(tmp0, 2);
+        double tmp1_low = K_low / Q_low;
+        double tmp2_low = Math.Pow(K_low, 2);
 
         double db;
         double Y;
@@ -2510,8 +2507,7 @@ public class EQBaseController : MonoBehaviour
 
     public static void sendEQBypassToDSP(byte chNumber, bool EQBypass)
     {
-        byte data = Convert.ToByte(EQBypass);
-        CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_BYPASS_VALUE, chNumber, data });
+        CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_BYPASS_VALUE, chNumber, Convert.ToByte(EQBypass) });
     }
 
     public static void sendEQTypeToDSP(byte eqType, byte chNumber)
@@ -2544,7 +2540,7 @@ public class EQBaseController : MonoBehaviour
         sendPEQFreqToDSP(channel.chNumber, (byte)eqBand, data, channel.EQLinkState);
     }
 
-    public static void sendPEQFreqToDSP(byte chNumber, byte eqBand, int PEQFreq, byte eqType)
+    public static void sendPEQFreqToDSP(byte chNumber, byte eqBand, int PEQFreq, byte linkState)
     {
         if (!BaseChannelModifier.updateInProgress)
         {
@@ -2555,7 +2551,7 @@ public class EQBaseController : MonoBehaviour
             Buffer.BlockCopy(data1, 0, data, 0, 2);
 
             CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_PEQ_FILTER_FREQ_VALUE,          
-                                                        chNumber, eqBand, data[0], data[1], eqType });
+                                                        chNumber, eqBand, data[0], data[1], linkState });
         }
         else
         {
@@ -2564,7 +2560,7 @@ public class EQBaseController : MonoBehaviour
     }
 
 
-    public static void sendPEQAllFreqsToDSP(byte chNumber, List<float> PEQFreq, byte eqType)
+    public static void sendPEQAllFreqsToDSP(byte chNumber, List<float> PEQFreq, byte linkState)
     {
         if (!BaseChannelModifier.updateInProgress)
         {
@@ -2586,7 +2582,7 @@ public class EQBaseController : MonoBehaviour
                 dataPack[i * 2 + 1] = data[1];
             }
 
-            CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_ALL_PEQ_FREQS, chNumber, eqType,
+            CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_ALL_PEQ_FREQS, chNumber, linkState,
                                                         dataPack[0], dataPack[1], dataPack[2],
                                                         dataPack[3], dataPack[4], dataPack[5],
                                                         dataPack[6],dataPack[7],dataPack[8],
@@ -2620,7 +2616,7 @@ public class EQBaseController : MonoBehaviour
         sendQFilterToDSP(channel.chNumber, (byte)eqBand, QFilter, channel.EQLinkState, mustWaitForResponse);
     }
 
-    public static void sendQFilterToDSP(byte chNumber, byte eqBand, float QFilter, byte eqType, bool mustWaitForResponse)
+    public static void sendQFilterToDSP(byte chNumber, byte eqBand, float QFilter, byte linkState, bool mustWaitForResponse)
     {
         if (!BaseChannelModifier.updateInProgress)
         {
@@ -2633,7 +2629,7 @@ public class EQBaseController : MonoBehaviour
                 Buffer.BlockCopy(data1, 0, data, 0, 2);
 
                 CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_PEQ_FILTER_QFILTER_VALUE,
-                                                        chNumber, eqBand, data[0], data[1], eqType });
+                                                        chNumber, eqBand, data[0], data[1], linkState });
                 return;
             }
         }
@@ -2641,7 +2637,7 @@ public class EQBaseController : MonoBehaviour
         Debug.Log("ERROR!!! sendQFilterToDSP() missed!");
     }
 
-    public static void sendPEQAllQFilterToDSP(byte chNumber, List<float> QFilter, byte eqType)
+    public static void sendPEQAllQFilterToDSP(byte chNumber, List<float> QFilter, byte linkState)
     {
         if (!BaseChannelModifier.updateInProgress)
         {
@@ -2662,7 +2658,7 @@ public class EQBaseController : MonoBehaviour
                 dataPack[i * 2 + 1] = data[1];
             }
 
-            CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_ALL_PEQ_QFILTERS, chNumber, eqType,
+            CommManager.sendDataToHardware(new byte[] { (byte)CommManager.CommCmd.EQ_SET_ALL_PEQ_QFILTERS, chNumber, linkState,
                                                         dataPack[0], dataPack[1], dataPack[2],
                                                         dataPack[3], dataPack[4], dataPack[5],
                                                         dataPack[6],dataPack[7],dataPack[8],
