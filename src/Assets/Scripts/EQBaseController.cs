@@ -187,8 +187,8 @@ public class EQBaseController : MonoBehaviour
     {
         if (_outputRTAAverage == null)
         {
-            _outputRTAAverage = new float[30];
-            _prevEQValues = new float[30];
+            _outputRTAAverage = new float[StaticVars.cMaxNumRTABands];
+            _prevEQValues = new float[StaticVars.cMaxNumEQBands];
         }
 
         lineRend = LinesContainer.gameObject.GetComponent<UILineRenderer>();
@@ -365,14 +365,14 @@ public class EQBaseController : MonoBehaviour
                 {
                     newValue = channel.EQValuesLeft[idx];
                     newValue += 0.5f;
-                    if (newValue > 12) newValue = 12;
+                    if (newValue > StaticVars.cMaxEQGain) newValue = StaticVars.cMaxEQGain;
                     channel.EQValuesLeft[idx] = newValue;
                 }
                 else
                 {
                     newValue = channel.EQValuesRight[idx];
                     newValue += 0.5f;
-                    if (newValue > 12) newValue = 12;
+                    if (newValue > StaticVars.cMaxEQGain) newValue = StaticVars.cMaxEQGain;
                     channel.EQValuesRight[idx] = newValue;
                 }
                 sliders[idx].value = newValue;
@@ -384,14 +384,14 @@ public class EQBaseController : MonoBehaviour
                 {
                     newValue = channel.EQValuesLeft[idx];
                     newValue -= 0.5f;
-                    if (newValue < -12) newValue = -12;
+                    if (newValue < StaticVars.cMinEQGain) newValue = StaticVars.cMinEQGain;
                     channel.EQValuesLeft[idx] = newValue;
                 }
                 else
                 {
                     newValue = channel.EQValuesRight[idx];
                     newValue -= 0.5f;
-                    if (newValue < -12) newValue = -12;
+                    if (newValue < StaticVars.cMinEQGain) newValue = StaticVars.cMinEQGain;
                     channel.EQValuesRight[idx] = newValue;
                 }
                 sliders[idx].value = newValue;
@@ -409,14 +409,14 @@ public class EQBaseController : MonoBehaviour
                 {
                     newValue = channel.PEQValuesLeft[GetPEQValuesIdx(idx)];
                     newValue += 0.5f;
-                    if (newValue > 12) newValue = 12;
+                    if (newValue > StaticVars.cMaxEQGain) newValue = StaticVars.cMaxEQGain;
                     channel.PEQValuesLeft[GetPEQValuesIdx(idx)] = newValue;
                 }
                 else
                 {
                     newValue = channel.PEQValuesRight[GetPEQValuesIdx(idx)];
                     newValue += 0.5f;
-                    if (newValue > 12) newValue = 12;
+                    if (newValue > StaticVars.cMaxEQGain) newValue = StaticVars.cMaxEQGain;
                     channel.PEQValuesRight[GetPEQValuesIdx(idx)] = newValue;
                 }
                 PEQsliders[idx].value = newValue;
@@ -428,14 +428,14 @@ public class EQBaseController : MonoBehaviour
                 {
                     newValue = channel.PEQValuesLeft[GetPEQValuesIdx(idx)];
                     newValue -= 0.5f;
-                    if (newValue < -12) newValue = -12;
+                    if (newValue < StaticVars.cMinEQGain) newValue = StaticVars.cMinEQGain;
                     channel.PEQValuesLeft[GetPEQValuesIdx(idx)] = newValue;
                 }
                 else
                 {
                     newValue = channel.PEQValuesRight[GetPEQValuesIdx(idx)];
                     newValue -= 0.5f;
-                    if (newValue < -12) newValue = -12;
+                    if (newValue < StaticVars.cMinEQGain) newValue = StaticVars.cMinEQGain;
                     channel.PEQValuesRight[GetPEQValuesIdx(idx)] = newValue;
                 }
                 PEQsliders[idx].value = newValue;
@@ -464,15 +464,15 @@ public class EQBaseController : MonoBehaviour
                 {
                     specialSequence = true;
                     newValue -= 0.5f;
-                    if (newValue < 0.25f)
-                        newValue = 0.25f;
+                    if (newValue < StaticVars.cMinQValue)
+                        newValue = StaticVars.cMinQValue;
                 }
                 else
                 {
                     specialSequence = false;
                     newValue += 0.5f;
-                    if (newValue > 30f)
-                        newValue = 30f;
+                    if (newValue > StaticVars.cMaxQValue)
+                        newValue = StaticVars.cMaxQValue;
                 }
 
                 if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
@@ -515,15 +515,15 @@ public class EQBaseController : MonoBehaviour
                 {
                     specialSequence = true;
                     newValue += 0.5f;
-                    if (newValue > 30f)
-                        newValue = 30f;
+                    if (newValue > StaticVars.cMaxQValue)
+                        newValue = StaticVars.cMaxQValue;
                 }
                 else
                 {
                     specialSequence = false;
                     newValue -= 0.5f;
-                    if (newValue < 0.25f)
-                        newValue = 0.25f;
+                    if (newValue < StaticVars.cMinQValue)
+                        newValue = StaticVars.cMinQValue;
                 }
 
                 if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
@@ -729,10 +729,10 @@ public class EQBaseController : MonoBehaviour
                 if (!QFilterText.isFocused && QFilterTextWasFocused)
                 {
                     float newVal = float.Parse(QFilterText.text);
-                    if (newVal < 0.25f)
-                        newVal = 0.25f;
-                    else if (newVal > 30f)
-                        newVal = 30f;
+                    if (newVal < StaticVars.cMinQValue)
+                        newVal = StaticVars.cMinQValue;
+                    else if (newVal > StaticVars.cMaxQValue)
+                        newVal = StaticVars.cMaxQValue;
 
                     if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
                     {
@@ -750,10 +750,10 @@ public class EQBaseController : MonoBehaviour
                 if (!FrequencyInputText.isFocused && FrequencyInputTextWasFocused)
                 {
                     float newFreq = float.Parse(FrequencyInputText.text);
-                    if (newFreq < 25f)
-                        newFreq = 25f;
-                    else if (newFreq > 20000f)
-                        newFreq = 20000f;
+                    if (newFreq < StaticVars.cEQMinFreq)
+                        newFreq = StaticVars.cEQMinFreq;
+                    else if (newFreq > StaticVars.cEQMaxFreq)
+                        newFreq = StaticVars.cEQMaxFreq;
 
                     if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
                     {
@@ -806,7 +806,7 @@ public class EQBaseController : MonoBehaviour
 
         if (channel != null)
         {
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < StaticVars.cMaxNumEQBands; i++)
             {
                 //update sliders
                 sliders[i].value = 0;
@@ -831,7 +831,7 @@ public class EQBaseController : MonoBehaviour
 
             if(EQObject.eqType == (byte)EQTypeEnum.PEQ)
             {
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++)
                 {
                     //update datamodel
                     if (channel.EQLinkState == (byte)LinkStateEnum.LEFT)
@@ -872,7 +872,7 @@ public class EQBaseController : MonoBehaviour
         autoEQMessage.setLeftBtnDelegate(noBtnAutoEQMessage);
 
         //Undo all changes
-        for (int i = 0; i < 30; i++)
+        for (int i = 0; i < StaticVars.cMaxNumEQBands; i++)
         {
             channel.EQValuesLeft[i] = _prevEQValues[i];
             channel.EQValuesRight[i] = _prevEQValues[i];
@@ -891,12 +891,12 @@ public class EQBaseController : MonoBehaviour
         if (channel.EQLinkState == (byte)LinkStateEnum.LEFT)
         {
             //Even channels settings : take same settings of the odd channels.
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < StaticVars.cMaxNumEQBands; i++)
             {
                 channel.EQValuesRight[i] =  channel.EQValuesLeft[i];
             }
 
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++)
             {
                 channel.PEQValuesRight[i] = channel.PEQValuesLeft[i];
                 channel.PEQFrequencyRight[i] = channel.PEQFrequencyLeft[i];
@@ -910,12 +910,12 @@ public class EQBaseController : MonoBehaviour
         else if (channel.EQLinkState == (byte)LinkStateEnum.RIGHT)
         {
             //Odd channels settings : take same settings of the even channels
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < StaticVars.cMaxNumEQBands; i++)
             {
                 channel.EQValuesLeft[i] = channel.EQValuesRight[i];
             }
 
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++)
             {
                 channel.PEQValuesLeft[i] = channel.PEQValuesRight[i];
                 channel.PEQFrequencyLeft[i] = channel.PEQFrequencyRight[i];
@@ -1062,7 +1062,7 @@ public class EQBaseController : MonoBehaviour
                 _autoEQSamplingTime += Time.deltaTime;
 
                 _numRTASamples++;
-                for (int i = 0; i < 30; i++)
+                for (int i = 0; i < StaticVars.cMaxNumRTABands; i++)
                 {
                     _outputRTAAverage[i] += outputRTA.rta.rtaData[i];
                 }
@@ -1100,7 +1100,7 @@ public class EQBaseController : MonoBehaviour
                     if (!exitAutoEQ)
                     {
                         //Update EQ values with average RTA and apply the update to the DSPs
-                        for (int i = 0; i < 30; i++)
+                        for (int i = 0; i < StaticVars.cMaxNumEQBands; i++)
                         {
                             float newStdEQVal = 0f;
 
@@ -1143,15 +1143,15 @@ public class EQBaseController : MonoBehaviour
                                 }
 
                                 //Cap to +-12 dB
-                                if (channel.EQValuesLeft[i] > 12f)
+                                if (channel.EQValuesLeft[i] > StaticVars.cMaxEQGain)
                                 {
-                                    channel.EQValuesLeft[i] = 12f;
-                                    channel.EQValuesRight[i] = 12f;
+                                    channel.EQValuesLeft[i] = StaticVars.cMaxEQGain;
+                                    channel.EQValuesRight[i] = StaticVars.cMaxEQGain;
                                 }
-                                else if (channel.EQValuesLeft[i] < -12f)
+                                else if (channel.EQValuesLeft[i] < StaticVars.cMinEQGain)
                                 {
-                                    channel.EQValuesLeft[i] = -12f;
-                                    channel.EQValuesRight[i] = -12f;
+                                    channel.EQValuesLeft[i] = StaticVars.cMinEQGain;
+                                    channel.EQValuesRight[i] = StaticVars.cMinEQGain;
                                 }
 
                                 MemoriesModifier.avoid_memParamChanged_SetTrue(0.75f, false);
@@ -1363,10 +1363,10 @@ public class EQBaseController : MonoBehaviour
                 else
                     Q = fcenter / (cutoffFrequency - otherCutoffFrequency);
 
-                if (Q < 0.25)
-                    Q = 0.25;
-                else if (Q > 30)
-                    Q = 30;
+                if (Q < StaticVars.cMinQValue)
+                    Q = StaticVars.cMinQValue;
+                else if (Q > StaticVars.cMaxQValue)
+                    Q = StaticVars.cMaxQValue;
 
                 if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
                 {
@@ -1987,7 +1987,7 @@ public class EQBaseController : MonoBehaviour
     void setPEQFrequencySliderPosition()
     {
         //Update sliders position with new Freq data
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++)
         {
             float newFrequencyXPosition;
 
@@ -2023,7 +2023,7 @@ public class EQBaseController : MonoBehaviour
         double frequency = ISOBands[0];
 
         //Convert range position to frequency
-        for (; frequency <= 20000; frequency *= 1.029200527)
+        for (; frequency <= StaticVars.cEQMaxFreq; frequency *= 1.029200527)
         {
             if (_newxPosition <= newEQCurvePosition)
                 break;
@@ -2031,8 +2031,8 @@ public class EQBaseController : MonoBehaviour
 
         }
 
-        if (frequency > 20000)
-            frequency = 20000;
+        if (frequency > StaticVars.cEQMaxFreq)
+            frequency = StaticVars.cEQMaxFreq;
 
         return frequency;
     }
@@ -2197,12 +2197,12 @@ public class EQBaseController : MonoBehaviour
         double fcenter;
         double Q;
 
-        double[] a = new double[10];
-        double[] b = new double[10];
+        double[] a = new double[StaticVars.cMaxNumPEQBands];
+        double[] b = new double[StaticVars.cMaxNumPEQBands];
 
         double Pi = Math.Acos(-1);
 
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++)
         {
             if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
             {
@@ -2254,7 +2254,7 @@ public class EQBaseController : MonoBehaviour
             double db_high = 40 * Math.Log10(Bode_high);
             dBCalcResult[j, 0] = db_high;
 
-            for (int i = 0; i < 10; i++) //Filters On
+            for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) //Filters On
             {
                 if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
                 {
@@ -2339,10 +2339,10 @@ public class EQBaseController : MonoBehaviour
             Debug.Log("sendEQAllBandsToDSP() called!");
 
             Persister.instance.memParamChanged = true;
-            byte[] data = new byte[30];
+            byte[] data = new byte[StaticVars.cMaxNumEQBands];
 
             //bytes
-            for (byte i = 0; i < 30; i++)
+            for (byte i = 0; i < StaticVars.cMaxNumEQBands; i++)
             {
                 float dB = EQValues[i];
                 data[i] = (byte)((dB + 12d) / 24d * 255);
@@ -2373,10 +2373,10 @@ public class EQBaseController : MonoBehaviour
             Debug.Log("sendPEQAllBandsToDSP() called!");
 
             Persister.instance.memParamChanged = true;
-            byte[] data = new byte[10];
+            byte[] data = new byte[StaticVars.cMaxNumPEQBands];
 
             //bytes
-            for (byte i = 0; i < 10; i++)
+            for (byte i = 0; i < StaticVars.cMaxNumPEQBands; i++)
             {
                 float dB = PEQValues[i];
                 data[i] = (byte)((dB + 12d) / 24d * 255);
@@ -2570,7 +2570,7 @@ public class EQBaseController : MonoBehaviour
 
             byte[] dataPack = new byte[20];
 
-            for (byte i = 0; i < 10; i++) //Update 10 bands
+            for (byte i = 0; i < StaticVars.cMaxNumPEQBands; i++) //Update 10 bands
             {
                 ushort[] data1 = new ushort[1];
                 byte[] data = new byte[2];
@@ -2645,7 +2645,7 @@ public class EQBaseController : MonoBehaviour
 
             byte[] dataPack = new byte[20];
 
-            for (byte i = 0; i < 10; i++) //Update 10 bands
+            for (byte i = 0; i < StaticVars.cMaxNumPEQBands; i++) //Update 10 bands
             {
 
                 ushort[] data1 = new ushort[1];
@@ -2699,10 +2699,10 @@ public class EQBaseController : MonoBehaviour
             Persister.instance.memParamChanged = true;
 
             float newValue = QFilterSlider.value;
-            if (newValue < 0.25f)
-                newValue = 0.25f;
-            if (newValue > 30)
-                newValue = 30;
+            if (newValue < StaticVars.cMinQValue)
+                newValue = StaticVars.cMinQValue;
+            if (newValue > StaticVars.cMaxQValue)
+                newValue = StaticVars.cMaxQValue;
 
             if (channel.EQLinkState == (byte)LinkStateEnum.LEFT || channel.EQLinkState == (byte)LinkStateEnum.SUMMED)
             {
