@@ -28,9 +28,9 @@ public class CommManager : MonoBehaviour {
 		public static byte[] dataToResend;
 		
 		[HideInInspector]
-		private static byte[] prevOutputLevelsLeft = new byte[6];
+		private static byte[] prevOutputLevelsLeft = new byte[StaticVars.cMaxNumOutputs];
 		
-		private static byte[] prevOutputLevelsRight = new byte[6];
+		private static byte[] prevOutputLevelsRight = new byte[StaticVars.cMaxNumOutputs];
 
 		private float _waitingForHWAliveTimeout = 0f;
 
@@ -260,27 +260,27 @@ public class CommManager : MonoBehaviour {
 			AWSConfigs.HttpClient = AWSConfigs.HttpClientOption.UnityWebRequest;
 			//END - AWS needed initialization
 
-            enterPinForm = (InputBoxModifier) Instantiate(inputBoxPrefab);
+            enterPinForm = Instantiate(inputBoxPrefab);
             enterPinForm.gameObject.transform.SetParent(transform.root,false);
 			enterPinForm.setOKBtnDelegate(PINFormOKButton);
 			enterPinForm.setCancelBtnDelegate(PINFormCancelButton);
 			enterPinForm.setPromptText(JsonController.GetText(TextID.hardware_detected, "H/W detected! Please enter PIN (1234 is default):"));
 			
-			wrongPinMessage = (MessageBox) Instantiate(messageBoxPrefab);
+			wrongPinMessage = Instantiate(messageBoxPrefab);
 			wrongPinMessage.gameObject.transform.SetParent(transform.root,false);
 			wrongPinMessage.setLeftBtnDelegate(OKBtnWrongPINMessage);
 
-			HWNotConnectedMessage = (MessageBox) Instantiate(messageBoxPrefab);
+			HWNotConnectedMessage = Instantiate(messageBoxPrefab);
 			HWNotConnectedMessage.gameObject.transform.SetParent(transform.root,false);
 			HWNotConnectedMessage.setLeftBtnDelegate(OKBtnWrongPINMessage);
 
-			pleaseWaitMessage = (MessageBox) Instantiate(messageBoxPrefab);
+			pleaseWaitMessage = Instantiate(messageBoxPrefab);
 			pleaseWaitMessage.gameObject.transform.SetParent(transform.root,false);
 
-			genericMessageBox = (MessageBox) Instantiate(messageBoxPrefab);
+			genericMessageBox = Instantiate(messageBoxPrefab);
 			genericMessageBox.gameObject.transform.SetParent(transform.root,false);
 
-			FWAutoUpdate = (FWAutoUpdateModifier) Instantiate(FWAutoUpdatePrefab);
+			FWAutoUpdate = Instantiate(FWAutoUpdatePrefab);
 			FWAutoUpdate.gameObject.transform.SetParent(transform.root,false);
 
 
@@ -319,8 +319,8 @@ public class CommManager : MonoBehaviour {
 							counter++;
 						}
 
-						for (int memCounter = 0; memCounter < 4; memCounter++) {
-							for (int chCounter = 0; chCounter < 5; chCounter++) {
+						for (int memCounter = 0; memCounter < StaticVars.cMaxNumPresets; memCounter++) {
+							for (int chCounter = 0; chCounter < StaticVars.cMaxNumInputs; chCounter++) {
 								MemoriesModifier.memories [memCounter].inputChannelMemories [chCounter].inputGain = currentDevice.default_ads_gain_input;
 							}
 						}
@@ -469,13 +469,13 @@ public class CommManager : MonoBehaviour {
 						
 
 						if (Persister.instance.txInProgress && !wasLastCmdReceivedSuccessfully && waitingForReplyFromHW && !BaseChannelModifier.updateInProgress) {
-								if (sendingCmdTimeout > 1f && _commRetries < 5) {
+								if (sendingCmdTimeout > 1f && _commRetries < StaticVars.cMaxCommRetries) {
 									Debug.Log ("COMM TIMEOUT! Resending cmd...");
 									Persister.instance.txInProgress = false;
 									sendDataToHardware (dataToResend);
 									sendingCmdTimeout = 0f;
 									_commRetries++;
-								} else if (_commRetries == 5) {
+								} else if (_commRetries == StaticVars.cMaxCommRetries) {
 									Debug.Log ("ERROR!!! >> Cmd was not received!");
 									Persister.instance.txInProgress = false;
 									_commRetries = 0;
@@ -564,20 +564,20 @@ public class CommManager : MonoBehaviour {
 
 		private void sendSerialNumberToHW (){
 			int numBytes = Persister.instance.HWSerialNumber.Length;
-			byte[] RTAFlagBuff = new byte[numBytes + 2];
-			RTAFlagBuff[0] = CMD_APP_SEND_SERIAL_NUMBER;
-			RTAFlagBuff[1] = (byte)numBytes;
+			byte[] cmdBuff = new byte[numBytes + 2];
+			cmdBuff[0] = CMD_APP_SEND_SERIAL_NUMBER;
+			cmdBuff[1] = (byte)numBytes;
 			byte[] bytes = System.Text.Encoding.ASCII.GetBytes(Persister.instance.HWSerialNumber);
 			for (int i = 0; i < numBytes; i++) {
-				RTAFlagBuff[i + 2] = bytes[i];
+				cmdBuff[i + 2] = bytes[i];
 			}
-			sendDataToHardware(RTAFlagBuff, true);
+			sendDataToHardware(cmdBuff, true);
 		}
 
 		public static void sendAppIsOnlineToHW (){
-			byte [] RTAFlagBuff = new byte[1];
-			RTAFlagBuff[0] = CMD_APP_IS_ALIVE;
-			sendDataToHardware(RTAFlagBuff, true);
+			byte [] cmdBuff = new byte[1];
+			cmdBuff[0] = CMD_APP_IS_ALIVE;
+			sendDataToHardware(cmdBuff, true);
 		}
 		
 		private static void getPresetsDataFromHW(byte presetIdx){
@@ -603,7 +603,7 @@ public class CommManager : MonoBehaviour {
                         Persister.instance.setDeviceDefaultValues();
                         Persister.instance.inputRTAScale = 2;
                         Persister.instance.outputRTAScale = 2;
-                        for (int memIdx = 0; memIdx < 4; memIdx++) {
+                        for (int memIdx = 0; memIdx < StaticVars.cMaxNumPresets; memIdx++) {
                             MemoriesModifier.storePreset(memIdx);
                         }
                         ViewSelectorPanel.mustUpdateSelectedDevice = true;
@@ -621,13 +621,13 @@ public class CommManager : MonoBehaviour {
 						Persister.instance.txInProgress = false;
 						waitingForReplyFromHW = false;
 						Debug.Log ("CMD_MCU_SEND_PIN");
-						byte[] pinBuffer = new byte[24]; // PIN is 24 chars size!
-						for (int i = 0; i < 24; i++) {
+						byte[] pinBuffer = new byte[StaticVars.cMaxPINLength]; // PIN is 24 chars size!
+						for (int i = 0; i < StaticVars.cMaxPINLength; i++) {
 							if (i < _rxData.Count){
 								pinBuffer [i] = _rxData [i + 1];
 							}
 						}
-						Persister.instance.hardwarePIN = System.Text.Encoding.ASCII.GetString (pinBuffer, 0, 24);
+						Persister.instance.hardwarePIN = System.Text.Encoding.ASCII.GetString (pinBuffer, 0, StaticVars.cMaxPINLength);
 						Persister.instance.hardwarePIN = Persister.instance.hardwarePIN.Replace("\0", string.Empty); //Fix NSIS return because of interpreting \30 char as terminating string.
 						Debug.Log ("Rx PIN: " + Persister.instance.hardwarePIN);
 						wasLastCmdReceivedSuccessfully = true;
@@ -640,7 +640,7 @@ public class CommManager : MonoBehaviour {
 						Persister.instance.txInProgress = false;
 						waitingForReplyFromHW = false;
 						_oneByteIsInTheMailBox = true;
-						if((rxOneByte == (byte)0xA1) && (!_runFirmwareAutoUpdate)) {
+						if((rxOneByte == StaticVars.RESP_APP_MUST_UPDATE_FIRMWARE) && (!_runFirmwareAutoUpdate)) {
 							Debug.Log ("Run firmware auto-update, after previous wrong update");
 							_runFirmwareAutoUpdate = true;
 						}
@@ -659,15 +659,15 @@ public class CommManager : MonoBehaviour {
 							if (USB_FTDI.instance.isConnected() && Persister.instance.hardwareIsAlive) {
 							commMainTimeout = 0f;
 								try {
-									for (int i = 0; i < 30; i++) {
+									for (int i = 0; i < StaticVars.cMaxNumRTABands; i++) {
 										Persister.instance.inputRTA.rtaData[i] = _rxData[i + 1];
 									}
 
-									for (int i = 0; i < 30; i++) {
-										Persister.instance.outputRTA.rtaData[i] = _rxData[i + 1 + 30];
+									for (int i = 0; i < StaticVars.cMaxNumRTABands; i++) {
+										Persister.instance.outputRTA.rtaData[i] = _rxData[i + 1 + StaticVars.cMaxNumRTABands];
 									}
 
-									byte currentDataIdx = 1 + 30 + 30; //DataIdx starts at position #61
+									byte currentDataIdx = 1 + StaticVars.cMaxNumRTABands + StaticVars.cMaxNumRTABands; //DataIdx starts at position #61
 
 									Persister.instance.isADSMaestroHWOnline = Convert.ToBoolean(_rxData[currentDataIdx++]);
 									byte currentPresetIdx = _rxData[currentDataIdx++];
@@ -692,7 +692,7 @@ public class CommManager : MonoBehaviour {
 													Debug.Log ("Ch: " + i + ", received level: " + levelsLeft);
 													Persister.instance.currentDevice.outputChannels[i].levelLeft = calcLevels;
 
-													if (Persister.instance.currentDevice.outputChannels[i].EQLinkState == 1) {
+													if (Persister.instance.currentDevice.outputChannels[i].EQLinkState == StaticVars.cEQLinkStateLinked) {
 														if (System.Math.Abs (Persister.instance.currentDevice.outputChannels[i].levelRight - calcLevels) > 0.19) {
 															Persister.instance.currentDevice.outputChannels[i].levelRight = calcLevels;
 														}
@@ -712,7 +712,7 @@ public class CommManager : MonoBehaviour {
 												if (System.Math.Abs (Persister.instance.currentDevice.outputChannels[i].levelRight - calcLevels) > 0.19) {
 													Debug.Log ("Ch: " + i + ", received level: " + levelsRight);
 
-													if ((Persister.instance.currentDevice.outputChannels[i].EQLinkState == 2) || (Persister.instance.currentDevice.outputChannels[i].EQLinkState == 0)) {
+													if ((Persister.instance.currentDevice.outputChannels[i].EQLinkState == StaticVars.cEQLinkStateEven) || (Persister.instance.currentDevice.outputChannels[i].EQLinkState == StaticVars.cEQLinkStateOdd)) {
 														Persister.instance.currentDevice.outputChannels[i].levelRight = calcLevels;
 													}
 													
@@ -775,7 +775,7 @@ public class CommManager : MonoBehaviour {
 
 						if (_inChNameIdx < Persister.instance.currentProductMaxNumInputs) {
 							Persister.instance.currentDevice.inputChannels[_inChNameIdx].chName = rxChName;
-							for (int memIdx = 0; memIdx < 4; memIdx++) {
+							for (int memIdx = 0; memIdx < StaticVars.cMaxNumPresets; memIdx++) {
 								MemoriesModifier.memories[memIdx].inputChannelMemories[_inChNameIdx].chName = rxChName;
 							}
 							_inChNameIdx++;
@@ -786,7 +786,7 @@ public class CommManager : MonoBehaviour {
 							}
 						} else if (_outChNameIdx < Persister.instance.currentProductMaxNumOutputs) {
 							Persister.instance.currentDevice.outputChannels[_outChNameIdx].chName = rxChName;
-							for (int memIdx = 0; memIdx < 4; memIdx++) {
+							for (int memIdx = 0; memIdx < StaticVars.cMaxNumPresets; memIdx++) {
 								MemoriesModifier.memories[memIdx].outputChannelMemories[_outChNameIdx].chName = rxChName;
 							}
 							_outChNameIdx++;
@@ -811,11 +811,11 @@ public class CommManager : MonoBehaviour {
 							presetNameBuffer [i] = _rxData [i + 1];
 						}
 
-						if (_memoryNameIdx < 4) {
+						if (_memoryNameIdx < StaticVars.cMaxNumPresets) {
 							string presetName = System.Text.Encoding.ASCII.GetString (presetNameBuffer, 0, presetNameLength);
 							Persister.instance.memoriesNames[_memoryNameIdx] = presetName;
 							_memoryNameIdx++;
-							if (_memoryNameIdx < 4) {
+							if (_memoryNameIdx < StaticVars.cMaxNumPresets) {
 								getPresetName(_memoryNameIdx);
 							} else {
 								_memoryNameIdx = 0;
@@ -904,7 +904,7 @@ public class CommManager : MonoBehaviour {
 						int hardwareFWVersion = int.Parse(Persister.instance.hardwareFirmwareVersion.Substring(1, Persister.instance.hardwareFirmwareVersion.Length - 1).Replace(".", ""));
 
 						if (hardwareFWVersion  < baseFirmwareVersion) { //On this case, all 4 presets come in one message!
-							for (int memIdx = 0; memIdx < 4; memIdx++) {
+							for (int memIdx = 0; memIdx < StaticVars.cMaxNumPresets; memIdx++) {
 								//Input Data
 								for (int chIdx = 0; chIdx < Persister.instance.currentProductMaxNumInputs; chIdx++) {
 									MemoriesModifier.memories [memIdx].inputChannelMemories [chIdx].inputGain = (float)((0.12549019607843137 * _rxData [rxDataIdx++]) - 20);
@@ -997,21 +997,19 @@ public class CommManager : MonoBehaviour {
 									MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].xoverHighSlope = _rxData [rxDataIdx++]; //From BYTE#4 to #5
 
 									//XOver low/high pass
-									int xoverLowfreq = (int)(_rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx]);
-									MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].xoverLowFreq = xoverLowfreq;
+									MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].xoverLowFreq = _rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx];
 									rxDataIdx += 4;
 
-									int xoverHighfreq = (int)(_rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx]);
-									MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].xoverHighFreq = xoverHighfreq;
+									MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].xoverHighFreq = _rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx];
 									rxDataIdx += 4;
 
 									MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].accubassThres = (_rxData [rxDataIdx++]) / 255f; //From BYTE#5 to #6
 									MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].accubassLevel = (_rxData [rxDataIdx++]) / 255f; //From BYTE#6 to #7
-									for (int eqIdx = 0; eqIdx < 30; eqIdx++) {
+									for (int eqIdx = 0; eqIdx < StaticVars.cMaxNumEQBands; eqIdx++) {
 										MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].EQValuesLeft [eqIdx] = (float)Math.Round((0.09411765f * _rxData [rxDataIdx++] - 12), 1, MidpointRounding.AwayFromZero);
 									}
 									
-									for (int eqIdx = 0; eqIdx < 30; eqIdx++) {
+									for (int eqIdx = 0; eqIdx < StaticVars.cMaxNumEQBands; eqIdx++) {
 										MemoriesModifier.memories [memIdx].outputChannelMemories [chIdx].EQValuesRight [eqIdx] = (float)Math.Round((0.09411765f * _rxData [rxDataIdx++] - 12), 1, MidpointRounding.AwayFromZero);
 									}
 									
@@ -1130,21 +1128,19 @@ public class CommManager : MonoBehaviour {
 								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].xoverHighSlope = _rxData [rxDataIdx++];
 
 								//XOver low/high pass
-								int xoverLowfreq = (int)(_rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx]);
-								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].xoverLowFreq = xoverLowfreq;
+								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].xoverLowFreq = _rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx];
 								rxDataIdx += 4;
 
-								int xoverHighfreq = (int)(_rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx]);
-								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].xoverHighFreq = xoverHighfreq;
+								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].xoverHighFreq = _rxData [rxDataIdx + 1] << 8 | _rxData [rxDataIdx];
 								rxDataIdx += 4;
 
 								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].accubassThres = (_rxData [rxDataIdx++]) / 255f;
 								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].accubassLevel = (_rxData [rxDataIdx++]) / 255f;
-								for (int eqIdx = 0; eqIdx < 30; eqIdx++) {
+								for (int eqIdx = 0; eqIdx < StaticVars.cMaxNumEQBands; eqIdx++) {
 									MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].EQValuesLeft [eqIdx] = (float)Math.Round((0.09411765f * _rxData [rxDataIdx++] - 12), 1, MidpointRounding.AwayFromZero);
 								}
 								
-								for (int eqIdx = 0; eqIdx < 30; eqIdx++) {
+								for (int eqIdx = 0; eqIdx < StaticVars.cMaxNumEQBands; eqIdx++) {
 									MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].EQValuesRight [eqIdx] = (float)Math.Round((0.09411765f * _rxData [rxDataIdx++] - 12), 1, MidpointRounding.AwayFromZero);
 								}
 								
@@ -1154,7 +1150,7 @@ public class CommManager : MonoBehaviour {
 
 								//Stereo AP Filter
 								MemoriesModifier.memories [presetMemIdx].outputChannelMemories [chIdx].APFChState = _rxData [rxDataIdx++];
-								for (int pointIdx = 0; pointIdx < 2; pointIdx++) {
+								for (int pointIdx = 0; pointIdx < StaticVars.cMaxNumAPFBands; pointIdx++) {
 									UInt16 tempPointValue;
 									tempPointValue = (UInt16)((_rxData[rxDataIdx]) | (_rxData[rxDataIdx + 1] << 8));
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].APFFreqLeft[pointIdx] = (float)tempPointValue;
@@ -1172,34 +1168,34 @@ public class CommManager : MonoBehaviour {
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].APFOrderOptionRight[pointIdx] = (int)_rxData[rxDataIdx++];
 								}
 
-								for (int i = 0; i < 10; i++) { //PEQ Q Left
+								for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) { //PEQ Q Left
 									UInt16 tempPointValue;
 									tempPointValue = (UInt16)((_rxData[rxDataIdx]) | (_rxData[rxDataIdx + 1] << 8));
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].QValuesLeft[i] = tempPointValue / 65535f * 30f + 0.25f;
 									rxDataIdx += 2;
 								}
-								for (int i = 0; i < 10; i++) { //PEQ Q Right
+								for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) { //PEQ Q Right
 									UInt16 tempPointValue;
 									tempPointValue = (UInt16)((_rxData[rxDataIdx]) | (_rxData[rxDataIdx + 1] << 8));
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].QValuesRight[i] = tempPointValue / 65535f * 30f + 0.25f;
 									rxDataIdx += 2;
 								}
-								for (int i = 0; i < 10; i++) { //Freq Left
+								for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) { //Freq Left
 									UInt16 tempPointValue;
 									tempPointValue = (UInt16)((_rxData[rxDataIdx]) | (_rxData[rxDataIdx + 1] << 8));
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].PEQFrequencyLeft[i] = (float)tempPointValue;
 									rxDataIdx += 2;
 								}
-								for (int i = 0; i < 10; i++) { //Freq Right
+								for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) { //Freq Right
 									UInt16 tempPointValue;
 									tempPointValue = (UInt16)((_rxData[rxDataIdx]) | (_rxData[rxDataIdx + 1] << 8));
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].PEQFrequencyRight[i] = (float)tempPointValue;
 									rxDataIdx += 2;
 								}
-								for (int i = 0; i < 10; i++) { //PEQ Left Gain
+								for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) { //PEQ Left Gain
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].PEQValuesLeft[i] = (float)Math.Round((0.09411765f * _rxData[rxDataIdx++] - 12), 1, MidpointRounding.AwayFromZero);
 								}
-								for (int i = 0; i < 10; i++) { //PEQ Right Gain
+								for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) { //PEQ Right Gain
 									MemoriesModifier.memories[presetMemIdx].outputChannelMemories[chIdx].PEQValuesRight[i] = (float)Math.Round((0.09411765f * _rxData[rxDataIdx++] - 12), 1, MidpointRounding.AwayFromZero);
 								}
 							}
@@ -1248,7 +1244,7 @@ public class CommManager : MonoBehaviour {
 						Persister.instance.txInProgress = false;
 						waitingForReplyFromHW = false;
 
-						for (int memIdx = 0; memIdx < 4; memIdx++) {
+						for (int memIdx = 0; memIdx < StaticVars.cMaxNumPresets; memIdx++) {
 							for (int chIdx = 0; chIdx < Persister.instance.currentProductMaxNumOutputs; chIdx++) {
 								//Accubass Bypass states
 								MemoriesModifier.memories[memIdx].outputChannelMemories[chIdx].accubassBypassOn = Convert.ToBoolean(_rxData[rxIdx++]);
@@ -1285,12 +1281,12 @@ public class CommManager : MonoBehaviour {
 							Debug.Log ("CMD_MCU_BC127_CONNECTED");
 
 							int stringLength = _rxData.Count - 2;
-							byte[] titleCharBuffer = new byte[stringLength];
+							byte[] versionBuffer = new byte[stringLength];
 							for (int i = 0; i < stringLength; i++) { //BC127 Version lenght. First byte contains the CMD ID
-								titleCharBuffer [i] = _rxData [i + 1];
+								versionBuffer [i] = _rxData [i + 1];
 							}
 
-							Persister.instance.BC127FWVersion = System.Text.Encoding.ASCII.GetString (titleCharBuffer, 0, stringLength);
+							Persister.instance.BC127FWVersion = System.Text.Encoding.ASCII.GetString (versionBuffer, 0, stringLength);
 							Debug.Log ("BC127 FW version=" + Persister.instance.BC127FWVersion);
 							Persister.instance.isBC127Connected = true;
 
@@ -1324,31 +1320,31 @@ public class CommManager : MonoBehaviour {
 		//This function was created to keep backwards compatibility (to be used in CMD_MCU_SEND_PRESET_DATA processing)
 		private static byte getADSOutputRoutingIndex(byte outputRoutingCode){
 			switch(outputRoutingCode){
-				case (byte)0: return 0; //Output Off mode, work both for V1.3 and V.1.4 and up
-				case (byte)40: return 1; //Mono-HPF-L Mode
-				case (byte)48: return 2; //Mono-HPF-R Mode
-				case (byte)43: return 3; //Tri-Amp-L-LowMid Mode
-				case (byte)51: return 4; //Tri-Amp-R-LowMid Mode
-				case (byte)41: return 5; //Tri-Amp-L-MidHigh Mode
-				case (byte)49: return 6; //Tri-Amp-R-MidHigh Mode
-				case (byte)42: return 7; //Tri-Amp-L-LowHigh Mode
-				case (byte)50: return 8; //Tri-Amp-R-LowHigh Mode
-				case (byte)44: return 9; //Tri-Amp-L-S Mode
-				case (byte)52: return 10; //Tri-Amp-BLR-S Mode
+				case 0: return 0; //Output Off mode, work both for V1.3 and V.1.4 and up
+				case 40: return 1; //Mono-HPF-L Mode
+				case 48: return 2; //Mono-HPF-R Mode
+				case 43: return 3; //Tri-Amp-L-LowMid Mode
+				case 51: return 4; //Tri-Amp-R-LowMid Mode
+				case 41: return 5; //Tri-Amp-L-MidHigh Mode
+				case 49: return 6; //Tri-Amp-R-MidHigh Mode
+				case 42: return 7; //Tri-Amp-L-LowHigh Mode
+				case 50: return 8; //Tri-Amp-R-LowHigh Mode
+				case 44: return 9; //Tri-Amp-L-S Mode
+				case 52: return 10; //Tri-Amp-BLR-S Mode
 
-				case  (byte)72: return 11; //Stereo-StereoHPF-L Mode
-				case (byte)80: return 12; //Stereo-StereoHPF-R Mode
-				case (byte)75: return 13; //Stereo-TriAmp-L-StereoMid Mode
-				case (byte)83: return 14; //Stereo-TriAmp-R-StereoMid Mode
-				case (byte)76: return 15; //Stereo-TriAmp-L-MonoHF Mode
-				case (byte)84: return 16; //Stereo-TriAmp-R-MonoHF Mode
+				case  72: return 11; //Stereo-StereoHPF-L Mode
+				case 80: return 12; //Stereo-StereoHPF-R Mode
+				case 75: return 13; //Stereo-TriAmp-L-StereoMid Mode
+				case 83: return 14; //Stereo-TriAmp-R-StereoMid Mode
+				case 76: return 15; //Stereo-TriAmp-L-MonoHF Mode
+				case 84: return 16; //Stereo-TriAmp-R-MonoHF Mode
 
-				case (byte)96: return 17; //Input Routing on Lo, Out-Ch1, Hi = Output Off
-				case (byte)99: return 18; //Input Routing on Out-Ch1 and Hi, mono mode = Output Off
-				case (byte)100: return 19; //Input Routing on Lo and Mid Outputs, Out Ch3 output is set off
-				case (byte)128: return 20; //Input Routing on Out Ch1 output, Mid-L = Output Off, Mid-R = Output Off, Hi = Allpass
-				case (byte)136: return 21; //Input Routing on Out Ch1 output, Mid-L is off, Mid-R = Allpass, Hi-Out = Allpass
-				case (byte)144: return 22; //Input Routing on Out Ch1, Mid-L = Allpass, Mid-R = off, Hi-Out = Allpass
+				case 96: return 17; //Input Routing on Lo, Out-Ch1, Hi = Output Off
+				case 99: return 18; //Input Routing on Out-Ch1 and Hi, mono mode = Output Off
+				case 100: return 19; //Input Routing on Lo and Mid Outputs, Out Ch3 output is set off
+				case 128: return 20; //Input Routing on Out Ch1 output, Mid-L = Output Off, Mid-R = Output Off, Hi = Allpass
+				case 136: return 21; //Input Routing on Out Ch1 output, Mid-L is off, Mid-R = Allpass, Hi-Out = Allpass
+				case 144: return 22; //Input Routing on Out Ch1, Mid-L = Allpass, Mid-R = off, Hi-Out = Allpass
 				default: return 0; //Default Value OutputOff Mode;
 			}
 		}
@@ -1358,12 +1354,12 @@ public class CommManager : MonoBehaviour {
 			TextAsset textFile = (TextAsset)Resources.Load ("version", typeof(TextAsset));
 			if (textFile != null) {
 				Debug.Log("HW Version file was found!");
-				string[] lines = textFile.text.Split(new char[] {' '});
-				for(int i = 0; i < lines.Length; i++) {
-					if (lines[i].Contains("#define")) {
-						if (lines[i + 1] == "VERSION") {
-							for (int j = i + 2; j < lines.Length; j++) {
-								string word = lines[j];
+				string[] words = textFile.text.Split(new char[] {' '});
+				for(int i = 0; i < words.Length; i++) {
+					if (words[i].Contains("#define")) {
+						if (words[i + 1] == "VERSION") {
+							for (int j = i + 2; j < words.Length; j++) {
+								string word = words[j];
 								if (word.Contains("v")) {
 									string[] pch = word.Split(new char[] {'"'});
 									Persister.instance.firmwareVersionFromFile = pch[1];
@@ -1384,12 +1380,12 @@ public class CommManager : MonoBehaviour {
 			TextAsset textFile = (TextAsset)Resources.Load ("version", typeof(TextAsset));
 			if (textFile != null) {
 				Debug.Log("BC127 HW Version file was found!");
-				string[] lines = textFile.text.Split(new char[] {' '});
-				for(int i = 0; i < lines.Length; i++) {
-					if (lines[i].Contains("#define")) {
-						if (lines[i + 1] == "BC127_VERSION") {
-							for (int j = i + 2; j < lines.Length; j++) {
-								string word = lines[j];
+				string[] words = textFile.text.Split(new char[] {' '});
+				for(int i = 0; i < words.Length; i++) {
+					if (words[i].Contains("#define")) {
+						if (words[i + 1] == "BC127_VERSION") {
+							for (int j = i + 2; j < words.Length; j++) {
+								string word = words[j];
 								if (word.Contains("V")) {
 									string[] pch = word.Split(new char[] {'"'});
 									Persister.instance.BC127firmwareVersionFromFile = pch[1];
@@ -1688,7 +1684,7 @@ public class CommManager : MonoBehaviour {
 
 				});
 			}catch (System.Exception ex) {
-				Debug.Log("Exception @ checkAppVersion(): " + ex.Message);
+				Debug.Log("Exception @ GetAWSAppObject(): " + ex.Message);
 				genericMessageBox.setLeftBtnDelegate(updateAppErrorMessageBox);
 				genericMessageBox.setRightBtnDelegate (null);
 				genericMessageBox.Show(JsonController.GetText(TextID.aws_download_file_problem, "Can't download file from server. Please, check your internet connection."), JsonController.GetText(TextID.ok, "OK"), "");
@@ -1859,7 +1855,7 @@ public class CommManager : MonoBehaviour {
 
 		private static void getChName (byte ch, bool isOutput) {
 			byte [] cmdBuff = new byte[3];
-			cmdBuff[0] = (byte)CMD_APP_REQUEST_CH_NAME;
+			cmdBuff[0] = CMD_APP_REQUEST_CH_NAME;
 			cmdBuff[1] = (byte)Convert.ToInt32(isOutput);
 			cmdBuff[2] = ch;
 			sendDataToHardware (cmdBuff);
@@ -1867,14 +1863,14 @@ public class CommManager : MonoBehaviour {
 
 		private static void getPresetName (byte preset) {
 			byte [] cmdBuff = new byte[2];
-			cmdBuff[0] = (byte)CMD_APP_REQUEST_PRESET_NAME;
+			cmdBuff[0] = CMD_APP_REQUEST_PRESET_NAME;
 			cmdBuff[1] = preset;
 			sendDataToHardware (cmdBuff);
 		}
 
 		public static void sendResetHardwareCmd (){
 			byte [] cmdBuff = new byte[1];
-			cmdBuff[0] = (byte)0;
+			cmdBuff[0] = StaticVars.CMD_APP_RESET_CONNECTION;
 			sendDataToHardware (cmdBuff);
         }
 
@@ -1886,13 +1882,13 @@ public class CommManager : MonoBehaviour {
 
 		private static void getChLinkingAndBypassesFromHW () {
 			byte [] cmdBuff = new byte[1];
-			cmdBuff[0] = (byte)CMD_APP_GET_CH_LINK_AND_BYPASSES;
+			cmdBuff[0] = CMD_APP_GET_CH_LINK_AND_BYPASSES;
 			sendDataToHardware (cmdBuff);
 		}
 		
 		private static void getEQTypeFromDSPs () {
 			byte [] cmdBuff = new byte[1];
-			cmdBuff[0] = (byte)CMD_APP_GET_EQ_TYPE;
+			cmdBuff[0] = CMD_APP_GET_EQ_TYPE;
 			sendDataToHardware (cmdBuff);
 		}
 
