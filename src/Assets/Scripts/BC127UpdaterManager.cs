@@ -203,8 +203,8 @@ public class BC127UpdaterManager : MonoBehaviour {
 		
 
 	public void sendDFUFile() {
-		int vote = 0;
-		int vote2 = 0;
+		int packetBytesRead = 0;
+		int lastPacketSent = 0;
 		byte[] bytesBuffer = new byte[dfuPacketsSize];
 		if (dfuBinary != null) {
 			if (DFUFileRemainingBytes >= dfuPacketsSize) {
@@ -215,7 +215,7 @@ public class BC127UpdaterManager : MonoBehaviour {
 						bytesBuffer[i] = k;
 						DFUFileReadPtr += 1;
 						DFUFileRemainingBytes -= 1;
-						vote += 1;
+						packetBytesRead += 1;
 					} catch (System.IO.EndOfStreamException e) {
 						Debug.LogError("End of file exception: " + e.GetType().Name);
 						DFUFileRemainingBytes = 0;
@@ -231,7 +231,7 @@ public class BC127UpdaterManager : MonoBehaviour {
 						DFUCheckSum += (int)l;
 						bufferToSend[k] = l;
 						DFUFileReadPtr += 1;
-						vote += 1;
+						packetBytesRead += 1;
 					} catch (System.IO.EndOfStreamException e) {
 						Debug.LogError("End of file exception: " + e.GetType().Name);
 						DFUFileRemainingBytes = 0;
@@ -240,18 +240,18 @@ public class BC127UpdaterManager : MonoBehaviour {
 				}
 				DFUFileRemainingBytes = 0;
 				USB_FTDI.instance.sendUSBData(bufferToSend, bufferToSend.Length);
-				vote2 = 1;
+				lastPacketSent = 1;
 			}
 		}
 
-		DFUFileSentBytes += vote;
+		DFUFileSentBytes += packetBytesRead;
 		if (DFUFileRemainingBytes == 0) {
 			Debug.Log("AC-BT24 update process was finished!");
 			Debug.Log("AC-BT24 checksum = " + DFUCheckSum.ToString());
 			Debug.Log("AC-BT24 bytes sent = " + DFUFileSentBytes.ToString());
 		}
 
-		if (vote2 == 0) {
+		if (lastPacketSent == 0) {
 			USB_FTDI.instance.sendUSBData(bytesBuffer, bytesBuffer.Length);
 		}
 	} //sendDFUFile()
