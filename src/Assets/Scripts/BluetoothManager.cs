@@ -222,11 +222,11 @@ public class BluetoothManager : MonoBehaviour {
 	public void closeHWConnection() {
 		Debug.Log ("BluetoothManager::closeHWConnection() called!");
 		// Clear the relevant RTA buffer content.
-		for (int i = 0; i < 30; i++) {
+		for (int i = 0; i < StaticVars.cMaxNumRTABands; i++) {
 			Persister.instance.inputRTA.rtaData [i] = 0;
 		}
 		// Clear the relevant RTA buffer content.
-		for (int i = 0; i < 30; i++) {
+		for (int i = 0; i < StaticVars.cMaxNumRTABands; i++) {
 			Persister.instance.outputRTA.rtaData [i] = 0;
 		}
 
