@@ -58,7 +58,7 @@ public static partial class Scenes
         Make<Text>(memories.transform, "MemoriesTitle");
         Button[] memoryButtons = { memories.memory1Btn, memories.memory2Btn, memories.memory3Btn, memories.memory4Btn };
         Text[] memoryTexts = { memories.textMem1, memories.textMem2, memories.textMem3, memories.textMem4 };
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < StaticVars.cMaxNumPresets; i++)
         {
             int memory = i;
             On(memoryButtons[i], PointerDown, () => memories.OnPointerDown(memory));

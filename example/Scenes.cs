@@ -8,7 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Object = UnityEngine.Object;
-using static UnityEngine.EventSystems.EventTriggerType;
 
 public static partial class Scenes
 {
