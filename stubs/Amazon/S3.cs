@@ -22,7 +22,7 @@ namespace Amazon.S3
 
         public void ListObjectsAsync(ListObjectsRequest request, AmazonServiceCallback<ListObjectsRequest, ListObjectsResponse> callback)
         {
-            ListObjectsResponse response = null;
+            ListObjectsResponse response;
             Exception error = null;
             try
             {
@@ -54,7 +54,7 @@ namespace Amazon.S3
             GetObjectRequest request = new GetObjectRequest();
             request.BucketName = bucketName;
             request.Key = key;
-            GetObjectResponse response = null;
+            GetObjectResponse response;
             Exception error = null;
             try
             {

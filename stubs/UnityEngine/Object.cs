@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.Object, Component, Behaviour and MonoBehaviour (fake null, Destroy, Instantiate, coroutines).
-using System;
 using System.Collections;
 using System.Reflection;
 
