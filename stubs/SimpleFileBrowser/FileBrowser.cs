@@ -8,19 +8,17 @@ namespace SimpleFileBrowser
 {
     public static class FileBrowser
     {
-        public enum PickMode { Files, Folders, FilesAndFolders }
+        public enum PickMode { Files }
 
         public delegate void OnSuccess(string[] paths);
         public delegate void OnCancel();
 
         public class Filter
         {
-            internal readonly string name;
             internal readonly string extension;
 
             public Filter(string name, string extension)
             {
-                this.name = name;
                 this.extension = extension;
             }
         }
@@ -107,19 +105,7 @@ namespace SimpleFileBrowser
                     path += ext;
                 }
                 bool isFile = File.Exists(path), isDir = Directory.Exists(path);
-                bool ok;
-                if (pickMode == PickMode.Folders)
-                {
-                    ok = save ? !isFile : isDir;
-                }
-                else if (pickMode == PickMode.Files)
-                {
-                    ok = save ? !isDir : isFile;
-                }
-                else
-                {
-                    ok = save || isFile || isDir;
-                }
+                bool ok = save ? !isDir : isFile;
                 if (ok)
                 {
                     Success = true;

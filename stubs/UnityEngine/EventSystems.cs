@@ -39,12 +39,5 @@ namespace UnityEngine.EventSystems
         }
 
         public List<Entry> triggers = new List<Entry>();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            foreach (Entry entry in triggers.ToArray())
-                if (entry.eventID == EventTriggerType.PointerClick)
-                    entry.callback.Invoke(eventData);
-        }
     }
 }

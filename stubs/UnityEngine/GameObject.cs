@@ -12,10 +12,6 @@ namespace UnityEngine
         internal bool keep;
         readonly RectTransform rectTransform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;

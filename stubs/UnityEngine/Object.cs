@@ -32,9 +32,7 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) { Player.DontDestroyOnLoad(target); }
 
-        public static T Instantiate<T>(T original) where T : Object { return Player.Clone(original, null); }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Player.Clone(original, parent); }
+        public static T Instantiate<T>(T original) where T : Object { return Player.Clone(original); }
     }
 
     public class Component : Object
@@ -91,7 +89,6 @@ namespace UnityEngine
         internal bool done;
         internal int waitFrame;
         internal double waitUntil;
-        internal Coroutine waitFor;
     }
 
     public sealed class WaitForSeconds

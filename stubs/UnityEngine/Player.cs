@@ -294,11 +294,8 @@ namespace UnityEngine
 
         static void Step(Coroutine co)
         {
-            if (co.waitFor != null && !co.waitFor.done)
-                return;
             if (frame < co.waitFrame || now + 1e-9 < co.waitUntil)
                 return;
-            co.waitFor = null;
             while (!co.done)
             {
                 IEnumerator top = co.stack.Peek();
@@ -331,23 +328,17 @@ namespace UnityEngine
                 co.waitFrame = frame + 1;
                 if (y is WaitForSeconds w)
                     co.waitUntil = now + w.seconds;
-                else if (y is Coroutine other && !other.done)
-                    co.waitFor = other;
                 return;
             }
         }
 
-        // A finished coroutine resumes the coroutines that wait for it at once.
         static void Finish(Coroutine co)
         {
             co.done = true;
-            foreach (Coroutine waiting in coroutines.ToArray())
-                if (waiting.waitFor == co && !waiting.done)
-                    Step(waiting);
         }
 
         // Instantiate: clone the hierarchy, copy serialized fields, remap references into the clone.
-        internal static T Clone<T>(T original, Transform parent) where T : Object
+        internal static T Clone<T>(T original) where T : Object
         {
             if (original == null)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -371,8 +362,6 @@ namespace UnityEngine
                         CopyFields(from, to, typeof(Component), map, 0);
                     }
                 }
-                if (parent != null)
-                    root.transform.SetParent(parent, false);
             }
             finally
             {

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
     {
         public enum Mode
         {
-            None = 0,
             Automatic = 3,
             Explicit = 4
         }
@@ -66,21 +65,17 @@ namespace UnityEngine.UI
     {
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1;
-        [SerializeField] bool m_WholeNumbers;
         [SerializeField] float m_Value;
         public RectTransform handleRect;
         public UnityEvent<float> onValueChanged = new UnityEvent<float>();
 
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
-        public float value { get { return m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value; } set { Set(value); } }
+        public float value { get { return m_Value; } set { Set(value); } }
 
         void Set(float input)
         {
             float v = Math.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers)
-                v = (float)Math.Round(v);
             if (v == m_Value)
                 return;
             m_Value = v;
@@ -100,7 +95,6 @@ namespace UnityEngine.UI
         {
             public string text;
 
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
