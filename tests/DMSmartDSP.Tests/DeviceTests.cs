@@ -12,8 +12,6 @@ public class DeviceTests : App
 {
     readonly FakeDsp dsp;
 
-    HeaderPanel Header => Find<HeaderPanel>();
-    ViewSelectorPanel Views => Find<ViewSelectorPanel>();
     static Device Current => Persister.instance.currentDevice;
     static InputGainModifier Gain => Player.FindAll<InputGainModifier>().First(g => g.gameObject.activeInHierarchy);
 
@@ -87,8 +85,7 @@ public class DeviceTests : App
     public void MemorySelectionAndGainMoveReachTheDevice()
     {
         Connect(dsp);
-        MemoriesModifier memories = Find<MemoriesModifier>();
-        Fire(memories.memory3Btn, EventTriggerType.PointerDown);
+        Fire(Find<MemoriesModifier>().memory3Btn, EventTriggerType.PointerDown);
         dsp.status = Status(0, 2, 255, false);
         dsp.Until(() => dsp.received.Any(p => p[0] == 13));
         Assert.Equal(new byte[] { 13, 2, 1 }, dsp.received.Last(p => p[0] == 13));

@@ -7,7 +7,6 @@ using Xunit;
 // Offline editing: EQ, all-pass filter, RTA scale and response, RTA memories.
 public class EqRtaTests : App
 {
-    ViewSelectorPanel Views => Find<ViewSelectorPanel>();
     OutputChannel Ch => Persister.instance.currentDevice.outputChannels[0];
 
     public EqRtaTests() { Start(); }
@@ -233,13 +232,13 @@ public class EqRtaTests : App
 
         ap.evenChannelState.onClick.Invoke();
         Frames(2);
-        Assert.Equal(1, Ch.APFChState);
+        Assert.Equal(StaticVars.cAPFChStateEven, Ch.APFChState);
         Assert.Equal(0, Ch.APFOrderOptionRight[0]);
         Assert.False(ap.allPassOneSlider.interactable);
         Assert.Equal("2", ap.evenChannelState.GetComponentInChildren<Text>().text);
         ap.oddChannelState.onClick.Invoke();
         Frames(2);
-        Assert.Equal(0, Ch.APFChState);
+        Assert.Equal(StaticVars.cAPFChStateOdd, Ch.APFChState);
         Assert.Equal("2.50Q", ap.QText_1.text);
 
         Choose(header.ToolsDropdown, "Disable All Pass Filter Settings");

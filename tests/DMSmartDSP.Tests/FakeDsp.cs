@@ -145,7 +145,7 @@ public sealed class FakeDsp : IDisposable
     public byte[][] Dm810(byte[] p) => new[] { p[0] switch
     {
         0 => new byte[] { 3, 128 },
-        17 => Ascii(1, pin.PadRight(24, (char)0)),
+        17 => Ascii(1, pin.PadRight(StaticVars.cMaxPINLength, (char)0)),
         158 => Ascii(8, "DM-810/v1.4.00", 1),
         160 => Preset(p[1]),
         162 => new byte[] { 11 }.Concat(Enumerable.Range(0, 60).Select(i => (byte)(i % 15 == 6 ? 1 : 0))).ToArray(),
@@ -186,8 +186,8 @@ public sealed class FakeDsp : IDisposable
     public static byte[] Status(byte rta, byte preset, byte level, bool led, Func<int, byte> outputRta = null, bool ads = false)
     {
         List<byte> d = new List<byte> { 5 };
-        d.AddRange(Enumerable.Repeat(rta, 30));
-        d.AddRange(Enumerable.Range(0, 30).Select(outputRta ?? (i => rta)));
+        d.AddRange(Enumerable.Repeat(rta, StaticVars.cMaxNumRTABands));
+        d.AddRange(Enumerable.Range(0, StaticVars.cMaxNumRTABands).Select(outputRta ?? (i => rta)));
         d.AddRange(new byte[] { (byte)(ads ? 1 : 0), preset });
         d.AddRange(Enumerable.Repeat((byte)(led ? 1 : 0), 7));
         d.AddRange(Enumerable.Repeat(level, 12));

@@ -10,7 +10,7 @@ public class FirmwareTests : App
 {
     readonly FakeDsp dsp;
     int binStart = -1;
-    byte resetReply = 128;
+    byte resetReply = StaticVars.RESP_APP_HW_IS_ALIVE;
     string Data => Path.Combine(dir, "DM Smart DSP_Data");
 
     public FirmwareTests()
@@ -51,13 +51,13 @@ public class FirmwareTests : App
     }
 
     // Answers every whole packet (and the last one) that arrived raw after the update command, until done.
-    void AckPackets(int packet, Func<bool> done, int length, params byte[][] replies)
+    void AckPackets(int packetSize, Func<bool> done, int length, params byte[][] replies)
     {
         int acked = 0;
         dsp.Until(() =>
         {
             int sent = binStart < 0 ? 0 : dsp.raw.Count - binStart;
-            if (sent > acked && (sent % packet == 0 || sent >= length))
+            if (sent > acked && (sent % packetSize == 0 || sent >= length))
             {
                 acked = sent;
                 foreach (byte[] reply in replies)
@@ -119,7 +119,7 @@ public class FirmwareTests : App
 
     FWAutoUpdateModifier AskedForFirmware()
     {
-        resetReply = 0xA1;
+        resetReply = StaticVars.RESP_APP_MUST_UPDATE_FIRMWARE;
         FWAutoUpdateModifier list = null;
         dsp.Until(() => (list = Player.FindAll<FWAutoUpdateModifier>().FirstOrDefault(m => m.gameObject.activeInHierarchy)) != null && list.FirmareList.options.Count > 0);
         return list;
@@ -167,7 +167,7 @@ public class FirmwareTests : App
 
     void BC127Connected(string version)
     {
-        dsp.Send(new byte[] { 16 }.Concat(System.Text.Encoding.ASCII.GetBytes(version)).ToArray());
+        dsp.Send(FakeDsp.Ascii(16, version));
         dsp.Until(() => Persister.instance.BC127FWVersion == version);
     }
 

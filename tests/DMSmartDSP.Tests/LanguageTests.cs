@@ -8,7 +8,7 @@ using Xunit;
 // Language: English, Chinese and Spanish texts.
 public class LanguageTests : App
 {
-    static HeaderPanel Header => Player.FindAll<HeaderPanel>().Single(h => h.gameObject.activeInHierarchy);
+    static new HeaderPanel Header => Player.FindAll<HeaderPanel>().Single(h => h.gameObject.activeInHierarchy);
 
     static string[] Menu(Dropdown d) => d.options.Select(o => o.text).ToArray();
 

@@ -12,8 +12,6 @@ using Xunit;
 // Offline: memories 1-4, site and RTA files, Help and About, quit.
 public class MemoryFileTests : App
 {
-    HeaderPanel Header => Find<HeaderPanel>();
-    ViewSelectorPanel Views => Find<ViewSelectorPanel>();
     MemoriesModifier Memories => Find<MemoriesModifier>();
     InputGainModifier Gain => Views.inputPanel.gain;
     InputChannel In1 => Persister.instance.currentDevice.inputChannels[0];

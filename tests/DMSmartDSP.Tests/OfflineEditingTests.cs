@@ -7,7 +7,6 @@ using Xunit;
 // Offline editing: rename, input gain, summing and levels, crossover, delay, AccuBass.
 public class OfflineEditingTests : App
 {
-    ViewSelectorPanel Views => Find<ViewSelectorPanel>();
     static Device Device => Persister.instance.currentDevice;
 
     public OfflineEditingTests() { Start(); }

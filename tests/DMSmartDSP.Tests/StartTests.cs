@@ -6,8 +6,6 @@ using Xunit;
 // Start, choose product, views and channel selection.
 public class StartTests : App
 {
-    HeaderPanel Header => Find<HeaderPanel>();
-    ViewSelectorPanel Views => Find<ViewSelectorPanel>();
 
     public StartTests() { Start(); }
 

@@ -69,7 +69,7 @@ public class StartupUpdateTests : App
         File.Delete(setup);
         setup = Path.Combine(dir, "Y_Setup.exe");
         File.WriteAllText(setup, "#!/bin/sh\nexit 2\n");
-        File.SetUnixFileMode(setup, (UnixFileMode)0x1ed);
+        File.SetUnixFileMode(setup, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute | UnixFileMode.GroupRead | UnixFileMode.GroupExecute | UnixFileMode.OtherRead | UnixFileMode.OtherExecute);
         Start();
         Box("drivers will be updated").centerButton.onClick.Invoke();
         Assert.EndsWith("Error code: 2", Box("could not be installed").messageToShow.text);
