@@ -218,13 +218,13 @@ public class ViewSelectorPanel : MonoBehaviour
           {
             MemoriesModifier.memories[MemoriesModifier.currentPreset].inputChannelMemories[ch.chNumber].chName =
               ch.chName;
-            sendChNameToMCU(ch.chName, false, (byte) ch.chNumber);
+            sendChNameToMCU(ch.chName, false, ch.chNumber);
           }
           else
           {
             MemoriesModifier.memories[MemoriesModifier.currentPreset].outputChannelMemories[ch.chNumber].chName =
               ch.chName;
-            sendChNameToMCU(ch.chName, true, (byte) ch.chNumber);
+            sendChNameToMCU(ch.chName, true, ch.chNumber);
           }
           mustUpdateSelectedDevice = true;
         }
@@ -369,25 +369,25 @@ public class ViewSelectorPanel : MonoBehaviour
 
     private void sendRTAInputChToDSPs(byte inCh)
     {
-      CommManager.sendDataToHardware(new byte []{27, inCh});
+      CommManager.sendDataToHardware(new byte []{StaticVars.CMD_APP_SET_RTA_INPUT, inCh});
     }
   
     private void sendRTAOutputChToDSPs(byte outCh)
     {
-        CommManager.sendDataToHardware(new byte[] { 28, outCh });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_RTA_OUTPUT, outCh });
     }
 
     public static void sendChNameToMCU(string chName, bool isOutput, byte chIdx)
     {
         byte[] tx = new byte[27];
 
-        tx[0] = 29;
+        tx[0] = StaticVars.CMD_APP_SET_CH_NAME;
         tx[1] = Convert.ToByte(isOutput);
         tx[2] = chIdx;
 
         byte[] bytes = System.Text.Encoding.ASCII.GetBytes(chName);
 
-        for (int i = 0; i < 24; i++)
+        for (int i = 0; i < StaticVars.cChNameMaxLength; i++)
         {
             if (i < bytes.Length)
                 tx[i+3] = bytes[i];
