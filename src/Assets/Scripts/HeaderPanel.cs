@@ -89,8 +89,8 @@ public class HeaderPanel : MonoBehaviour
                 {
                     Debug.Log("Found installer! " + file);
                     FTDIDriverInstallerPath = file;
-                    var temp1 = file.Split('\\', '/');
-                    FTDIDriverInstaller = temp1[temp1.Length - 1];
+                    var pathParts = file.Split('\\', '/');
+                    FTDIDriverInstaller = pathParts[pathParts.Length - 1];
                 }
             }
 
@@ -234,37 +234,37 @@ public class HeaderPanel : MonoBehaviour
             OnValueChangedProductDropdown(ProductDropdown);
         });
 
-        resetHWSettingsMessage = Instantiate(messageBoxPrefab) as MessageBox;
+        resetHWSettingsMessage = Instantiate(messageBoxPrefab);
         resetHWSettingsMessage.gameObject.transform.SetParent(transform.root, false);
         resetHWSettingsMessage.setRightBtnDelegate(yesBtnResetHWSettingsMsg);
 
-        paramsChangedMessage = Instantiate(messageBoxPrefab) as MessageBox;
+        paramsChangedMessage = Instantiate(messageBoxPrefab);
         paramsChangedMessage.gameObject.transform.SetParent(transform.root, false);
         paramsChangedMessage.setRightBtnDelegate(yesBtnParamsChangedMsg);
         paramsChangedMessage.setLeftBtnDelegate(noBtnParamsChangedMsg);
 
-        autoconnetAudioStreamMessage = Instantiate(messageBoxPrefab) as MessageBox;
+        autoconnetAudioStreamMessage = Instantiate(messageBoxPrefab);
         autoconnetAudioStreamMessage.gameObject.transform.SetParent(transform.root, false);
         autoconnetAudioStreamMessage.setRightBtnDelegate(yesBtnAutoconnChangedMsg);
         autoconnetAudioStreamMessage.setLeftBtnDelegate(noBtnAutoconnChangedMsg);
 
-        hardwareWentOffline = Instantiate(messageBoxPrefab) as MessageBox;
+        hardwareWentOffline = Instantiate(messageBoxPrefab);
         hardwareWentOffline.gameObject.transform.SetParent(transform.root, false);
         hardwareWentOffline.setLeftBtnDelegate(OKBtnHardwareWentOfflineMessage);
 
-        messageBox = Instantiate(messageBoxPrefab) as MessageBox;
+        messageBox = Instantiate(messageBoxPrefab);
         messageBox.gameObject.transform.SetParent(transform.root, false);
 
-        pleaseWaitMessage = Instantiate(messageBoxPrefab) as MessageBox;
+        pleaseWaitMessage = Instantiate(messageBoxPrefab);
         pleaseWaitMessage.gameObject.transform.SetParent(transform.root, false);
 
-        pinForm = Instantiate(inputBoxPrefab) as InputBoxModifier;
+        pinForm = Instantiate(inputBoxPrefab);
         pinForm.gameObject.transform.SetParent(transform.root, false);
         pinForm.setOKBtnDelegate(changePINFormOKButton);
         pinForm.setCancelBtnDelegate(changePINFormCancelButton);
         pinForm.setPromptText(JsonController.GetText(TextID.enter_new_pin, "Please enter new PIN:"));
 
-        inputForm = Instantiate(inputBoxPrefab) as InputBoxModifier;
+        inputForm = Instantiate(inputBoxPrefab);
         inputForm.gameObject.transform.SetParent(transform.root, false);
 
         _newFileOptionWasSelected = false;
@@ -317,7 +317,7 @@ public class HeaderPanel : MonoBehaviour
         string newNameStr = inputForm.getUserInput();
         inputForm.Hide();
 
-        if (newNameStr.Length > 7)
+        if (newNameStr.Length > StaticVars.cMaxBluetoothNameLength)
         {
             messageBox.Show(JsonController.GetText(TextID.change_bluetooth_name_error, "ERROR!\nBluetooth device's name can't have more than 7 characters.\nDevice's name not updated!"), JsonController.GetText(TextID.ok, "OK"), "");
         }
@@ -325,8 +325,7 @@ public class HeaderPanel : MonoBehaviour
         {
             messageBox.Show(JsonController.GetText(TextID.change_bluetooth_name_ok, "Bluetooth device's name successfully changed! Please, power cycle your hardware and restart the app in order to complete the process."), JsonController.GetText(TextID.ok, "OK"), "");
 
-            var tempPinFormStr = System.Text.Encoding.ASCII.GetBytes(newNameStr);
-            sendBluetoothDeviceNameToHardware(tempPinFormStr);
+            sendBluetoothDeviceNameToHardware(System.Text.Encoding.ASCII.GetBytes(newNameStr));
         }
     }    
         
@@ -429,8 +428,7 @@ public class HeaderPanel : MonoBehaviour
             {
                 Debug.Log("PIN was changed!!!");
                 Persister.instance.hardwarePIN = enteredPin;
-                var tempPinFormStr = System.Text.Encoding.ASCII.GetBytes(enteredPin);
-                sendPINToHardware(tempPinFormStr);
+                sendPINToHardware(System.Text.Encoding.ASCII.GetBytes(enteredPin));
                 messageBox.Show(JsonController.GetText(TextID.change_pin_ok, "PIN has been changed successfully!"), JsonController.GetText(TextID.ok, "OK"), "");
             }
             else
@@ -1203,17 +1201,17 @@ public class HeaderPanel : MonoBehaviour
         if (FileBrowser.Success)
         {
             //check BC127 firmware version
-            var fileName = FileBrowser.Result[0].Split(new string[] { "\\" }, StringSplitOptions.None);
-            var fileNameWording = fileName[fileName.Length - 1].Split(new string[] { "_" }, StringSplitOptions.None);
+            var pathParts = FileBrowser.Result[0].Split(new string[] { "\\" }, StringSplitOptions.None);
+            var fileNameWording = pathParts[pathParts.Length - 1].Split(new string[] { "_" }, StringSplitOptions.None);
             var fileNameNumber = fileNameWording[fileNameWording.Length - 1];
             int firmwareVersionNumberFromFile;
             Int32.TryParse(fileNameNumber.Length < 4 ? "" : fileNameNumber.Substring(1, fileNameNumber.Length-4).Replace(".",""), out firmwareVersionNumberFromFile);
 
-            var BC127exampleRev = Persister.instance.BC127FWVersion.Substring(1, Persister.instance.BC127FWVersion.Length-1).Replace(".","");
-            var BC127firmwareRev = Int32.Parse(BC127exampleRev);
+            var BC127installedRev = Persister.instance.BC127FWVersion.Substring(1, Persister.instance.BC127FWVersion.Length-1).Replace(".","");
+            var BC127firmwareRev = Int32.Parse(BC127installedRev);
 
-            var exampleRev = Persister.instance.BC127firmwareVersionFromFile.Substring(1, Persister.instance.BC127firmwareVersionFromFile.Length - 1).Replace(".", "");
-            var firmwareRev = Int32.Parse(exampleRev);
+            var expectedRev = Persister.instance.BC127firmwareVersionFromFile.Substring(1, Persister.instance.BC127firmwareVersionFromFile.Length - 1).Replace(".", "");
+            var firmwareRev = Int32.Parse(expectedRev);
 
             if (firmwareRev == firmwareVersionNumberFromFile)
             {
@@ -1337,20 +1335,20 @@ public class HeaderPanel : MonoBehaviour
             Persister.instance.hardwarePIN = "1234";
         }
 
-        CommManager.sendDataToHardware(new byte[2] { 15, (byte)Convert.ToInt32(mustResetPIN) });
+        CommManager.sendDataToHardware(new byte[2] { StaticVars.CMD_APP_RESET_HW_SETTINGS, (byte)Convert.ToInt32(mustResetPIN) });
     }
 
     private void setAutoconnectcAudioStreamer(bool value)
     {
-        CommManager.sendDataToHardware(new byte[2] { 48, Convert.ToByte(value) });
+        CommManager.sendDataToHardware(new byte[2] { StaticVars.CMD_APP_SET_AUTOCONNECT, Convert.ToByte(value) });
     }
 
     private void sendPINToHardware(byte[] PIN)
     {
         byte[] tempByteArr = new byte[25];
-        tempByteArr[0] = 16;
+        tempByteArr[0] = StaticVars.CMD_APP_SET_PIN;
 
-        for (int i = 0; i < 24; i++)
+        for (int i = 0; i < StaticVars.cMaxPINLength; i++)
         {
             if (i < PIN.Length)
                 tempByteArr[i + 1] = PIN[i];
@@ -1364,9 +1362,9 @@ public class HeaderPanel : MonoBehaviour
     private void sendBluetoothDeviceNameToHardware(byte[] bluetoothDeviceName)
     {
         byte[] tempByteArr = new byte[8];
-        tempByteArr[0] = Convert.ToByte(45);
+        tempByteArr[0] = StaticVars.CMD_APP_SET_BT_MODULE_NAME;
 
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < StaticVars.cMaxBluetoothNameLength; i++)
         {
             if (i < bluetoothDeviceName.Length)
                 tempByteArr[i + 1] = bluetoothDeviceName[i];
