@@ -26,12 +26,11 @@ public class BuildDate : MonoBehaviour {
 
         System.Version version = BuildDate.Version();
 
-        DateTime buildDateTime = new DateTime(2000, 1, 1).Add(new TimeSpan(
+        return new DateTime(2000, 1, 1).Add(new TimeSpan(
             days: version.Build,
             hours: 0,
             minutes: 0,
             seconds: version.Revision * 2));
-        return buildDateTime;
     }
 
     /// <summary>Get this application's build date.</summary>

@@ -12,7 +12,7 @@ public class FWAutoUpdateModifier : MonoBehaviour
     string[] firmwareFullPath;
     public MessageBox messageBoxPrefab;
     static MessageBox genericMessageBox;
-	List<string> firmwareFullPathList = new List<string>();
+	List<string> firmwareNameList = new List<string>();
     int i;
 
     public void Start()
@@ -33,11 +33,11 @@ public class FWAutoUpdateModifier : MonoBehaviour
 	    {
 	        string[] pathArray = eachPath.Split(new string[] { "\\", "/" }, System.StringSplitOptions.None);
 			string fileName = pathArray[pathArray.Length - 1].Split(new string[]{"_"}, System.StringSplitOptions.None)[0];
-            firmwareFullPathList.Add(fileName.ToString());
+            firmwareNameList.Add(fileName);
 	        firmwareFullPath[i] = eachPath;
 			i++;
 	    }
-        FirmareList.AddOptions(firmwareFullPathList);
+        FirmareList.AddOptions(firmwareNameList);
 	}
 
     public void OkButtonCallback()
