@@ -38,15 +38,15 @@ public class OutputAllPassModifier : OutputChannelModifier{
 
 		//选择奇数通道
 		oddChannelState.onClick.AddListener(delegate {
-			outputChannel.APFChState = 0;	
-			sendAPFChannelToDSP((byte)outputChannel.chNumber,outputChannel.APFChState); 	
+			outputChannel.APFChState = StaticVars.cAPFChStateOdd;	
+			sendAPFChannelToDSP(outputChannel.chNumber,outputChannel.APFChState); 	
 			GetDefaultValues ();
 		});
 
 		//选择偶数通道
 		evenChannelState.onClick.AddListener(delegate {
-			outputChannel.APFChState = 1;
-			sendAPFChannelToDSP((byte)outputChannel.chNumber,outputChannel.APFChState); 
+			outputChannel.APFChState = StaticVars.cAPFChStateEven;
+			sendAPFChannelToDSP(outputChannel.chNumber,outputChannel.APFChState); 
 			GetDefaultValues ();
 		});
 
@@ -56,10 +56,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			int current = 0;
 			int newState = 0;
 
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				current = outputChannel.APFOrderOptionLeft[0];
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				current = outputChannel.APFOrderOptionRight[0];
 			}
@@ -79,10 +79,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			}
 
 			//更新状态
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				outputChannel.APFOrderOptionLeft[0] = newState;
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				outputChannel.APFOrderOptionRight[0] = newState;
 			}
@@ -93,10 +93,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				//设置Q默认值为0.666
 				float defaultQ = 0.666f;
 
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
 					outputChannel.APFQLeft[0] = defaultQ;
-				}else if(outputChannel.APFChState == 1)
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
 					outputChannel.APFQRight[0] = defaultQ;
 				}
@@ -129,10 +129,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			int current = 0;
 			int newState = 0;
 
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				current = outputChannel.APFOrderOptionLeft[1];
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				current = outputChannel.APFOrderOptionRight[1];
 			}
@@ -152,10 +152,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			}
 
 			//更新状态
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				outputChannel.APFOrderOptionLeft[1] = newState;
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				outputChannel.APFOrderOptionRight[1] = newState;
 			}
@@ -166,10 +166,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				//设置Q默认值为0.666
 				float defaultQ = 0.666f;
 
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
 					outputChannel.APFQLeft[1] = defaultQ;
-				}else if(outputChannel.APFChState == 1)
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
 					outputChannel.APFQRight[1] = defaultQ;
 				}
@@ -202,10 +202,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			int current = 0;
 			int newState = 0;
 
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				current = outputChannel.APFOrderOptionLeft[0];
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				current = outputChannel.APFOrderOptionRight[0];
 			}
@@ -225,10 +225,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			}
 
 			//更新状态
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				outputChannel.APFOrderOptionLeft[0] = newState;
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				outputChannel.APFOrderOptionRight[0] = newState;
 			}
@@ -258,10 +258,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			int current = 0;
 			int newState = 0;
 
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				current = outputChannel.APFOrderOptionLeft[1];
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				current = outputChannel.APFOrderOptionRight[1];
 			}
@@ -281,10 +281,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			}
 
 			//更新状态
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
 				outputChannel.APFOrderOptionLeft[1] = newState;
-			}else if(outputChannel.APFChState == 1)
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
 				outputChannel.APFOrderOptionRight[1] = newState;
 			}
@@ -309,38 +309,38 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		});
 
 
-	//============================Pt4 sliders==========================================
+	//============================sliders==========================================
 		allPassOneSlider.onValueChanged.AddListener(delegate(float val)
 		{
 			if (!Input.GetKeyDown (KeyCode.RightArrow) && !Input.GetKeyDown (KeyCode.LeftArrow))
 			{
-				float position = 0f;
+				float freq = 0f;
 
 				if (allPassOneSlider.value < 0.3f) {
-					position = allPassOneSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
+					freq = allPassOneSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
 				} else if (allPassOneSlider.value >= 0.3f && allPassOneSlider.value < 0.6f) {
-					position = allPassOneSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
+					freq = allPassOneSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
 				} else {						
-					position = allPassOneSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
+					freq = allPassOneSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
 				}
 
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					outputChannel.APFFreqLeft[0] = position;
-				}else if(outputChannel.APFChState == 1)
+					outputChannel.APFFreqLeft[0] = freq;
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					outputChannel.APFFreqRight[0] = position;
+					outputChannel.APFFreqRight[0] = freq;
 				}
 
 				
 				if(!BaseChannelModifier.updateInProgress)
 				{
 					Persister.instance.memParamChanged = true;
-					if(outputChannel.APFChState == 0)
+					if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 					{
 						sendAPFFreqToDSP((byte)0, outputChannel.APFFreqLeft[0], true);
 					}			
-					else if(outputChannel.APFChState == 1)
+					else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 					{
 						sendAPFFreqToDSP((byte)0, outputChannel.APFFreqRight[0], true);
 					}
@@ -353,31 +353,31 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		{
 			if (!Input.GetKeyDown (KeyCode.RightArrow) && !Input.GetKeyDown (KeyCode.LeftArrow))
 			{
-				float position = 0f;
+				float freq = 0f;
 
 				if (allPassTwoSlider.value < 0.3f) {
-					position = allPassTwoSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
+					freq = allPassTwoSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
 				} else if (allPassTwoSlider.value >= 0.3f && allPassTwoSlider.value < 0.6f) {
-					position = allPassTwoSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
+					freq = allPassTwoSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
 				} else {						
-					position = allPassTwoSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
+					freq = allPassTwoSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
 				}
 
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					outputChannel.APFFreqLeft[1] = position;
-				}else if(outputChannel.APFChState == 1)
+					outputChannel.APFFreqLeft[1] = freq;
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					outputChannel.APFFreqRight[1] = position;
+					outputChannel.APFFreqRight[1] = freq;
 				}
 				if(!BaseChannelModifier.updateInProgress)
 				{
 					Persister.instance.memParamChanged = true;
-					if(outputChannel.APFChState == 0)
+					if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 					{
 						sendAPFFreqToDSP((byte)1, outputChannel.APFFreqLeft[1], true);
 					}			
-					else if(outputChannel.APFChState == 1)
+					else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 					{
 						sendAPFFreqToDSP((byte)1, outputChannel.APFFreqRight[1], true);
 					}
@@ -402,43 +402,43 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		//输入过程中允许手动写入滑动条
 		if(!FreqText_1.isFocused && FreqText_1_WasFocused)
 		{
-			float position = 0f;
+			float freq = 0f;
 
 			if (allPassOneSlider.value < 0.3f) {
-				position = allPassOneSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
+				freq = allPassOneSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
 			} else if (allPassOneSlider.value >= 0.3f && allPassOneSlider.value < 0.6f) {
-				position = allPassOneSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
+				freq = allPassOneSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
 			} else {						
-				position = allPassOneSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
+				freq = allPassOneSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
 			}
 
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
-				outputChannel.APFFreqLeft[0] = position;
-			}else if(outputChannel.APFChState == 1)
+				outputChannel.APFFreqLeft[0] = freq;
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
-				outputChannel.APFFreqRight[0] = position;
+				outputChannel.APFFreqRight[0] = freq;
 			}
 		}
 
 		if(!FreqText_2.isFocused && FreqText_2_WasFocused)
 		{
-			float position = 0f;
+			float freq = 0f;
 			
 			if (allPassTwoSlider.value < 0.3f) {
-				position = allPassTwoSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
+				freq = allPassTwoSlider.value.ScaleInRange(0f, 0.3f, 20f, 100f);
 			} else if (allPassTwoSlider.value >= 0.3f && allPassTwoSlider.value < 0.6f) {
-				position = allPassTwoSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
+				freq = allPassTwoSlider.value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
 			} else {						
-				position = allPassTwoSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
+				freq = allPassTwoSlider.value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
 			}
 			
-			if(outputChannel.APFChState == 0)
+			if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 			{
-				outputChannel.APFFreqLeft[1] = position;
-			}else if(outputChannel.APFChState == 1)
+				outputChannel.APFFreqLeft[1] = freq;
+			}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 			{
-				outputChannel.APFFreqRight[1] = position;
+				outputChannel.APFFreqRight[1] = freq;
 			}
 		}
 
@@ -452,48 +452,48 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			if(!FreqText_1.isFocused && FreqText_1_WasFocused)
 			{					
 				//取出输入的频率
-				float num = float.Parse(FreqText_1.text);
+				float freq = float.Parse(FreqText_1.text);
 
 				//范围限定
-				if(num < 20f)
+				if(freq < 20f)
 				{
-					num = 20f;
-				}else if(num > 20000f)
+					freq = 20f;
+				}else if(freq > 20000f)
 				{
-					num = 20000f;
+					freq = 20000f;
 				}
 
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					outputChannel.APFFreqLeft[0] = (float)num;
-				}else if(outputChannel.APFChState == 1)
+					outputChannel.APFFreqLeft[0] = freq;
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					outputChannel.APFFreqRight[0] = (float)num;
+					outputChannel.APFFreqRight[0] = freq;
 				}
 
-				if(num < 100f)
+				if(freq < 100f)
 				{
 					//20-100的区间与 0-0.3的区间滑动条对应
-					allPassOneSlider.value = num.ScaleInRange(20f, 100f, 0f, 0.3f);
-				}else if(num >= 100f && num < 1000f)
+					allPassOneSlider.value = freq.ScaleInRange(20f, 100f, 0f, 0.3f);
+				}else if(freq >= 100f && freq < 1000f)
 				{
 					//100-1000的区间与滑动条0.3-0.6对应
-					allPassOneSlider.value = num.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
+					allPassOneSlider.value = freq.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
 				}else{
 					//1000-20000的区间与滑动条0.6-1.0对应
-					allPassOneSlider.value = (float)num.ScaleInRange(1000f, 20000f, 0.6f, 1f);
+					allPassOneSlider.value = freq.ScaleInRange(1000f, 20000f, 0.6f, 1f);
 				}
 
 				FreqText_1.text += "Hz";
 				
 				
 				//V1.2.427版本更新，调整DSP端滤波器设计
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					sendAPFFreqToDSP((byte)0,(float)outputChannel.APFFreqLeft[0], false);
-				}else if(outputChannel.APFChState == 1)
+					sendAPFFreqToDSP((byte)0,outputChannel.APFFreqLeft[0], false);
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					sendAPFFreqToDSP((byte)0,(float)outputChannel.APFFreqRight[0], false);
+					sendAPFFreqToDSP((byte)0,outputChannel.APFFreqRight[0], false);
 				}
 			}else if(!FreqText_1.isFocused)
 			{							
@@ -506,47 +506,47 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			if(!FreqText_2.isFocused && FreqText_2_WasFocused)
 			{
 				//取出输入的频率
-				float num = float.Parse(FreqText_2.text);
+				float freq = float.Parse(FreqText_2.text);
 				
 				//范围限定
-				if(num < 20f)
+				if(freq < 20f)
 				{
-					num = 20f;
-				}else if(num > 20000f)
+					freq = 20f;
+				}else if(freq > 20000f)
 				{
-					num = 20000f;
+					freq = 20000f;
 				}
 				
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					outputChannel.APFFreqLeft[1] = (float)num;
-				}else if(outputChannel.APFChState == 1)
+					outputChannel.APFFreqLeft[1] = freq;
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					outputChannel.APFFreqRight[1] = (float)num;
+					outputChannel.APFFreqRight[1] = freq;
 				}
 				
-				if(num < 100f)
+				if(freq < 100f)
 				{
 					//20-100的区间与 0-0.3的区间滑动条对应
-					allPassTwoSlider.value = num.ScaleInRange(20f, 100f, 0f, 0.3f);
-				}else if(num >= 100f && num < 1000f)
+					allPassTwoSlider.value = freq.ScaleInRange(20f, 100f, 0f, 0.3f);
+				}else if(freq >= 100f && freq < 1000f)
 				{
 					//100-1000的区间与滑动条0.3-0.6对应
-					allPassTwoSlider.value = num.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
+					allPassTwoSlider.value = freq.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
 				}else{
 					//1000-20000的区间与滑动条0.6-1.0对应
-					allPassTwoSlider.value = (float)num.ScaleInRange(1000f, 20000f, 0.6f, 1f);
+					allPassTwoSlider.value = freq.ScaleInRange(1000f, 20000f, 0.6f, 1f);
 				}
 				
 				FreqText_2.text += "Hz";
 				
 				//V1.2.427版本更新，调整DSP端滤波器设计
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					sendAPFFreqToDSP((byte)1, (float)outputChannel.APFFreqLeft[1], false);
-				}else if(outputChannel.APFChState == 1)
+					sendAPFFreqToDSP((byte)1, outputChannel.APFFreqLeft[1], false);
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					sendAPFFreqToDSP((byte)1, (float)outputChannel.APFFreqRight[1], false);
+					sendAPFFreqToDSP((byte)1, outputChannel.APFFreqRight[1], false);
 				}
 			}else if(!FreqText_2.isFocused)
 			{							
@@ -569,29 +569,29 @@ public class OutputAllPassModifier : OutputChannelModifier{
 					set = 30f;
 				}
 
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					outputChannel.APFQLeft[0] = (float)set;
-				}else if(outputChannel.APFChState == 1)
+					outputChannel.APFQLeft[0] = set;
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					outputChannel.APFQRight[0] = (float)set;
+					outputChannel.APFQRight[0] = set;
 				}
 
 				QText_1.text = set.ToString("0.00") + "Q";
 
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					sendAPF_QToDSP((byte)0, (float)outputChannel.APFQLeft[0]);
-				}else if(outputChannel.APFChState == 1)
+					sendAPF_QToDSP((byte)0, outputChannel.APFQLeft[0]);
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					sendAPF_QToDSP((byte)0, (float)outputChannel.APFQRight[0]);
+					sendAPF_QToDSP((byte)0, outputChannel.APFQRight[0]);
 				}
 			}else if(!QText_1.isFocused)
 			{
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
 					QText_1.text = outputChannel.APFQLeft[0].ToString("0.00") + "Q";
-				}else if(outputChannel.APFChState == 1)
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
 					QText_1.text = outputChannel.APFQRight[0].ToString("0.00") + "Q";
 				}
@@ -612,29 +612,29 @@ public class OutputAllPassModifier : OutputChannelModifier{
 					set = 30f;
 				}
 				
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					outputChannel.APFQLeft[1] = (float)set;
-				}else if(outputChannel.APFChState == 1)
+					outputChannel.APFQLeft[1] = set;
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					outputChannel.APFQRight[1] = (float)set;
+					outputChannel.APFQRight[1] = set;
 				}
 				
 				QText_2.text = set.ToString("0.00") + "Q";
 				
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
-					sendAPF_QToDSP((byte)1, (float)outputChannel.APFQLeft[1]);
-				}else if(outputChannel.APFChState == 1)
+					sendAPF_QToDSP((byte)1, outputChannel.APFQLeft[1]);
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
-					sendAPF_QToDSP((byte)1, (float)outputChannel.APFQRight[1]);
+					sendAPF_QToDSP((byte)1, outputChannel.APFQRight[1]);
 				}
 			}else if(!QText_2.isFocused)
 			{
-				if(outputChannel.APFChState == 0)
+				if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 				{
 					QText_2.text = outputChannel.APFQLeft[1].ToString("0.00") + "Q";
-				}else if(outputChannel.APFChState == 1)
+				}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 				{
 					QText_2.text = outputChannel.APFQRight[1].ToString("0.00") + "Q";
 				}
@@ -656,7 +656,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		if(outputChannel.isChMono == false)
 		{
 			evenChannelState.gameObject.SetActive(true);
-			if(Persister.instance.currentDeviceIndex == 4 && outputChannel.chNumber == 3)
+			if(Persister.instance.currentDeviceIndex == StaticVars.cD5_1300 && outputChannel.chNumber == 3)
 			{
 				oddChannelState.GetComponentInChildren<Text>().text = (7).ToString();
 				evenChannelState.GetComponentInChildren<Text>().text = (8).ToString();
@@ -666,11 +666,11 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			}
 		}else{
 			evenChannelState.gameObject.SetActive(false);
-			outputChannel.APFChState = 0;
+			outputChannel.APFChState = StaticVars.cAPFChStateOdd;
 
 			//不同的设备类型，对应的按钮编号可能不同
 			//这里直接按是映射显示，而不用(2 * outputChannel.chNumber + 1)，是为了页面给用户的显示可以更好看一些，编号应该连续
-			if(Persister.instance.currentDeviceIndex == 0)
+			if(Persister.instance.currentDeviceIndex == StaticVars.cDM810)
 			{
 				if(outputChannel.chNumber == 4)
 				{
@@ -679,7 +679,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				{
 					oddChannelState.GetComponentInChildren<Text>().text = (2 * outputChannel.chNumber).ToString();
 				}
-			}else if(Persister.instance.currentDeviceIndex == 1)
+			}else if(Persister.instance.currentDeviceIndex == StaticVars.cDM608)
 			{
 				if(outputChannel.chNumber == 3)
 				{
@@ -688,7 +688,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				{
 					oddChannelState.GetComponentInChildren<Text>().text = (8).ToString();
 				}
-			}else if(Persister.instance.currentDeviceIndex == 4)
+			}else if(Persister.instance.currentDeviceIndex == StaticVars.cD5_1300)
 			{
 				if(outputChannel.chNumber == 2)
 				{
@@ -700,38 +700,38 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			
 		}
 
-		oddChannelState.image.color = (outputChannel.APFChState == 0)? StaticVars.UI_BLUE : Color.black;
-		evenChannelState.image.color = (outputChannel.APFChState == 1)? StaticVars.UI_BLUE : Color.black;
+		oddChannelState.image.color = (outputChannel.APFChState == StaticVars.cAPFChStateOdd)? StaticVars.UI_BLUE : Color.black;
+		evenChannelState.image.color = (outputChannel.APFChState == StaticVars.cAPFChStateEven)? StaticVars.UI_BLUE : Color.black;
 
 		int order1 = 0;
 		int order2 = 0;
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			order1 = outputChannel.APFOrderOptionLeft[0];
 			order2 = outputChannel.APFOrderOptionLeft[1];
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			order1 = outputChannel.APFOrderOptionRight[0];
 			order2 = outputChannel.APFOrderOptionRight[1];
 		}
 		//刷新1阶状态
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			firstOrder_1.image.color = (order1 == 0 || order1 == 2)? Color.black : StaticVars.UI_BLUE;
 			firstOrder_2.image.color = (order2 == 0 || order2 == 2)? Color.black : StaticVars.UI_BLUE;
 		
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			firstOrder_1.image.color = (order1 == 0 || order1 == 2)? Color.black : StaticVars.UI_BLUE;
 			firstOrder_2.image.color = (order2 == 0 || order2 == 2)? Color.black : StaticVars.UI_BLUE;
 		}
 
 		//刷新2阶状态
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			secondOrder_1.image.color = (order1 == 0 || order1 == 1)? Color.black : StaticVars.UI_BLUE;
 			secondOrder_2.image.color = (order2 == 0 || order2 == 1)? Color.black : StaticVars.UI_BLUE;
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			secondOrder_1.image.color = (order1 == 0 || order1 == 1)? Color.black : StaticVars.UI_BLUE;
 			secondOrder_2.image.color = (order2 == 0 || order2 == 1)? Color.black : StaticVars.UI_BLUE;
@@ -741,49 +741,49 @@ public class OutputAllPassModifier : OutputChannelModifier{
 	//将Slider得到的数值，折合成频率
 	private string GetSliderHertz(float value)
 	{
-		float position = 0f;
+		float freq = 0f;
 		string unit = "";
 
 		if (value <= 0.3)
 		{
 			//位置比例值为 0～30%，映射到 20～100Hz 的区间
-			position = value.ScaleInRange(0f, 0.3f, 20f, 100f);
+			freq = value.ScaleInRange(0f, 0.3f, 20f, 100f);
 			//单位为Hz
 			unit = "Hz";
 		}
 		else if (value > 0.3 && value <= 0.6)
 		{
 			//位置比例值为 31～60%，映射到 100～1000hz 的区间
-			position = value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
+			freq = value.ScaleInRange(0.3f, 0.6f, 100f, 1000f);
 			//单位为Hz
 			unit = "Hz";
 		}
 		else
 		{
 			//位置比例值为 61～100%，映射到 1～20KHz 的区间
-			position = value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
-			position = position / 1000f;
+			freq = value.ScaleInRange(0.6f, 1f, 1000f, 20000f);
+			freq = freq / 1000f;
 			//单位为kHz
 			unit = "KHz";
 		}
 
-		return position.ToString("0.0") + unit;
+		return freq.ToString("0.0") + unit;
 	}
 
 	protected override void GetDefaultValues()
 	{
-		bool flag = false;
+		bool alreadyInUpdate = false;
 
 
 		if(BaseChannelModifier.updateInProgress == true)
 		{
-			flag = true;
+			alreadyInUpdate = true;
 		}else{
 			BaseChannelModifier.updateInProgress = true;
 		}
 
 		//设置滑动条
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			//滑动条1 左声道
 			if(outputChannel.APFFreqLeft[0] <= 100f)
@@ -796,7 +796,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				allPassOneSlider.value = outputChannel.APFFreqLeft[0].ScaleInRange(100f, 1000f, 0.3f, 0.6f);
 			}else{
 				//1000-20000的区间与滑动条0.6-1.0对应
-				allPassOneSlider.value = (float)outputChannel.APFFreqLeft[0].ScaleInRange(1000f, 20000f, 0.6f, 1f);
+				allPassOneSlider.value = outputChannel.APFFreqLeft[0].ScaleInRange(1000f, 20000f, 0.6f, 1f);
 			}
 			
 			//滑动条2 左声道
@@ -810,9 +810,9 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				allPassTwoSlider.value = outputChannel.APFFreqLeft[1].ScaleInRange(100f, 1000f, 0.3f, 0.6f);
 			}else{
 				//1000-20000的区间与滑动条0.6-1.0对应
-				allPassTwoSlider.value = (float)outputChannel.APFFreqLeft[1].ScaleInRange(1000f, 20000f, 0.6f, 1f);
+				allPassTwoSlider.value = outputChannel.APFFreqLeft[1].ScaleInRange(1000f, 20000f, 0.6f, 1f);
 			}
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			//滑动条1 右声道
 			if(outputChannel.APFFreqRight[0] <= 100f)
@@ -825,7 +825,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				allPassOneSlider.value = outputChannel.APFFreqRight[0].ScaleInRange(100f, 1000f, 0.3f, 0.6f);
 			}else{
 				//1000-20000的区间与滑动条0.6-1.0对应
-				allPassOneSlider.value = (float)outputChannel.APFFreqRight[0].ScaleInRange(1000f, 20000f, 0.6f, 1f);
+				allPassOneSlider.value = outputChannel.APFFreqRight[0].ScaleInRange(1000f, 20000f, 0.6f, 1f);
 			}
 			
 			//滑动条2 右声道
@@ -839,7 +839,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 				allPassTwoSlider.value = outputChannel.APFFreqRight[1].ScaleInRange(100f, 1000f, 0.3f, 0.6f);
 			}else{
 				//1000-20000的区间与滑动条0.6-1.0对应
-				allPassTwoSlider.value =(float)outputChannel.APFFreqRight[1].ScaleInRange(1000f, 20000f, 0.6f, 1f);
+				allPassTwoSlider.value =outputChannel.APFFreqRight[1].ScaleInRange(1000f, 20000f, 0.6f, 1f);
 			}
 		}
 
@@ -847,18 +847,18 @@ public class OutputAllPassModifier : OutputChannelModifier{
 
 
 		//================
-		if(flag == false)
+		if(alreadyInUpdate == false)
 		{
 			BaseChannelModifier.updateInProgress = false;
 		}
 		//=========
 		
 		//设置Q参数
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			QText_1.text = outputChannel.APFQLeft[0].ToString("0.00") + "Q";
 			QText_2.text = outputChannel.APFQLeft[1].ToString("0.00") + "Q";
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			QText_1.text= outputChannel.APFQRight[0].ToString("0.00") + "Q";
 			QText_2.text = outputChannel.APFQRight[1].ToString("0.00") + "Q";
@@ -866,11 +866,11 @@ public class OutputAllPassModifier : OutputChannelModifier{
 
 		int order1 = 0;
 		int order2 = 0;
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			order1 = outputChannel.APFOrderOptionLeft[0];
 			order2 = outputChannel.APFOrderOptionLeft[1];
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			order1 = outputChannel.APFOrderOptionRight[0];
 			order2 = outputChannel.APFOrderOptionRight[1];
@@ -923,7 +923,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		}
 		
 		
-		if(flag == false)
+		if(alreadyInUpdate == false)
 		{
 			BaseChannelModifier.updateInProgress = false;
 		}
@@ -938,10 +938,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		float numInit = 0f;//初始值
 		float numChange = 0f;//调整后的值
 
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			numInit = outputChannel.APFFreqLeft[0];
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			numInit = outputChannel.APFFreqRight[0];
 		}
@@ -998,10 +998,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		}
 		
 		
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			outputChannel.APFFreqLeft[0] = numChange;
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			outputChannel.APFFreqRight[0] = numChange;
 		}
@@ -1018,19 +1018,19 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			allPassOneSlider.value = numChange.ScaleInRange(1000f, 20000f, 0.6f, 1f);					
 		}
 		
-		sendAPFFreqToDSP((byte)0, (float)numChange, true);
+		sendAPFFreqToDSP((byte)0, numChange, true);
 	}
 	
 	//Pointer抬起
 	public void sliderAllPassOnePointerUp()
 	{
 		//V1.2.427版本更新，调整DSP端滤波器设计		
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
-			sendAPFFreqToDSP((byte)0, (float)outputChannel.APFFreqLeft[0], false);
-		}else if(outputChannel.APFChState == 1)
+			sendAPFFreqToDSP((byte)0, outputChannel.APFFreqLeft[0], false);
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
-			sendAPFFreqToDSP((byte)0, (float)outputChannel.APFFreqRight[0], false);
+			sendAPFFreqToDSP((byte)0, outputChannel.APFFreqRight[0], false);
 		}
 	}
 	
@@ -1041,10 +1041,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 		float numInit = 0f;//初始值
 		float numChange = 0f;//调整后的值
 
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			numInit = outputChannel.APFFreqLeft[1];
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			numInit = outputChannel.APFFreqRight[1];
 		}
@@ -1102,10 +1102,10 @@ public class OutputAllPassModifier : OutputChannelModifier{
 
 
 
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
 			outputChannel.APFFreqLeft[1] = numChange;
-		}else if(outputChannel.APFChState == 1)
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
 			outputChannel.APFFreqRight[1] = numChange;
 		}
@@ -1122,36 +1122,36 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			allPassTwoSlider.value = numChange.ScaleInRange(1000f, 20000f, 0.6f, 1f);					
 		}
 		
-		sendAPFFreqToDSP((byte)1, (float)numChange, true);
+		sendAPFFreqToDSP((byte)1, numChange, true);
 	}
 	
 	//Pointer抬起
 	public void sliderAllPassTwoPointerUp()
 	{
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
-			sendAPFFreqToDSP((byte)1, (float)outputChannel.APFFreqLeft[1], false);
-		}else if(outputChannel.APFChState == 1)
+			sendAPFFreqToDSP((byte)1, outputChannel.APFFreqLeft[1], false);
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
-			sendAPFFreqToDSP((byte)1, (float)outputChannel.APFFreqRight[1], false);
+			sendAPFFreqToDSP((byte)1, outputChannel.APFFreqRight[1], false);
 		}
 	}
 
-	IEnumerator sendAPF_Q_coroutine(byte _order)
+	IEnumerator sendAPF_Q_coroutine(byte _apf_band)
 	{
 		yield return new WaitForSeconds(1f); //等待1s
 
-		if(outputChannel.APFChState == 0)
+		if(outputChannel.APFChState == StaticVars.cAPFChStateOdd)
 		{
-			sendAPF_QToDSP(_order, (float)outputChannel.APFQLeft[_order]);
-		}else if(outputChannel.APFChState == 1)
+			sendAPF_QToDSP(_apf_band, outputChannel.APFQLeft[_apf_band]);
+		}else if(outputChannel.APFChState == StaticVars.cAPFChStateEven)
 		{
-			sendAPF_QToDSP(_order,(float)outputChannel.APFQRight[_order]);
+			sendAPF_QToDSP(_apf_band,outputChannel.APFQRight[_apf_band]);
 		}
 	}
 
 
-	//================Pt5 MUC communication with DSP===========================================
+	//================MUC communication with DSP===========================================
 	//阶数发送
 	private void sendAPFOrderToDSP(byte _apf_band, int _apf_orderOption)
 	{
@@ -1162,7 +1162,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 	{
 		if(!BaseChannelModifier.updateInProgress)
 		{
-			CommManager.sendDataToHardware( new byte[]{ 0x36, chNumber, chState, band, System.Convert.ToByte(_apf_orderOption) });
+			CommManager.sendDataToHardware( new byte[]{ StaticVars.CMD_APP_APF_ORDER, chNumber, chState, band, System.Convert.ToByte(_apf_orderOption) });
 			Debug.Log("sendAPFOrderToDSP() = " + _apf_orderOption.ToString());
 		}else{
 			Debug.Log("ERROR!!! sendAPFOrderToDSP() missed!");
@@ -1181,11 +1181,11 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			if(mustWaitForResponse && CommManager.wasLastCmdReceivedSuccessfully || !mustWaitForResponse)
 			{
 
-				ushort[] tmpuInt16	=	{(ushort)((float)APF_Freq)};
+				ushort[] tmpuInt16	=	{(ushort)APF_Freq};
 				byte[]	tmpByte	=	new byte[2];
 				System.Buffer.BlockCopy(tmpuInt16, 0, tmpByte, 0, 2);
 
-				CommManager.sendDataToHardware( new byte[]{ 0x34, chNumber, chState, band, tmpByte[0], tmpByte[1] });
+				CommManager.sendDataToHardware( new byte[]{ StaticVars.CMD_APP_APF_FREQ, chNumber, chState, band, tmpByte[0], tmpByte[1] });
 				Debug.Log("sendAPFFreqToDSP() = " + APF_Freq.ToString());
 				return;
 			}
@@ -1211,7 +1211,7 @@ public class OutputAllPassModifier : OutputChannelModifier{
 			
 			System.Buffer.BlockCopy(tmpuInt16, 0, tmpByte, 0, 2);
 
-			CommManager.sendDataToHardware( new byte[]{ 0x35, chNumber, chState, band, tmpByte[0], tmpByte[1] });
+			CommManager.sendDataToHardware( new byte[]{ StaticVars.CMD_APP_APF_Q, chNumber, chState, band, tmpByte[0], tmpByte[1] });
 			
 			Debug.Log("sendAPF_QToDSP() = " + reCalu_apf_Q.ToString());
 		}else{
@@ -1221,6 +1221,6 @@ public class OutputAllPassModifier : OutputChannelModifier{
 
 	public static void sendAPFChannelToDSP(byte chNumber, byte chState)
 	{
-		CommManager.sendDataToHardware( new byte[]{ 0x3f, chNumber, chState });
+		CommManager.sendDataToHardware( new byte[]{ StaticVars.CMD_APP_SET_APF_CHANNEL, chNumber, chState });
 	}
 }
