@@ -111,7 +111,7 @@ public class MemoriesModifier : MonoBehaviour
                     avoid_memParamChanged_SetTrue(2, true);
                     Debug.Log("New preset received from H/W: " + Persister.instance.presetFromHW + ", current preset was: " + currentPreset);
                     currentPreset = Persister.instance.presetFromHW;
-                    if (currentPreset < 4)
+                    if (currentPreset < StaticVars.cMaxNumPresets)
                     {
                         recallPreset(currentPreset);
                         ViewSelectorPanel.mustUpdateSelectedDevice = true;
@@ -178,9 +178,9 @@ public class MemoriesModifier : MonoBehaviour
         enableMemoryInputField(memoryIndex);
     }
 
-    private void OnEndEditMemoryInputField(InputField memName, int memoryIndex)
+    private void OnEndEditMemoryInputField(InputField memNameField, int memoryIndex)
     {
-        if (memName.text == "")
+        if (memNameField.text == "")
         {
             if (memoryIndex == 0)
             {
@@ -201,27 +201,27 @@ public class MemoriesModifier : MonoBehaviour
         }
         else
         {
-            Persister.instance.memoriesNames[memoryIndex] = memName.text;
+            Persister.instance.memoriesNames[memoryIndex] = memNameField.text;
 
             if (memoryIndex == 0)
             {
-                textMem1.text = memName.text;
+                textMem1.text = memNameField.text;
             }
             else if (memoryIndex == 1)
             {
-                textMem2.text = memName.text;
+                textMem2.text = memNameField.text;
             }
             else if (memoryIndex == 2)
             {
-                textMem3.text = memName.text;
+                textMem3.text = memNameField.text;
             }
             else if (memoryIndex == 3)
             {
-                textMem4.text = memName.text;
+                textMem4.text = memNameField.text;
             }
 
             Persister.instance.globalParamChanged = true;
-            sendPresetNameToMCU(memName.text, (byte)memoryIndex);
+            sendPresetNameToMCU(memNameField.text, (byte)memoryIndex);
         }
     }
 
@@ -422,7 +422,7 @@ public class MemoriesModifier : MonoBehaviour
             memories[presetIdx].outputChannelMemories[j].EQBypass = outputChannel.EQBypass;
             memories[presetIdx].outputChannelMemories[j].EQLinkState = outputChannel.EQLinkState;
 
-            for (int i2 = 0; i2 < 30; i2++)
+            for (int i2 = 0; i2 < StaticVars.cMaxNumEQBands; i2++)
             {
                 memories[presetIdx].outputChannelMemories[j].EQValuesLeft[i2] = outputChannel.EQValuesLeft[i2];
                 memories[presetIdx].outputChannelMemories[j].EQValuesRight[i2] = outputChannel.EQValuesRight[i2];
@@ -430,7 +430,7 @@ public class MemoriesModifier : MonoBehaviour
 
             memories[presetIdx].outputChannelMemories[j].APFChState = outputChannel.APFChState;
 
-            for (int i3 = 0; i3 < 2; i3++)
+            for (int i3 = 0; i3 < StaticVars.cMaxNumAPFBands; i3++)
             {
                 memories[presetIdx].outputChannelMemories[j].APFFreqLeft[i3] = outputChannel.APFFreqLeft[i3];
                 memories[presetIdx].outputChannelMemories[j].APFFreqRight[i3] = outputChannel.APFFreqRight[i3];
@@ -440,7 +440,7 @@ public class MemoriesModifier : MonoBehaviour
                 memories[presetIdx].outputChannelMemories[j].APFOrderOptionRight[i3] = outputChannel.APFOrderOptionRight[i3];
             }
 
-            for (int i4 = 0; i4 < 10; i4++)
+            for (int i4 = 0; i4 < StaticVars.cMaxNumPEQBands; i4++)
             {
                 memories[presetIdx].outputChannelMemories[j].PEQFrequencyLeft[i4] = outputChannel.PEQFrequencyLeft[i4];
                 memories[presetIdx].outputChannelMemories[j].PEQFrequencyRight[i4] = outputChannel.PEQFrequencyRight[i4];
@@ -452,7 +452,7 @@ public class MemoriesModifier : MonoBehaviour
 
             memories[presetIdx].outputChannelMemories[j].chName = outputChannel.chName;
 
-            for (int i6 = 0; i6 < 4; i6++)
+            for (int i6 = 0; i6 < StaticVars.cMaxNumPresets; i6++)
             {
                 memories[i6].outputChannelMemories[j].ADSOutputRoutingLeft = outputChannel.ADSOutputRoutingLeft;
                 memories[i6].outputChannelMemories[j].ADSOutputRoutingRight = outputChannel.ADSOutputRoutingRight;
@@ -515,7 +515,7 @@ public class MemoriesModifier : MonoBehaviour
                 outputChannel.EQBypass = memories[presetIdx].outputChannelMemories[j].EQBypass;
                 outputChannel.EQLinkState = memories[presetIdx].outputChannelMemories[j].EQLinkState;
 
-                for (int i2 = 0; i2 < 30; i2++)
+                for (int i2 = 0; i2 < StaticVars.cMaxNumEQBands; i2++)
                 {
                     outputChannel.EQValuesLeft[i2] = memories[presetIdx].outputChannelMemories[j].EQValuesLeft[i2];
                     outputChannel.EQValuesRight[i2] = memories[presetIdx].outputChannelMemories[j].EQValuesRight[i2];
@@ -523,7 +523,7 @@ public class MemoriesModifier : MonoBehaviour
 
                 outputChannel.APFChState = memories[presetIdx].outputChannelMemories[j].APFChState;
 
-                for (int i3 = 0; i3 < 2; i3++)
+                for (int i3 = 0; i3 < StaticVars.cMaxNumAPFBands; i3++)
                 {
                     outputChannel.APFFreqLeft[i3] = memories[presetIdx].outputChannelMemories[j].APFFreqLeft[i3];
                     outputChannel.APFFreqRight[i3] = memories[presetIdx].outputChannelMemories[j].APFFreqRight[i3];
@@ -533,7 +533,7 @@ public class MemoriesModifier : MonoBehaviour
                     outputChannel.APFOrderOptionRight[i3] = memories[presetIdx].outputChannelMemories[j].APFOrderOptionRight[i3];
                 }
 
-                for (int i4 = 0; i4 < 10; i4++)
+                for (int i4 = 0; i4 < StaticVars.cMaxNumPEQBands; i4++)
                 {
                     outputChannel.PEQFrequencyLeft[i4] = memories[presetIdx].outputChannelMemories[j].PEQFrequencyLeft[i4];
                     outputChannel.PEQFrequencyRight[i4] = memories[presetIdx].outputChannelMemories[j].PEQFrequencyRight[i4];
@@ -560,29 +560,29 @@ public class MemoriesModifier : MonoBehaviour
 
     public static void sendPresetNumberToHW(byte preset, bool mustRecallPreset)
     {
-        CommManager.sendDataToHardware(new byte[] { 13, preset, Convert.ToByte(mustRecallPreset) }, true);
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_CHANGE_PRESET, preset, Convert.ToByte(mustRecallPreset) }, true);
     }
 
     public static void sendRecallPresetToHW()
     {
-        CommManager.sendDataToHardware(new byte[] { 19 }, true);
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_RECALL_PRESET_FROM_EEPROM }, true);
     }
 
     public static void sendStoreCurrentParamsIntoMemoryToHW(byte memory)
     {
-        CommManager.sendDataToHardware(new byte[] { 18, memory }, true);
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_STORE_CURRENT_PARAMS_INTO_CURRENT_PRESET, memory }, true);
     }
 
     public static void sendStoreAllPresetsToHW()
     {
-        CommManager.sendDataToHardware(new byte[] { 14 }, true);
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_STORES_ALL_PRESETS_INTO_EEPROM }, true);
     }
 
     public static void sendPresetNameToMCU(String memoryName, byte memoryIdx)
     {
         byte[] ba = new byte[26];
 
-        ba[0] = 30;
+        ba[0] = StaticVars.CMD_APP_SET_MEMORY_NAME;
         ba[1] = memoryIdx;
         byte[] memNameBytes = System.Text.Encoding.ASCII.GetBytes(memoryName);
         for (int i = 0; i < 24; i++)
