@@ -173,7 +173,7 @@ public class RTABaseController : MonoBehaviour
 	  } else if (RTARecallDropdown.captionText.text == JsonController.GetText(TextID.recall, "Recall") + " 6") {
 				recallRTAMemory(5);
 	  } else if (RTARecallDropdown.captionText.text.EndsWith(JsonController.GetText(TextID.average_all_memories, "Average all memories"))) {
-			for(int k = 0; k < 30; k++) {
+			for(int k = 0; k < StaticVars.cMaxNumRTABands; k++) {
 				double avg = 0;
                 for(int i = 0; i < 6; i++) {
 					avg += Persister.instance.RecallMemory[i, k];
@@ -196,7 +196,7 @@ public class RTABaseController : MonoBehaviour
 
 	public void clearAllMemories()
 	{
-		for (int i = 0; i < 30; i++) {
+		for (int i = 0; i < StaticVars.cMaxNumRTABands; i++) {
 			for (int j = 0; j < 6; j++) {
 				Persister.instance.RecallMemory[j, i] = 0;
 			}
@@ -212,7 +212,7 @@ public class RTABaseController : MonoBehaviour
 		}
 		if (memoryToSave >= 0) {
 			Persister.instance.memRTAStoredChange = true;
-			for (int i = 0; i < 30; i++) {
+			for (int i = 0; i < StaticVars.cMaxNumRTABands; i++) {
 				Persister.instance.RecallMemory [memoryToSave, i] = Persister.instance.outputRTA.rtaData [i];
 			}	
 		}
@@ -222,7 +222,7 @@ public class RTABaseController : MonoBehaviour
 	private void storeTargetCurve()
 	{
 		if (Persister.instance != null) {
-			for (int i = 0; i < 30; i++) {
+			for (int i = 0; i < StaticVars.cMaxNumRTABands; i++) {
 				Persister.instance.RecallMemory[7, i] = 102.0 + TargetCurve[i] * 7.0;
 			}
 		}
@@ -233,11 +233,11 @@ public class RTABaseController : MonoBehaviour
 		Persister.instance.currentRecalledMemory = memory;
 		if (_memBars.Count > 0) {
 			if (memory == -1) {
-				for ( int i = 0; i < 30; i++ ) {
+				for ( int i = 0; i < StaticVars.cMaxNumRTABands; i++ ) {
 					_memBars[i].preferredHeight = 0;//Clear
 				}
 			} else {
-				for ( int i = 0; i < 30; i++ ) {
+				for ( int i = 0; i < StaticVars.cMaxNumRTABands; i++ ) {
 					_memBars[i].preferredHeight = (int)((float)maxBarSizeOutputRTA * (Persister.instance.RecallMemory[memory,i] / 255.0));
 				}
 			}
@@ -437,9 +437,9 @@ public class RTABaseController : MonoBehaviour
       RTAScale = 255;
     }
     if (isOutput) {
-      CommManager.sendDataToHardware(new byte[] { 0x23, RTAScale }); //0x23:35 - output auto scale is: 1dB, 4dB, 16dB, 64dB and 255dB correspond to 50, 60, 70, 80 and 90 dB. Defaut 255:90dB scale
+      CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_OUTPUT_RTA_SCALE, RTAScale }); //0x23:35 - output auto scale is: 1dB, 4dB, 16dB, 64dB and 255dB correspond to 50, 60, 70, 80 and 90 dB. Defaut 255:90dB scale
 		} else {
-			CommManager.sendDataToHardware(new byte[] { 0x22, RTAScale }); //0x22:34 - input auto scale
+			CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_INPUT_RTA_SCALE, RTAScale }); //0x22:34 - input auto scale
 		}
 	}
 
@@ -447,6 +447,6 @@ public class RTABaseController : MonoBehaviour
   {
       byte DSPRMS_TC = (byte)(RMS_TC / 10);
       DSPRMS_TC = (DSPRMS_TC > 255) ? (byte)255 : DSPRMS_TC;
-      CommManager.sendDataToHardware(new byte[] { (isOutput ? (byte)0x21 : (byte)0x20) , DSPRMS_TC });//0x21:33 / 0x20:32 - Output or Input RTA smooth - max: 255*10ms, min: 10*10ms;
+      CommManager.sendDataToHardware(new byte[] { (isOutput ? StaticVars.CMD_APP_SET_OUTPUT_RTA_RMS_TC : StaticVars.CMD_APP_SET_INPUT_RTA_RMS_TC) , DSPRMS_TC });//0x21:33 / 0x20:32 - Output or Input RTA smooth - max: 255*10ms, min: 10*10ms;
   }
 }
