@@ -52,12 +52,10 @@ public class AccuBassModifier : OutputChannelModifier {
 
 		if (Persister.instance.accubassLEDStatus[(int)outputChannel.chNumber]) { //Active signal / detect
 			Texture2D ledImgData = Resources.Load("ledAccuBassActive") as Texture2D;
-			Sprite sprt = Sprite.Create(ledImgData, new Rect(0, 0, ledImgData.width, ledImgData.height), Vector2.zero);
-			accubassLED.sprite = sprt;
+			accubassLED.sprite = Sprite.Create(ledImgData, new Rect(0, 0, ledImgData.width, ledImgData.height), Vector2.zero);
 		} else {
 			Texture2D ledImgData = Resources.Load("ledAccuBassInactive") as Texture2D;
-			Sprite sprt = Sprite.Create(ledImgData, new Rect(0, 0, ledImgData.width, ledImgData.height), Vector2.zero);
-			accubassLED.sprite = sprt;
+			accubassLED.sprite = Sprite.Create(ledImgData, new Rect(0, 0, ledImgData.width, ledImgData.height), Vector2.zero);
 		}
 	} //UpdateChannelAndUI()
 
@@ -81,7 +79,7 @@ public class AccuBassModifier : OutputChannelModifier {
 
 	public static void sendAccubassBypassToDSPs(byte chNumber, bool accubassBypassOn) {
 		CommManager.sendDataToHardware(new byte[]
-			{23,
+			{StaticVars.CMD_APP_ACCUBASS_BYPASS,
 				chNumber,
 				Convert.ToByte(accubassBypassOn)
 			}
@@ -90,14 +88,14 @@ public class AccuBassModifier : OutputChannelModifier {
 
 	public static void sendAccubassLevelToDSPs(byte chNumber, float accubassLevel) {
 		CommManager.sendDataToHardware(new byte[]
-			{11,
+			{StaticVars.CMD_APP_ACCUBASS_LEVEL,
 				chNumber,
 				(byte)(255d * accubassLevel)});
 	}
 
 	public static void sendAccubassThresholdToDSPs(byte chNumber, float accubassThres) {
 		CommManager.sendDataToHardware(new byte[]
-			{10,
+			{StaticVars.CMD_APP_ACCUBASS_THRES,
 				chNumber,
 				(byte)(255d * accubassThres)});
 	}
