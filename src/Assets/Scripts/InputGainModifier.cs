@@ -55,8 +55,7 @@ public class InputGainModifier : InputChannelModifier
         {
             if (!gainText.isFocused && gainTextWasFocused)
             {
-                float value = float.Parse(gainText.text);
-                inputGainSlider.value = value;
+                inputGainSlider.value = float.Parse(gainText.text);
                 channel.inputGain = inputGainSlider.value;
                 gainText.text = gainText.text + "dB";
             }
@@ -76,14 +75,12 @@ public class InputGainModifier : InputChannelModifier
         if (!Persister.instance.milcClicpStatus && Persister.instance.hardwareIsAlive)
         {
             Texture2D tex = Resources.Load("ledMILCActive") as Texture2D;
-			Sprite s = Sprite.Create (tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
-			milcLED.sprite = s;
+			milcLED.sprite = Sprite.Create (tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
         }
         else                
         {
             Texture2D tex = Resources.Load("ledMILCInactive") as Texture2D;
-            Sprite s = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
-            milcLED.sprite = s;
+            milcLED.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
         }
     }
 
@@ -105,14 +102,14 @@ public class InputGainModifier : InputChannelModifier
         if(Input.GetKeyDown(KeyCode.RightArrow))
         {
             channel.inputGain += 0.5f;
-            if (channel.inputGain > 12.0f)
-                channel.inputGain = 12.0f;
+            if (channel.inputGain > StaticVars.cMaxInputGain)
+                channel.inputGain = StaticVars.cMaxInputGain;
         }
         else if (Input.GetKeyDown(KeyCode.LeftArrow))
         {
             channel.inputGain -= 0.5f;
-            if (channel.inputGain < -20.0f)
-                channel.inputGain = -20.0f;
+            if (channel.inputGain < StaticVars.cMinInputGain)
+                channel.inputGain = StaticVars.cMinInputGain;
         }
 
         inputGainSlider.value = channel.inputGain;
@@ -126,10 +123,9 @@ public class InputGainModifier : InputChannelModifier
 
     public static void sendInputGainToDSP(byte chNumber, float inputGain)
     {
-        byte command = 0x01;
-        byte gainValue = (byte)(255.0 * ((inputGain - (-20.0f)) / (12.0f - (-20.0f))));   //0 = -20dB 255 = +12dB
+        byte gainValue = (byte)(255.0 * ((inputGain - StaticVars.cMinInputGain) / StaticVars.cInputGainRange));   //0 = -20dB 255 = +12dB
         Debug.Log("Gain value=" + gainValue.ToString());
-        CommManager.sendDataToHardware(new byte[] { command, chNumber, gainValue });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_INPUT_GAIN, chNumber, gainValue });
     }
 
     private void sendInputMuteToDSP(bool mute)
@@ -139,11 +135,11 @@ public class InputGainModifier : InputChannelModifier
 
     public static void getInputGainsFromHW()
     {
-        CommManager.sendDataToHardware(new byte[] { 0x82 });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.GET_APP_INPUT_GAIN });
     }
 
     public static void sendInputMuteToDSP(byte chNumber, bool mute)
     {
-        CommManager.sendDataToHardware(new byte[] { 0x24, chNumber, (byte)System.Convert.ToInt32(mute) });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_INPUT_MUTE, chNumber, (byte)System.Convert.ToInt32(mute) });
     }
 }
