@@ -145,7 +145,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
             if (!updateInProgress)
             {
                 Persister.instance.memParamChanged = true;
-                CrossoverOutDelayModifier.sendOutput180degToDSP(outputChannel.chNumber, (byte)0, outputChannel._180degOnLeft);
+                CrossoverOutDelayModifier.sendOutput180degToDSP(outputChannel.chNumber, 0, outputChannel._180degOnLeft);
             }
         });
 
@@ -155,7 +155,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
             if (!updateInProgress)
             {
                 Persister.instance.memParamChanged = true;
-                CrossoverOutDelayModifier.sendOutput180degToDSP(outputChannel.chNumber, (byte)1, outputChannel._180degOnRight);
+                CrossoverOutDelayModifier.sendOutput180degToDSP(outputChannel.chNumber, 1, outputChannel._180degOnRight);
             }
         });
 
@@ -166,7 +166,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
             if (!updateInProgress)
             {
                 Persister.instance.memParamChanged = true;
-                CrossoverOutDelayModifier.sendOutput180degToDSP(outputChannel.chNumber, (byte)0, outputChannel._180degOnLeft);
+                CrossoverOutDelayModifier.sendOutput180degToDSP(outputChannel.chNumber, 0, outputChannel._180degOnLeft);
             }
         });
 
@@ -190,36 +190,30 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
         {
             if (crossoverSlider.minSlider.value < 0.3f)
             {
-                float nonSlowerFreq = crossoverSlider.minSlider.value.ScaleInRange(0.0f, 0.3f, 20.0f, 100.0f);
-                outputChannel.xoverLowFreq = nonSlowerFreq;
+                outputChannel.xoverLowFreq = crossoverSlider.minSlider.value.ScaleInRange(0.0f, 0.3f, 20.0f, 100.0f);
             }
             else if (crossoverSlider.minSlider.value >= 0.3f && crossoverSlider.minSlider.value < 0.6f)
             {
-                float nonSlowerFreq = crossoverSlider.minSlider.value.ScaleInRange(0.3f, 0.6f, 100.0f, 1000.0f);
-                outputChannel.xoverLowFreq = nonSlowerFreq;
+                outputChannel.xoverLowFreq = crossoverSlider.minSlider.value.ScaleInRange(0.3f, 0.6f, 100.0f, 1000.0f);
             }
             else
             {
-                float nonSlowerFreq = crossoverSlider.minSlider.value.ScaleInRange(0.6f, 1.0f, 1000.0f, 20000.0f);
-                outputChannel.xoverLowFreq = nonSlowerFreq;
+                outputChannel.xoverLowFreq = crossoverSlider.minSlider.value.ScaleInRange(0.6f, 1.0f, 1000.0f, 20000.0f);
             }
 
 
 
             if (crossoverSlider.maxSlider.value < 0.3f)
             {
-                float outputFreq = crossoverSlider.maxSlider.value.ScaleInRange(0.0f, 0.3f, 20.0f, 100.0f);
-                outputChannel.xoverHighFreq = outputFreq;
+                outputChannel.xoverHighFreq = crossoverSlider.maxSlider.value.ScaleInRange(0.0f, 0.3f, 20.0f, 100.0f);
             }
             else if (crossoverSlider.maxSlider.value >= 0.3f && crossoverSlider.maxSlider.value < 0.6f)
             {
-                float outputFreq = crossoverSlider.maxSlider.value.ScaleInRange(0.3f, 0.6f, 100.0f, 1000.0f);
-                outputChannel.xoverHighFreq = outputFreq;
+                outputChannel.xoverHighFreq = crossoverSlider.maxSlider.value.ScaleInRange(0.3f, 0.6f, 100.0f, 1000.0f);
             }
             else
             {
-                float outputFreq = crossoverSlider.maxSlider.value.ScaleInRange(0.6f, 1.0f, 1000.0f, 20000.0f);
-                outputChannel.xoverHighFreq = outputFreq;
+                outputChannel.xoverHighFreq = crossoverSlider.maxSlider.value.ScaleInRange(0.6f, 1.0f, 1000.0f, 20000.0f);
             }
         }
 
@@ -235,13 +229,13 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
                     freqText = outputChannel.xoverHighFreq;
                 }
 
-                if (freqText < 20.0f)
+                if (freqText < StaticVars.cXOverMinFreq)
                 {
-                    freqText = 20.0f;
+                    freqText = StaticVars.cXOverMinFreq;
                 }
-                else if (freqText > 20000.0f)
+                else if (freqText > StaticVars.cXOverMaxFreq)
                 {
-                    freqText = 20000.0f;
+                    freqText = StaticVars.cXOverMaxFreq;
                 }
                 outputChannel.xoverLowFreq = freqText;
 
@@ -286,13 +280,13 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
                     freqText = outputChannel.xoverLowFreq;
                 }
 
-                if (freqText < 20.0f)
+                if (freqText < StaticVars.cXOverMinFreq)
                 {
-                    freqText = 20.0f;
+                    freqText = StaticVars.cXOverMinFreq;
                 }
-                else if (freqText > 20000.0f)
+                else if (freqText > StaticVars.cXOverMaxFreq)
                 {
-                    freqText = 20000.0f;
+                    freqText = StaticVars.cXOverMaxFreq;
                 }
                 outputChannel.xoverHighFreq = freqText;
 
@@ -434,15 +428,15 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
         if (delayUnit == DelayUnit.inches)
         {
-            if (delayText >= 0 && delayText <= 288.0f)
+            if (delayText >= 0 && delayText <= StaticVars.cMaxDelayInches)
             {
-                valLue = 1.0f - (float.Parse(delayOutputsText.text) / 288.0f);
+                valLue = 1.0f - (float.Parse(delayOutputsText.text) / StaticVars.cMaxDelayInches);
             }
             else if (delayText < 0)
             {
                 valLue = 1.0f;
             }
-            else if (delayText > 288)
+            else if (delayText > StaticVars.cMaxDelayInches)
             {
                 valLue = 0.0f;
             }
@@ -451,15 +445,15 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
         }
         else if (delayUnit == DelayUnit.centimeters)
         {
-            if (delayText >= 0 && delayText <= 731.51996f)
+            if (delayText >= 0 && delayText <= StaticVars.cMaxDelayCentimeters)
             {
-                valLue = 1.0f - (float.Parse(delayOutputsText.text) / 731.51996f);
+                valLue = 1.0f - (float.Parse(delayOutputsText.text) / StaticVars.cMaxDelayCentimeters);
             }
             else if (delayText < 0)
             {
                 valLue = 1.0f;
             }
-            else if (delayText > 731.51996f)
+            else if (delayText > StaticVars.cMaxDelayCentimeters)
             {
                 valLue = 0.0f;
             }
@@ -468,15 +462,15 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
         }
         else if (delayUnit == DelayUnit.milliseconds)
         {
-            if (delayText >= 0 && delayText <= 21.295475f)
+            if (delayText >= 0 && delayText <= StaticVars.cMaxDelay_mS)
             {
-                valLue = float.Parse(delayOutputsText.text) / 21.295475f;
+                valLue = float.Parse(delayOutputsText.text) / StaticVars.cMaxDelay_mS;
             }
             else if (delayText < 0)
             {
                 valLue = 0.0f;
             }
-            else if (delayText > 21.295475f)
+            else if (delayText > StaticVars.cMaxDelay_mS)
             {
                 valLue = 1.0f;
             }
@@ -720,9 +714,9 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
                 outputChannel.xoverLowFreq += 500f;
             }
 
-            if (outputChannel.xoverLowFreq > 20000f)
+            if (outputChannel.xoverLowFreq > StaticVars.cXOverMaxFreq)
             {
-                outputChannel.xoverLowFreq = 20000f;
+                outputChannel.xoverLowFreq = StaticVars.cXOverMaxFreq;
             }
         }
         else if (Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKey(KeyCode.LeftArrow))
@@ -744,25 +738,25 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
                 outputChannel.xoverLowFreq -= 500f;
             }
 
-            if (outputChannel.xoverLowFreq < 20f)
+            if (outputChannel.xoverLowFreq < StaticVars.cXOverMinFreq)
             {
-                outputChannel.xoverLowFreq = 20f;
+                outputChannel.xoverLowFreq = StaticVars.cXOverMinFreq;
             }
         }
 
-        float freqText = outputChannel.xoverLowFreq;
+        float freq = outputChannel.xoverLowFreq;
 
-        if (freqText < 100f)
+        if (freq < 100f)
         {
-            crossoverSlider.minSlider.value = freqText.ScaleInRange(20f, 100f, 0f, 0.3f);
+            crossoverSlider.minSlider.value = freq.ScaleInRange(20f, 100f, 0f, 0.3f);
         }
-        else if (freqText >= 100f && freqText < 1000f)
+        else if (freq >= 100f && freq < 1000f)
         {
-            crossoverSlider.minSlider.value = freqText.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
+            crossoverSlider.minSlider.value = freq.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
         }
         else
         {
-            crossoverSlider.minSlider.value = freqText.ScaleInRange(1000f, 20000f, 0.6f, 1f);
+            crossoverSlider.minSlider.value = freq.ScaleInRange(1000f, 20000f, 0.6f, 1f);
         }
 
         sendXOverLowFreqToDSPs(true); // wait for response, as it is called while moving with arrows, to avoid flooding the DSP commands buffer
@@ -792,9 +786,9 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
                 outputChannel.xoverHighFreq += 500f;
             }
 
-            if (outputChannel.xoverHighFreq > 20000f)
+            if (outputChannel.xoverHighFreq > StaticVars.cXOverMaxFreq)
             {
-                outputChannel.xoverHighFreq = 20000f;
+                outputChannel.xoverHighFreq = StaticVars.cXOverMaxFreq;
             }
         }
         else if (Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKey(KeyCode.LeftArrow))
@@ -816,26 +810,26 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
                 outputChannel.xoverHighFreq -= 500f;
             }
 
-            if (outputChannel.xoverHighFreq < 20f)
+            if (outputChannel.xoverHighFreq < StaticVars.cXOverMinFreq)
             {
-                outputChannel.xoverHighFreq = 20f;
+                outputChannel.xoverHighFreq = StaticVars.cXOverMinFreq;
             }
         }
 
 
-        float freqText = outputChannel.xoverHighFreq;
+        float freq = outputChannel.xoverHighFreq;
 
-        if (freqText < 100f)
+        if (freq < 100f)
         {
-            crossoverSlider.maxSlider.value = freqText.ScaleInRange(20f, 100f, 0f, 0.3f);
+            crossoverSlider.maxSlider.value = freq.ScaleInRange(20f, 100f, 0f, 0.3f);
         }
-        else if (freqText >= 100f && freqText < 1000f)
+        else if (freq >= 100f && freq < 1000f)
         {
-            crossoverSlider.maxSlider.value = freqText.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
+            crossoverSlider.maxSlider.value = freq.ScaleInRange(100f, 1000f, 0.3f, 0.6f);
         }
         else
         {
-            crossoverSlider.maxSlider.value = freqText.ScaleInRange(1000f, 20000f, 0.6f, 1f);
+            crossoverSlider.maxSlider.value = freq.ScaleInRange(1000f, 20000f, 0.6f, 1f);
         }
 
         sendXOverHighFreqToDSPs(true); // wait for response, as it is called while moving with arrows, to avoid flooding the DSP commands buffer
@@ -969,17 +963,17 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
     private float NormalizeDistDelay(float distDelay)
     {
-        return distDelay / 288.0f;
+        return distDelay / StaticVars.cMaxDelayInches;
     }
 
     private float NormalizeTimeDelay(float timeDelay)
     {
-        return timeDelay / 21.295475f;
+        return timeDelay / StaticVars.cMaxDelay_mS;
     }
 
     private String GetTimeDelay(float value)
     {
-        float val = value * 21.295475f;
+        float val = value * StaticVars.cMaxDelay_mS;
         if (val < 0.0f)
         {
             val = 0.0f;
@@ -995,12 +989,12 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
         if (delayUnit == DelayUnit.inches)
         {
-            val = ((1.0f - value) * 288.0f);
+            val = ((1.0f - value) * StaticVars.cMaxDelayInches);
             uni = "in";
         }
         else if (delayUnit == DelayUnit.centimeters)
         {
-            val = ((1.0f - value) * 731.51996f);
+            val = ((1.0f - value) * StaticVars.cMaxDelayCentimeters);
             uni = "cm";
         }
 
@@ -1019,7 +1013,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
             ushort[ ] monoDelay = { (ushort)(65535d * delay) };// 65535 max
             byte[ ] buffer = new byte[2];
             Buffer.BlockCopy(monoDelay, 0, buffer, 0, 2);
-            CommManager.sendDataToHardware(new byte[] { 0x02, Convert.ToByte(true), chNumber, buffer[0], buffer[1] });
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_DELAY_LEFT, Convert.ToByte(true), chNumber, buffer[0], buffer[1] });
         }
         else
         {
@@ -1031,10 +1025,10 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
     {
         if (!updateInProgress)
         {
-            ushort[ ] leftDelay = { (ushort)(65535d * delay) };// 65535 max
+            ushort[ ] rightDelay = { (ushort)(65535d * delay) };// 65535 max
             byte[ ] buffer = new byte[2];
-            Buffer.BlockCopy(leftDelay, 0, buffer, 0, 2);
-            CommManager.sendDataToHardware(new byte[] { 0x19, Convert.ToByte(true), chNumber, buffer[0], buffer[1] });
+            Buffer.BlockCopy(rightDelay, 0, buffer, 0, 2);
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_DELAY_RIGHT, Convert.ToByte(true), chNumber, buffer[0], buffer[1] });
         }
         else
         {
@@ -1046,11 +1040,9 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
     {
         if (!updateInProgress)
         {
-            byte LowSlope = (byte)xoverLowSlope;
-            byte HighSlope = (byte)xoverHighSlope;
-            CommManager.sendDataToHardware(new byte[] { 0x08, chNumber, LowSlope, HighSlope });
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_XOVER_SLOPE, chNumber, xoverLowSlope, xoverHighSlope });
 
-            Debug.Log("sendXOverSlopeToDSPs() = " + LowSlope.ToString() + " - " + HighSlope.ToString());
+            Debug.Log("sendXOverSlopeToDSPs() = " + xoverLowSlope.ToString() + " - " + xoverHighSlope.ToString());
         }
         else
         {
@@ -1069,7 +1061,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
         {
             byte lowFreqL = (byte)(lowFreq & 0xff);
             byte lowFreqH = (byte)((lowFreq >> 8) & 0xff);
-            CommManager.sendDataToHardware(new byte[] { 0x09, chNumber, lowFreqH, lowFreqL });
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_XOVER_FREQ_LOW, chNumber, lowFreqH, lowFreqL });
 
             Debug.Log("sendXOverLowFreqToDSPs() = " + lowFreq.ToString());
         }
@@ -1090,7 +1082,7 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
         {
             byte highFreqL = (byte) ( highFreq      & 0xff);
             byte highFreqH = (byte) ((highFreq>>8)  & 0xff);
-            CommManager.sendDataToHardware(new byte[] { 0x18, chNumber, highFreqH, highFreqL });
+            CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_XOVER_FREQ_HIGH, chNumber, highFreqH, highFreqL });
             
             Debug.Log("sendXOverHighFreqToDSPs() = " + highFreq.ToString());
         }
@@ -1102,6 +1094,6 @@ public class CrossoverOutDelayModifier : OutputChannelModifier
 
     public static void sendOutput180degToDSP(byte chNumber, byte LRChannel, bool _180deg)
     {
-        CommManager.sendDataToHardware(new byte[] { 0x03, chNumber, LRChannel, Convert.ToByte(_180deg) });
+        CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_180_DEG, chNumber, LRChannel, Convert.ToByte(_180deg) });
     }
 }
