@@ -31,7 +31,7 @@ public class SummingModifier : OutputChannelModifier
 		_timeoutLinkAPFQBand0Right = -1, _timeoutLinkAPFQBand1Right = -1, _timeoutLinkAPFOrderBand0Left = -1, _timeoutLinkAPFOrderBand1Left = -1, _timeoutLinkAPFOrderBand0Right = -1, _timeoutLinkAPFOrderBand1Right = -1,
 		_timeoutLinkXOverLowFreq = -1, _timeoutLinkXOverHighFreq = -1, _timeoutLinkXOverLowSlope = -1, _timeoutLinkXOverHighSlope = -1, _timeoutLinkEQValues = -1, _timeoutLinkEQBypass = -1, _timeoutLinkPEQQValues = -1, _timeoutLinkPEQFreqValues = -1;
 
-	private float[] _prevLinkedChXOverLowFreq = new float[6], _prevLinkedChXOverHighFreq = new float[6];
+	private float[] _prevLinkedChXOverLowFreq = new float[StaticVars.cMaxNumOutputs], _prevLinkedChXOverHighFreq = new float[StaticVars.cMaxNumOutputs];
 
 	private int _linkParamIndex = -1;
 
@@ -115,7 +115,7 @@ public class SummingModifier : OutputChannelModifier
 
 	public void sliderOutputLevelStereoOnDrag()
 	{
-		if(!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow) && outputChannel.EQLinkState == 1)
+		if(!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow) && outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 		{
 			_ignoreLevelFromHWTimeout = 0;
 			updateLevelFromACR3 = false;
@@ -134,7 +134,7 @@ public class SummingModifier : OutputChannelModifier
 	
 	public void sliderOutputLevelLeftOnDrag()
 	{
-		if(!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow) && (outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 2))
+		if(!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow) && (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven))
 		{
 			_ignoreLevelFromHWTimeout = 0;
 			updateLevelFromACR3 = false;
@@ -152,7 +152,7 @@ public class SummingModifier : OutputChannelModifier
 
 	public void sliderOutputLevelRightOnDrag()
 	{
-		if(!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow) && (outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 2))
+		if(!Input.GetKeyDown(KeyCode.RightArrow) && !Input.GetKeyDown(KeyCode.LeftArrow) && (outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven))
 		{
 			_ignoreLevelFromHWTimeout = 0;
 			updateLevelFromACR3 = true;
@@ -178,7 +178,7 @@ public class SummingModifier : OutputChannelModifier
 
 			Persister.instance.memParamChanged = true;
 
-			if(outputChannel.EQLinkState == 1) 
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) 
 			{
 				outputChannel.levelLeft += 0.5f;
 				outputChannel.levelRight += 0.5f;
@@ -187,19 +187,19 @@ public class SummingModifier : OutputChannelModifier
 			{
 				outputChannel.levelLeft += 0.5f;
 			}
-			if(outputChannel.levelLeft > 0)
+			if(outputChannel.levelLeft > StaticVars.cMaxOutputLevel)
 			{
-				outputChannel.levelLeft = 0;
+				outputChannel.levelLeft = StaticVars.cMaxOutputLevel;
 			}
-			if(outputChannel.levelRight > 0)
+			if(outputChannel.levelRight > StaticVars.cMaxOutputLevel)
 			{
-				outputChannel.levelRight = 0;
+				outputChannel.levelRight = StaticVars.cMaxOutputLevel;
 			}
 
 			levelStereoSlider.value = outputChannel.levelLeft;
 			levelLeftSlider.value = outputChannel.levelLeft;
 
-			if(outputChannel.EQLinkState == 1) 
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) 
 			{
 				sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
 			}
@@ -214,7 +214,7 @@ public class SummingModifier : OutputChannelModifier
 
 			Persister.instance.memParamChanged = true;
 
-			if(outputChannel.EQLinkState == 1) 
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) 
 			{
 				outputChannel.levelLeft -= 0.5f;
 				outputChannel.levelRight -= 0.5f;
@@ -223,19 +223,19 @@ public class SummingModifier : OutputChannelModifier
 			{
 				outputChannel.levelLeft -= 0.5f;
 			}
-			if(outputChannel.levelLeft < -48)
+			if(outputChannel.levelLeft < StaticVars.cMinOutputLevel)
 			{
-				outputChannel.levelLeft = -48;
+				outputChannel.levelLeft = StaticVars.cMinOutputLevel;
 			}
-			if(outputChannel.levelRight < -48)
+			if(outputChannel.levelRight < StaticVars.cMinOutputLevel)
 			{
-				outputChannel.levelRight = -48;
+				outputChannel.levelRight = StaticVars.cMinOutputLevel;
 			}
 			
 			levelStereoSlider.value = outputChannel.levelLeft;
 			levelLeftSlider.value = outputChannel.levelLeft;
 			
-			if(outputChannel.EQLinkState == 1) 
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) 
 			{
 				sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
 			}
@@ -257,14 +257,14 @@ public class SummingModifier : OutputChannelModifier
 			Persister.instance.memParamChanged = true;
 
 			outputChannel.levelRight += 0.5f;
-			if(outputChannel.levelRight > 0)
+			if(outputChannel.levelRight > StaticVars.cMaxOutputLevel)
 			{
-				outputChannel.levelRight = 0;
+				outputChannel.levelRight = StaticVars.cMaxOutputLevel;
 			}
 			
 			levelRightSlider.value = outputChannel.levelRight;
 			
-			if(outputChannel.EQLinkState == 1) 
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) 
 			{
 				sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
 			}
@@ -280,14 +280,14 @@ public class SummingModifier : OutputChannelModifier
 			Persister.instance.memParamChanged = true;
 
 			outputChannel.levelRight -= 0.5f;
-			if(outputChannel.levelRight < -48)
+			if(outputChannel.levelRight < StaticVars.cMinOutputLevel)
 			{
-				outputChannel.levelRight = -48;
+				outputChannel.levelRight = StaticVars.cMinOutputLevel;
 			}
 			
 			levelRightSlider.value = outputChannel.levelRight;
 
-			if(outputChannel.EQLinkState == 1) 
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked) 
 			{
 				sendOutputLevelToDSPs(outputChannel.chNumber, levelStereoSlider.value, levelStereoSlider.value);
 			}
@@ -325,7 +325,7 @@ public class SummingModifier : OutputChannelModifier
 					MemoriesModifier.currentChLinking.link34_56 = false;
 
 					// Send link params reset to both channels
-					sendChLinkToHardware(0, false);	
+					sendChLinkToHardware(StaticVars.cLink34_56Index, false);	
 				}
 			}
 			else if(linkCh == 3 || linkCh == 4)
@@ -348,7 +348,7 @@ public class SummingModifier : OutputChannelModifier
 					MemoriesModifier.currentChLinking.link7_8 = false;
 					
 					// Send link params reset to both channels
-					sendChLinkToHardware(1, false);
+					sendChLinkToHardware(StaticVars.cLink7_8Index, false);
 				}
 			}
 		}
@@ -374,7 +374,7 @@ public class SummingModifier : OutputChannelModifier
 					MemoriesModifier.currentChLinking.link12_34 = false;
 
 					// Send link params reset to both channels
-					sendChLinkToHardware(0, false);	
+					sendChLinkToHardware(StaticVars.cLink12_34Index, false);	
 				}
 			}
 			else if(linkCh == 2 || linkCh == 3)
@@ -397,7 +397,7 @@ public class SummingModifier : OutputChannelModifier
 					MemoriesModifier.currentChLinking.link56_78 = false;
 					
 					// Send link params reset to both channels
-					sendChLinkToHardware(1, false);
+					sendChLinkToHardware(StaticVars.cLink56_78Index, false);
 				}
 			}
 			else if(linkCh == 4 || linkCh == 5)
@@ -420,7 +420,7 @@ public class SummingModifier : OutputChannelModifier
 					MemoriesModifier.currentChLinking.link9_10 = false;
 					
 					// Send link params reset to both channels
-					sendChLinkToHardware(2, false);
+					sendChLinkToHardware(StaticVars.cLink9_10Index, false);
 				}
 			}
 		}
@@ -453,13 +453,13 @@ public class SummingModifier : OutputChannelModifier
 			{
 				MemoriesModifier.currentChLinking.link34_56 = linkState;
 
-				sendChLinkToHardware(0, linkState);	
+				sendChLinkToHardware(StaticVars.cLink34_56Index, linkState);	
 			}
 			else if(linkCh == 3 || linkCh == 4) 
 			{
 				MemoriesModifier.currentChLinking.link7_8 = linkState;
 				
-				sendChLinkToHardware(1, linkState);
+				sendChLinkToHardware(StaticVars.cLink7_8Index, linkState);
 			}
 		}
 		else
@@ -468,19 +468,19 @@ public class SummingModifier : OutputChannelModifier
 			{
 				MemoriesModifier.currentChLinking.link12_34 = linkState;
 
-				sendChLinkToHardware(0, linkState);	
+				sendChLinkToHardware(StaticVars.cLink12_34Index, linkState);	
 			}
 			else if(linkCh == 2 || linkCh == 3) 
 			{
 				MemoriesModifier.currentChLinking.link56_78 = linkState;
 				
-				sendChLinkToHardware(1, linkState);
+				sendChLinkToHardware(StaticVars.cLink56_78Index, linkState);
 			}
 			else if(linkCh == 4 || linkCh == 5) 
 			{
 				MemoriesModifier.currentChLinking.link9_10 = linkState;
 				
-				sendChLinkToHardware(2, linkState);
+				sendChLinkToHardware(StaticVars.cLink9_10Index, linkState);
 			}
 		}
 	}
@@ -508,35 +508,35 @@ public class SummingModifier : OutputChannelModifier
 		
 		setMessageBoxHandlers ();
 
-		List<string> l1 = new List<string>();
-		l1.Add("< Channel not used >");
-		l1.Add("Front Left Full Range");
-		l1.Add("Front Right Full Range");
-		l1.Add("Front Left Tweeter");
-		l1.Add("Front Right Tweeter");
-		l1.Add("Front Left Mid");
-		l1.Add("Front Right Mid");
-		l1.Add("Front Left Mid-Hi");
-		l1.Add("Front Right Mid-Hi");
-		l1.Add("Front Left Woofer");
-		l1.Add("Front Right Woofer");
-		l1.Add("Rear Left Full Range ");
-		l1.Add("Rear Right Full Range");
-		l1.Add("Rear Left Tweeter");
-		l1.Add("Rear Right Tweeter");
-		l1.Add("Rear Left Woofer");
-		l1.Add("Rear Right  Woofer");
-		l1.Add("Center Full Range");
-		l1.Add("Center Tweeter");
-		l1.Add("Center Woofer");
-		l1.Add("Sub-Woofer");
-		l1.Add("Left sub-Woofer");
-		l1.Add("Right  Sub-Woofer");
+		List<string> routingOptions = new List<string>();
+		routingOptions.Add("< Channel not used >");
+		routingOptions.Add("Front Left Full Range");
+		routingOptions.Add("Front Right Full Range");
+		routingOptions.Add("Front Left Tweeter");
+		routingOptions.Add("Front Right Tweeter");
+		routingOptions.Add("Front Left Mid");
+		routingOptions.Add("Front Right Mid");
+		routingOptions.Add("Front Left Mid-Hi");
+		routingOptions.Add("Front Right Mid-Hi");
+		routingOptions.Add("Front Left Woofer");
+		routingOptions.Add("Front Right Woofer");
+		routingOptions.Add("Rear Left Full Range ");
+		routingOptions.Add("Rear Right Full Range");
+		routingOptions.Add("Rear Left Tweeter");
+		routingOptions.Add("Rear Right Tweeter");
+		routingOptions.Add("Rear Left Woofer");
+		routingOptions.Add("Rear Right  Woofer");
+		routingOptions.Add("Center Full Range");
+		routingOptions.Add("Center Tweeter");
+		routingOptions.Add("Center Woofer");
+		routingOptions.Add("Sub-Woofer");
+		routingOptions.Add("Left sub-Woofer");
+		routingOptions.Add("Right  Sub-Woofer");
 
 		ADSRoutingLeft.ClearOptions ();
 		ADSRoutingRight.ClearOptions ();
-		ADSRoutingLeft.AddOptions (l1);
-		ADSRoutingRight.AddOptions (l1);
+		ADSRoutingLeft.AddOptions (routingOptions);
+		ADSRoutingRight.AddOptions (routingOptions);
 
 		if(Persister.instance.isADSMaestroHWOnline || Persister.instance.isADSMaestroOfflineEditingOn)
 		{
@@ -672,8 +672,7 @@ public class SummingModifier : OutputChannelModifier
 			{
 				if(!levelStereoText.isFocused && _levelStereoTextWasFocused)
 				{
-					float s = float.Parse(levelStereoText.text);
-					levelStereoSlider.value = s;
+					levelStereoSlider.value = float.Parse(levelStereoText.text);
 					outputChannel.levelLeft = outputChannel.levelRight = levelStereoSlider.value;
 					levelStereoText.text += JsonController.GetText(TextID.db, "dB");
 
@@ -686,8 +685,7 @@ public class SummingModifier : OutputChannelModifier
 				
 				if(!levelLeftText.isFocused && _levelLeftTextWasFocused)
 				{
-					float l = float.Parse(levelLeftText.text);
-					levelLeftSlider.value = l;
+					levelLeftSlider.value = float.Parse(levelLeftText.text);
 					outputChannel.levelLeft = levelLeftSlider.value;
 					levelLeftText.text += JsonController.GetText(TextID.db, "dB");
 
@@ -700,8 +698,7 @@ public class SummingModifier : OutputChannelModifier
 				
 				if(!levelRightText.isFocused && _levelRightTextWasFocused)
 				{
-					float r = float.Parse(levelRightText.text);
-					levelRightSlider.value = r;
+					levelRightSlider.value = float.Parse(levelRightText.text);
 					outputChannel.levelRight = levelRightSlider.value;
 					levelRightText.text += JsonController.GetText(TextID.db, "dB");
 
@@ -721,7 +718,7 @@ public class SummingModifier : OutputChannelModifier
 			_levelLeftTextWasFocused = levelLeftText.isFocused;
 			_levelRightTextWasFocused = levelRightText.isFocused;
 
-			if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 2)
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven)
 			{
 				muteLeftBtn.image.color = outputChannel.muteOnLeft ? StaticVars.UI_BLUE : Color.black;
 				muteRightBtn.image.color = outputChannel.muteOnRight ? StaticVars.UI_BLUE : Color.black;
@@ -807,7 +804,7 @@ public class SummingModifier : OutputChannelModifier
 			if(outputChannel.ACR3LevelOn && updateLevelFromACR3 && _ignoreLevelFromHWTimeout >= 0.5f)
 			{
 				updateLevelFromACR3 = false;
-				if(outputChannel.EQLinkState == 1)
+				if(outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 				{
 					levelStereoSlider.value = outputChannel.levelLeft;
 				}
@@ -823,7 +820,7 @@ public class SummingModifier : OutputChannelModifier
 				_ignoreLevelFromHWTimeout += Time.deltaTime;
 			}
 			
-			if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 2)
+			if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateEven)
 			{
 				leftRightLevel.SetActive(true);
 				stereoLevel.SetActive(false);
@@ -1418,9 +1415,9 @@ public class SummingModifier : OutputChannelModifier
 		{
 			Persister.instance.currentDevice.outputChannels [linkingTo].xoverHighFreq = 2 * outputChannel.xoverHighFreq;
 			
-			if(Persister.instance.currentDevice.outputChannels [linkingTo].xoverHighFreq > 20000) 
+			if(Persister.instance.currentDevice.outputChannels [linkingTo].xoverHighFreq > StaticVars.cXOverMaxFreq) 
 			{
-				Persister.instance.currentDevice.outputChannels [linkingTo].xoverHighFreq = 20000;
+				Persister.instance.currentDevice.outputChannels [linkingTo].xoverHighFreq = StaticVars.cXOverMaxFreq;
 			}
 		}
 		
@@ -1438,9 +1435,9 @@ public class SummingModifier : OutputChannelModifier
 		{
 			Persister.instance.currentDevice.outputChannels [linkingTo].xoverLowFreq = outputChannel.xoverLowFreq / 2;
 			
-			if(Persister.instance.currentDevice.outputChannels [linkingTo].xoverLowFreq < 20)
+			if(Persister.instance.currentDevice.outputChannels [linkingTo].xoverLowFreq < StaticVars.cXOverMinFreq)
 			{
-				Persister.instance.currentDevice.outputChannels [linkingTo].xoverLowFreq = 20;
+				Persister.instance.currentDevice.outputChannels [linkingTo].xoverLowFreq = StaticVars.cXOverMinFreq;
 			}
 		}
 		
@@ -1469,7 +1466,7 @@ public class SummingModifier : OutputChannelModifier
 		
 		if(EQObject.eqType != 1)
 		{
-			for (int i = 0; i < 30; i++) 
+			for (int i = 0; i < StaticVars.cMaxNumEQBands; i++) 
 			{
 				if(Persister.instance.currentDevice.outputChannels[linkingTo].EQValuesLeft[i] != outputChannel.EQValuesLeft[i])
 				{
@@ -1485,7 +1482,7 @@ public class SummingModifier : OutputChannelModifier
 		}
 		else
 		{
-			for (int i = 0; i < 10; i++) 
+			for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) 
 			{
 				if(Persister.instance.currentDevice.outputChannels[linkingTo].PEQValuesLeft[i] != outputChannel.PEQValuesLeft[i])
 				{
@@ -1514,7 +1511,7 @@ public class SummingModifier : OutputChannelModifier
 		{
 			if(EQObject.eqType != 1)
 			{
-				if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 1)
+				if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 				{
 					EQBaseController.sendEQAllBandsToDSP(linkingTo, outputChannel.EQValuesLeft, outputChannel.EQLinkState);
 				}
@@ -1525,7 +1522,7 @@ public class SummingModifier : OutputChannelModifier
 			}
 			else if(EQBaseController._movingPEQSlider == false && EQBaseController._movingQbubble == false)
 			{
-				if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 1)
+				if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 				{
 					EQBaseController.sendPEQAllBandsToDSP(linkingTo, outputChannel.PEQValuesLeft, outputChannel.EQLinkState);
 				}
@@ -1540,7 +1537,7 @@ public class SummingModifier : OutputChannelModifier
 
 		if(EQObject.eqType == 1)
 		{
-			for (int i = 0; i < 10; i++) 
+			for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) 
 			{
 				if (Persister.instance.currentDevice.outputChannels[linkingTo].QValuesLeft [i] != outputChannel.QValuesLeft[i]) 
 				{
@@ -1562,7 +1559,7 @@ public class SummingModifier : OutputChannelModifier
 		{
 			if(EQBaseController._movingPEQSlider == false && EQBaseController._movingQbubble == false)
 			{
-				if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 1)
+				if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 				{
 					EQBaseController.sendPEQAllQFilterToDSP(linkingTo, outputChannel.QValuesLeft, outputChannel.EQLinkState);
 				}
@@ -1577,7 +1574,7 @@ public class SummingModifier : OutputChannelModifier
 		
 		if(EQObject.eqType == 1)
 		{
-			for (int i = 0; i < 10; i++) 
+			for (int i = 0; i < StaticVars.cMaxNumPEQBands; i++) 
 			{
 				if (Persister.instance.currentDevice.outputChannels[linkingTo].PEQFrequencyLeft [i] != outputChannel.PEQFrequencyLeft [i]) 
 				{
@@ -1599,7 +1596,7 @@ public class SummingModifier : OutputChannelModifier
 		{
 			if(EQBaseController._movingPEQSlider == false && EQBaseController._movingQbubble == false)
 			{
-				if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 1)
+				if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 				{
 					EQBaseController.sendPEQAllFreqsToDSP(linkingTo, outputChannel.PEQFrequencyLeft, outputChannel.EQLinkState);
 				}
@@ -1664,12 +1661,10 @@ public class SummingModifier : OutputChannelModifier
 				CrossoverOutDelayModifier.sendOutputDelayRightToDSPs ((byte)outputChannel.linkTo, outputChannel.rightDelay);
 				break;
 			case 12:
-				int prevCh = (int)outputChannel.linkTo;
-				CrossoverOutDelayModifier.sendXOverLowFreqToDSPs ((byte)prevCh, (int)Persister.instance.currentDevice.outputChannels [prevCh].xoverLowFreq, false);
+				CrossoverOutDelayModifier.sendXOverLowFreqToDSPs ((byte)outputChannel.linkTo, (int)Persister.instance.currentDevice.outputChannels [outputChannel.linkTo].xoverLowFreq, false);
 				break;
 			case 13: 
-				int prevCh2 = (int)outputChannel.linkTo;
-				CrossoverOutDelayModifier.sendXOverHighFreqToDSPs ((byte)prevCh2, (int)Persister.instance.currentDevice.outputChannels [prevCh2].xoverHighFreq, false);
+				CrossoverOutDelayModifier.sendXOverHighFreqToDSPs ((byte)outputChannel.linkTo, (int)Persister.instance.currentDevice.outputChannels [outputChannel.linkTo].xoverHighFreq, false);
 				break;
 			case 14:
 				CrossoverOutDelayModifier.sendXOverSlopeToDSPs ((byte)outputChannel.linkTo, outputChannel.xoverLowSlope, outputChannel.xoverHighSlope);
@@ -1716,19 +1711,19 @@ public class SummingModifier : OutputChannelModifier
 			case 28:
 				if(EQObject.eqType != 1)
 				{					
-					EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesLeft, 0);
+					EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesLeft, StaticVars.cEQLinkStateOdd);
 				}
 				break;
 			case 29:
 				if(EQObject.eqType != 1)
 				{					
-					EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesRight, 2);
+					EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesRight, StaticVars.cEQLinkStateEven);
 				}
 				break;
 			case 30:
 				if(EQObject.eqType != 1)
 				{
-					if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 1)
+					if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 					{
 						EQBaseController.sendEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.EQValuesLeft, outputChannel.EQLinkState);
 					}
@@ -1741,19 +1736,19 @@ public class SummingModifier : OutputChannelModifier
 			case 31:
 				if(EQObject.eqType == 1)
 				{					
-					EQBaseController.sendPEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.PEQValuesLeft, 0);
+					EQBaseController.sendPEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.PEQValuesLeft, StaticVars.cEQLinkStateOdd);
 				}
 				break;
 			case 32:
 				if(EQObject.eqType == 1)
 				{					
-					EQBaseController.sendPEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.PEQValuesRight, 2);
+					EQBaseController.sendPEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.PEQValuesRight, StaticVars.cEQLinkStateEven);
 				}
 				break;
 			case 33:
 				if(EQObject.eqType == 1)
 				{
-					if(outputChannel.EQLinkState == 0 || outputChannel.EQLinkState == 1)
+					if(outputChannel.EQLinkState == StaticVars.cEQLinkStateOdd || outputChannel.EQLinkState == StaticVars.cEQLinkStateLinked)
 					{
 						EQBaseController.sendPEQAllBandsToDSP((byte)outputChannel.linkTo, outputChannel.PEQValuesLeft, outputChannel.EQLinkState);
 					}
@@ -1832,17 +1827,17 @@ public class SummingModifier : OutputChannelModifier
 
 	public static void sendOutputMuteToDSP(byte chNumber, bool muteLeft, bool muteRight)
 	{
-		CommManager.sendDataToHardware(new byte[] { 38, chNumber, System.Convert.ToByte(muteLeft), System.Convert.ToByte(muteRight) });
+		CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_OUTPUT_MUTE, chNumber, System.Convert.ToByte(muteLeft), System.Convert.ToByte(muteRight) });
 	}
 
 	public static void sendACR3LevelToHardware(byte chNumber, bool ACR3Level)
 	{
-		CommManager.sendDataToHardware(new byte[] { 6, chNumber, System.Convert.ToByte(ACR3Level)});
+		CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_ACR3_LEVEL, chNumber, System.Convert.ToByte(ACR3Level)});
 	}
 
 	public static void sendOutputMonoToDSPs(byte chNumber, bool isChMono)
 	{
-		CommManager.sendDataToHardware(new byte[] { 7, chNumber, System.Convert.ToByte(isChMono) });
+		CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_OUTPUT_MONO, chNumber, System.Convert.ToByte(isChMono) });
 	}
 
 	private void sendOutputLevelToDSPs()
@@ -1852,16 +1847,16 @@ public class SummingModifier : OutputChannelModifier
 
 	public static void sendOutputLevelToDSPs(byte chNumber, float levelLeft, float levelRight)
 	{
-		CommManager.sendDataToHardware(new byte[] { 5, chNumber,
-			(byte)(255.0 * ((levelLeft - (-48f)) / 48f)),
-			(byte)(255.0 * ((levelRight - (-48f)) / 48f)) });
+		CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_OUTPUT_LEVEL, chNumber,
+			(byte)(255.0 * ((levelLeft - StaticVars.cMinOutputLevel) / StaticVars.cOutputLevelRange)),
+			(byte)(255.0 * ((levelRight - StaticVars.cMinOutputLevel) / StaticVars.cOutputLevelRange)) });
 	}
 
 	public static void sendChannelSummingToDSPs(byte chNumber, string inputSumming)
 	{
-		byte[] allCh = new byte[5];
+		byte[] allCh = new byte[StaticVars.cMaxNumInputs];
 
-		for(byte i = 0; i < 5; i++)
+		for(byte i = 0; i < StaticVars.cMaxNumInputs; i++)
 		{
 			if(OutputChannel.IsInputChannelEnabled(i, inputSumming))
 			{
@@ -1873,17 +1868,17 @@ public class SummingModifier : OutputChannelModifier
 			}
 		}
 
-		CommManager.sendDataToHardware(new byte[] { 4, chNumber, allCh[0], allCh[1], allCh[2], allCh[3], allCh[4]});
+		CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_INPUT_SUMMING, chNumber, allCh[0], allCh[1], allCh[2], allCh[3], allCh[4]});
 	}
 
 	public static void sendChLinkToHardware(byte linkIndex, bool linkState)
 	{
-		CommManager.sendDataToHardware(new byte[] { 43, linkIndex, System.Convert.ToByte(linkState)});
+		CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_CH_LINKING, linkIndex, System.Convert.ToByte(linkState)});
 	}
 
 	private void sendADSOutputRoutingToHardware(byte outCh, byte outputRoutingCode, bool isRightCh)
 	{
-		CommManager.sendDataToHardware (new byte[] { 44, outCh, System.Convert.ToByte(isRightCh), outputRoutingCode});
+		CommManager.sendDataToHardware (new byte[] { StaticVars.CMD_APP_SET_ADS_OUTPUT_ROUTING, outCh, System.Convert.ToByte(isRightCh), outputRoutingCode});
 	}
 
 	#endregion
