@@ -27,8 +27,8 @@ public class Persister : MonoBehaviour
 	[HideInInspector] public string hardwarePIN ;
 	[HideInInspector] public bool userEnteredCorrectPIN ;
 	[HideInInspector] public string hardwareFirmwareVersion ;
-	[HideInInspector] public byte currentProductMaxNumInputs = 5 ;
-	[HideInInspector] public byte currentProductMaxNumOutputs = 6 ;
+	[HideInInspector] public byte currentProductMaxNumInputs = StaticVars.cMaxNumInputs ;
+	[HideInInspector] public byte currentProductMaxNumOutputs = StaticVars.cMaxNumOutputs ;
 	[HideInInspector] public byte currentDeviceIndex ;
 	[HideInInspector] public string siteFileProduct = "";
 	[HideInInspector] public string[] memoriesNames;
@@ -54,7 +54,7 @@ public class Persister : MonoBehaviour
 
 	[HideInInspector] public Action updateMenu = null;
 	[HideInInspector] public int currentRecalledMemory = -1;
-	[HideInInspector] public double[,] RecallMemory = new double[8, 30];
+	[HideInInspector] public double[,] RecallMemory = new double[StaticVars.cMaxNumRTAMemories, StaticVars.cMaxNumRTABands];
 	private static Persister _instance;
 	public static Persister instance
 	{
@@ -129,8 +129,8 @@ public class Persister : MonoBehaviour
 	{
 		Application.wantsToQuit += WantsToQuitDlg;
 
-		accubassLEDStatus = new bool[6];
-		memoriesNames = new string [4];
+		accubassLEDStatus = new bool[StaticVars.cMaxNumOutputs];
+		memoriesNames = new string [StaticVars.cMaxNumPresets];
 		for (int i=0 ; i < memoriesNames.Length ; i++)
 			memoriesNames[i] = JsonController.GetText(TextID.memory_lowercase, "Memory") + " " + (i+1).ToString();
 	}
@@ -198,13 +198,13 @@ public class Persister : MonoBehaviour
 			if (timeoutSendingParamsToHW > 0 || _loadedParamIdx == -1)
 				_loadedParamIdx++ ;
 			else
-				Debug.Log("sendNextFileParameterToHW(): Resending cmd...");
+				Debug.Log("sendNextSiteFileParameterToHW(): Resending cmd...");
 			timeoutSendingParamsToHW = 2 ;
 
 			switch (_loadedParamIdx)
 			{
 				case 0:
-					CommManager.sendDataToHardware(new byte[] { 0x2f, Convert.ToByte(false) }, false);
+					CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_ONLINE, Convert.ToByte(false) }, false);
 					return;
 
 				case 1:
@@ -222,7 +222,7 @@ public class Persister : MonoBehaviour
 				case 2:
 					if (_inputChFileIdx == 0 && _outputChFileIdx == 0)
 					{
-						if (_memoryFileIdx < 4)
+						if (_memoryFileIdx < StaticVars.cMaxNumPresets)
 						{
 							MemoriesModifier.sendPresetNumberToHW(_memoryFileIdx, false);
 						}
@@ -281,8 +281,7 @@ public class Persister : MonoBehaviour
 					return;
 
 				case 8:
-					var ch = instance.currentDeviceIndex;
-					if (!JSONReader.instance.devices[ch].outputChannels[_outputChFileIdx].isChMono)
+					if (!JSONReader.instance.devices[instance.currentDeviceIndex].outputChannels[_outputChFileIdx].isChMono)
 					{
 						var _180degRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx]._180degOnRight;
 						CrossoverOutDelayModifier.sendOutput180degToDSP(_outputChFileIdx, 1, _180degRight);
@@ -327,8 +326,7 @@ public class Persister : MonoBehaviour
 
 				case 16:
 					float delayMono;
-					var ch16 = instance.currentDeviceIndex;
-					if (JSONReader.instance.devices[ch16].outputChannels[_outputChFileIdx].isChMono)
+					if (JSONReader.instance.devices[instance.currentDeviceIndex].outputChannels[_outputChFileIdx].isChMono)
 						delayMono = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].monoDelay;
 					else
 						delayMono = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].leftDelay;
@@ -336,8 +334,7 @@ public class Persister : MonoBehaviour
 					return;
 
 				case 17:
-					var ch17 = instance.currentDeviceIndex;
-					if (!JSONReader.instance.devices[ch17].outputChannels[_outputChFileIdx].isChMono)
+					if (!JSONReader.instance.devices[instance.currentDeviceIndex].outputChannels[_outputChFileIdx].isChMono)
 					{
 						var delayRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].rightDelay;
 						CrossoverOutDelayModifier.sendOutputDelayRightToDSPs(_outputChFileIdx, delayRight);
@@ -355,60 +352,60 @@ public class Persister : MonoBehaviour
 					return;
 
 				case 20:
-					var lowSlope = (byte) MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverLowSlope;
-					var highSlope = (byte) MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverHighSlope;
+					var lowSlope = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverLowSlope;
+					var highSlope = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].xoverHighSlope;
 					CrossoverOutDelayModifier.sendXOverSlopeToDSPs(_outputChFileIdx, lowSlope, highSlope);
 					return;
 
 				// APF of output channels
 				case 21:
 					float frequencyO1Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqLeft[0];
-					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 0, 0, frequencyO1Left, false);
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, StaticVars.cAPFChStateOdd, 0, frequencyO1Left, false);
 					return;
 				case 22:
 					float frequencyO1Right = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqRight[0];
-					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 1, 0, frequencyO1Right, false);
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, StaticVars.cAPFChStateEven, 0, frequencyO1Right, false);
 					return;
 				case 23:
 					float qO1Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQLeft[0];
-					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 0, 0, qO1Left);
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, StaticVars.cAPFChStateOdd, 0, qO1Left);
 					return;
 				case 24:
 					float qO1Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQRight[0];
-					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 1, 0, qO1Right);
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, StaticVars.cAPFChStateEven, 0, qO1Right);
 					return;
 				case 25:
 					int orderO1Left =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionLeft[0];
-					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 0, 0, orderO1Left);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, StaticVars.cAPFChStateOdd, 0, orderO1Left);
 					return;
 				case 26:
 					int orderO1Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionRight[0];
-					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 1, 0, orderO1Right);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, StaticVars.cAPFChStateEven, 0, orderO1Right);
 					return;
 
 				case 27:
 					float frequencyO2Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqLeft[1];
-					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 0, 1, frequencyO2Left, false);
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, StaticVars.cAPFChStateOdd, 1, frequencyO2Left, false);
 					return;
 				case 28:
 					float frequencyO2Right = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFFreqRight[1];
-					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, 1, 1, frequencyO2Right, false);
+					OutputAllPassModifier.sendAPFFreqToDSP(_outputChFileIdx, StaticVars.cAPFChStateEven, 1, frequencyO2Right, false);
 					return;
 				case 29:
 					float qO2Left = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQLeft[1];
-					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 0, 1, qO2Left);
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, StaticVars.cAPFChStateOdd, 1, qO2Left);
 					return;
 				case 30:
 					float qO2Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFQRight[1];
-					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, 1, 1, qO2Right);
+					OutputAllPassModifier.sendAPF_QToDSP(_outputChFileIdx, StaticVars.cAPFChStateEven, 1, qO2Right);
 					return;
 				case 31:
 					int orderO2Left =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionLeft[1];
-					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 0, 1, orderO2Left);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, StaticVars.cAPFChStateOdd, 1, orderO2Left);
 					return;
 				case 32:
 					int orderO2Right =  MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].APFOrderOptionRight[1];
-					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, 1, 1, orderO2Right);
+					OutputAllPassModifier.sendAPFOrderToDSP(_outputChFileIdx, StaticVars.cAPFChStateEven, 1, orderO2Right);
 					return;
 
 				case 33:	// EQ Type
@@ -426,14 +423,14 @@ public class Persister : MonoBehaviour
 					if (EQObject.eqType != 1)
 					{
 						List<float> outEQValuesLeft = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesLeft;
-						EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, outEQValuesLeft, 0);
+						EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, outEQValuesLeft, StaticVars.cEQLinkStateOdd);
 					}
 					break;
 				case 35:
 					if (EQObject.eqType != 1)
 					{
 						List<float> outEQValuesRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesRight;
-						EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, outEQValuesRight, 2);
+						EQBaseController.sendEQAllBandsToDSP(_outputChFileIdx, outEQValuesRight, StaticVars.cEQLinkStateEven);
 					}
 					break;
 				case 36:
@@ -441,7 +438,7 @@ public class Persister : MonoBehaviour
 					{
 						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
 						List<float> outEQValues;
-						if (eqLinkState == 0 || eqLinkState == 1)
+						if (eqLinkState == StaticVars.cEQLinkStateOdd || eqLinkState == StaticVars.cEQLinkStateLinked)
 							outEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesLeft;
 						else
 							outEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQValuesRight;
@@ -452,14 +449,14 @@ public class Persister : MonoBehaviour
 					if (EQObject.eqType == 1)
 					{
 						List<float> outPEQValuesLeft = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesLeft;
-						EQBaseController.sendPEQAllBandsToDSP(_outputChFileIdx, outPEQValuesLeft, 0);
+						EQBaseController.sendPEQAllBandsToDSP(_outputChFileIdx, outPEQValuesLeft, StaticVars.cEQLinkStateOdd);
 					}
 					break;
 				case 38:	// PEQ Mode All Levels
 					if (EQObject.eqType == 1)
 					{
 						List<float> outPEQValuesRight = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesRight;
-						EQBaseController.sendPEQAllBandsToDSP(_outputChFileIdx, outPEQValuesRight, 2);
+						EQBaseController.sendPEQAllBandsToDSP(_outputChFileIdx, outPEQValuesRight, StaticVars.cEQLinkStateEven);
 					}
 					break;
 				case 39:
@@ -467,7 +464,7 @@ public class Persister : MonoBehaviour
 					{
 						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
 						List<float> outPEQValues;
-						if (eqLinkState == 0 || eqLinkState == 1)
+						if (eqLinkState == StaticVars.cEQLinkStateOdd || eqLinkState == StaticVars.cEQLinkStateLinked)
 							outPEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesLeft;
 						else
 							outPEQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQValuesRight;
@@ -479,7 +476,7 @@ public class Persister : MonoBehaviour
 					{
 						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
 						List<float> outPEQFreqs;
-						if (eqLinkState == 0 || eqLinkState == 1)
+						if (eqLinkState == StaticVars.cEQLinkStateOdd || eqLinkState == StaticVars.cEQLinkStateLinked)
 							outPEQFreqs = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQFrequencyLeft;
 						else
 							outPEQFreqs = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].PEQFrequencyRight;
@@ -491,7 +488,7 @@ public class Persister : MonoBehaviour
 					{
 						byte eqLinkState = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].EQLinkState;
 						List<float> outQValues;
-						if (eqLinkState == 0 || eqLinkState == 1)
+						if (eqLinkState == StaticVars.cEQLinkStateOdd || eqLinkState == StaticVars.cEQLinkStateLinked)
 							outQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].QValuesLeft;
 						else
 							outQValues = MemoriesModifier.memories[_memoryFileIdx].outputChannelMemories[_outputChFileIdx].QValuesRight;
@@ -515,17 +512,17 @@ public class Persister : MonoBehaviour
 
 				// Channel Linking Settings
 				case 44:
-					if (instance.currentDeviceIndex == 1)
+					if (instance.currentDeviceIndex == StaticVars.cDM608)
 					{
 						if (_outputChFileIdx == 1 || _outputChFileIdx == 2)
 						{
 							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link34_56 ;
-							SummingModifier.sendChLinkToHardware(0, param) ;
+							SummingModifier.sendChLinkToHardware(StaticVars.cLink34_56Index, param) ;
 						}
 						else if (_outputChFileIdx == 3 || _outputChFileIdx == 4)
 						{
 							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link7_8 ;
-							SummingModifier.sendChLinkToHardware(1, param) ;
+							SummingModifier.sendChLinkToHardware(StaticVars.cLink7_8Index, param) ;
 						}
 						else
 						{
@@ -538,17 +535,17 @@ public class Persister : MonoBehaviour
 						if (_outputChFileIdx == 0 || _outputChFileIdx == 1)
 						{
 							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link12_34 ;
-							SummingModifier.sendChLinkToHardware(0, param) ;
+							SummingModifier.sendChLinkToHardware(StaticVars.cLink12_34Index, param) ;
 						}
 						else if (_outputChFileIdx == 2 || _outputChFileIdx == 3)
 						{
 							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link56_78 ;
-							SummingModifier.sendChLinkToHardware(1, param) ;
+							SummingModifier.sendChLinkToHardware(StaticVars.cLink56_78Index, param) ;
 						}
 						else if (_outputChFileIdx == 4 || _outputChFileIdx == 5)
 						{
 							var param = MemoriesModifier.memories[_memoryFileIdx].chLinking.link9_10 ;
-							SummingModifier.sendChLinkToHardware(2, param) ;
+							SummingModifier.sendChLinkToHardware(StaticVars.cLink9_10Index, param) ;
 						}
 						else
 						{
@@ -591,7 +588,7 @@ public class Persister : MonoBehaviour
 					{
 						_memoryFileIdx++;
 						_outputChFileIdx = _inputChFileIdx = 0;
-						if (_memoryFileIdx >= 4)
+						if (_memoryFileIdx >= StaticVars.cMaxNumPresets)
 							MemoriesModifier.sendStoreAllPresetsToHW () ;
 						else
 							_loadedParamIdx = -1 ;
@@ -625,7 +622,7 @@ public class Persister : MonoBehaviour
 					ViewSelectorPanel.mustUpdateSelectedDevice = true;
 					return;
 				case 52:
-					CommManager.sendDataToHardware(new byte[] { 0x2f, Convert.ToByte(true) }, false);
+					CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_SET_ONLINE, Convert.ToByte(true) }, false);
 					return;
 			}
 		}
@@ -680,10 +677,10 @@ public class Persister : MonoBehaviour
 
 			// EQs
 			outChannel.EQBypass = false;
-			outChannel.EQLinkState = 1;
+			outChannel.EQLinkState = StaticVars.cEQLinkStateLinked;
 			outChannel.EQValuesLeft.Clear();
 			outChannel.EQValuesRight.Clear();
-			for (int i=0 ; i < 30 ; i++)
+			for (int i=0 ; i < StaticVars.cMaxNumEQBands ; i++)
 			{
 				outChannel.EQValuesLeft.Add(0);
 				outChannel.EQValuesRight.Add (0);
@@ -696,7 +693,7 @@ public class Persister : MonoBehaviour
 			outChannel.APFQRight.Clear();
 			outChannel.APFOrderOptionLeft.Clear();
 			outChannel.APFOrderOptionRight.Clear();
-			for (int i=0 ; i < 2 ; i++)
+			for (int i=0 ; i < StaticVars.cMaxNumAPFBands ; i++)
 			{
 				if (i == 0)
 				{
@@ -721,7 +718,7 @@ public class Persister : MonoBehaviour
 			outChannel.QValuesLeft.Clear(); outChannel.QValuesRight.Clear () ;
 			outChannel.PEQFrequencyLeft.Clear(); outChannel.PEQFrequencyRight.Clear() ;
 			outChannel.PEQValuesLeft.Clear () ; outChannel.PEQValuesRight.Clear () ;
-			for (int i=0 ; i < 10 ; i++)
+			for (int i=0 ; i < StaticVars.cMaxNumPEQBands ; i++)
 			{
 				outChannel.QValuesLeft.Add(2.87f) ;
 				outChannel.QValuesRight.Add (2.87f) ;
@@ -739,11 +736,11 @@ public class Persister : MonoBehaviour
 		}
 
 		// Memories
-		if (MemoriesModifier.memories.Count == 4)
+		if (MemoriesModifier.memories.Count == StaticVars.cMaxNumPresets)
 		{
 			MemoriesModifier.currentChLinking.link12_34 = MemoriesModifier.currentChLinking.link34_56 = MemoriesModifier.currentChLinking.link56_78 = MemoriesModifier.currentChLinking.link7_8 = MemoriesModifier.currentChLinking.link9_10 = false;
 		
-			for (var i = 0; i < 4 ; i++)
+			for (var i = 0; i < StaticVars.cMaxNumPresets ; i++)
 			{
 				memoriesNames[i] = JsonController.GetText(TextID.memory_lowercase, "Memory") + " " + (i+1).ToString();
 				int j = 0;
@@ -785,17 +782,17 @@ public class Persister : MonoBehaviour
 					MemoriesModifier.memories[i].outputChannelMemories[k].inputSummingChannels = device.outputChannels[k].defaultInputSummingChannels;
 
 					MemoriesModifier.memories[i].outputChannelMemories[k].EQBypass = false;
-					MemoriesModifier.memories[i].outputChannelMemories[k].EQLinkState = 1;
+					MemoriesModifier.memories[i].outputChannelMemories[k].EQLinkState = StaticVars.cEQLinkStateLinked;
 					MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesLeft.Clear();
 					MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesRight.Clear();
-					for (int x=0 ; x < 30 ; x++)
+					for (int x=0 ; x < StaticVars.cMaxNumEQBands ; x++)
 					{
 						MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesLeft.Add(0);
 						MemoriesModifier.memories[i].outputChannelMemories[k].EQValuesRight.Add(0);
 					}
 
-					MemoriesModifier.memories[i].outputChannelMemories[k].APFChState = 0;
-					for (int x=0 ; x < 2 ; x++)
+					MemoriesModifier.memories[i].outputChannelMemories[k].APFChState = StaticVars.cAPFChStateOdd;
+					for (int x=0 ; x < StaticVars.cMaxNumAPFBands ; x++)
 					{
 						if (x == 0)
 						{
@@ -823,7 +820,7 @@ public class Persister : MonoBehaviour
 					MemoriesModifier.memories[i].outputChannelMemories[k].PEQValuesLeft.Clear();
 					MemoriesModifier.memories[i].outputChannelMemories[k].PEQValuesRight.Clear();
 
-					for (int x=0 ; x < 10 ; x++)
+					for (int x=0 ; x < StaticVars.cMaxNumPEQBands ; x++)
 					{
 						MemoriesModifier.memories[i].outputChannelMemories[k].PEQFrequencyLeft.Add((float)EQBaseController.ISOPEQBands[x]);
 						MemoriesModifier.memories[i].outputChannelMemories[k].PEQFrequencyRight.Add((float)EQBaseController.ISOPEQBands[x]);
@@ -872,9 +869,9 @@ public class Persister : MonoBehaviour
 
 			for (int mem = 0; mem < 6; mem++)
 			{
-				for (int b = 0; b < 30; b++)
+				for (int b = 0; b < StaticVars.cMaxNumRTABands; b++)
 				{
-					int count = (b * 4) + (mem * 120);
+					int count = (b * 4) + (mem * StaticVars.cMaxNumRTABandsFromDMRTA);
 					instance.RecallMemory[mem, b] = (float)readDouble(bands[count].Attributes["value"].Value);
 				}
 			}
@@ -900,32 +897,32 @@ public class Persister : MonoBehaviour
 		switch (siteFileProduct)
 		{
 		case "DM-608":
-			currentDevice = JSONReader.instance.devices[1];
-			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 1) ;
+			currentDevice = JSONReader.instance.devices[StaticVars.cDM608];
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = StaticVars.cDM608) ;
 			setDeviceDefaultValues(currentDevice);			
 			break;
 		case "D4-800":
 		case "D4.800":
 		case "D-4.800":
-			currentDevice = JSONReader.instance.devices[3];
-			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 3) ;
+			currentDevice = JSONReader.instance.devices[StaticVars.cD4_800];
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = StaticVars.cD4_800) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		case "D6-1200":
 		case "D-6.1200":
-			currentDevice = JSONReader.instance.devices[2];
-			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 2) ;
+			currentDevice = JSONReader.instance.devices[StaticVars.cD6_1200];
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = StaticVars.cD6_1200) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		case "D5-1300":
 		case "D-5.1300":
-			currentDevice = JSONReader.instance.devices[4];
-			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 4) ;
+			currentDevice = JSONReader.instance.devices[StaticVars.cD5_1300];
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = StaticVars.cD5_1300) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		default:
-			currentDevice = JSONReader.instance.devices[0];
-			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = 0) ;
+			currentDevice = JSONReader.instance.devices[StaticVars.cDM810];
+			currentDeviceIndex = (byte)(HeaderPanel.newProductDropdownIndex = StaticVars.cDM810) ;
 			setDeviceDefaultValues(currentDevice);
 			break;
 		}
@@ -943,14 +940,14 @@ public class Persister : MonoBehaviour
 		}
 
 		// Names
-		for (int i=0 ; i < 4 ; i++)
+		for (int i=0 ; i < StaticVars.cMaxNumPresets ; i++)
 		{
 			XmlNodeList chNameFromFile = siteXML.GetElementsByTagName("input_name");
-			for (int j=0 ; j < 5 ; j++)
+			for (int j=0 ; j < StaticVars.cMaxNumInputs ; j++)
 				MemoriesModifier.memories[i].inputChannelMemories[j].chName = chNameFromFile[j].Attributes["name"].Value;
 
 			XmlNodeList outNameFromFile = siteXML.GetElementsByTagName("output_name");
-			for (int j=0 ; j < 6 ; j++)
+			for (int j=0 ; j < StaticVars.cMaxNumOutputs ; j++)
 				MemoriesModifier.memories[i].outputChannelMemories[j].chName = outNameFromFile[j].Attributes["name"].Value;
 
 			XmlNodeList memNameFromFile = siteXML.GetElementsByTagName("mem_name");
@@ -959,11 +956,11 @@ public class Persister : MonoBehaviour
 
 		// Inputs
 		XmlNodeList inputsFromFile = siteXML.GetElementsByTagName("input");
-		for (int i=0 ; i < 4 ; i++)
+		for (int i=0 ; i < StaticVars.cMaxNumPresets ; i++)
 		{
-			for (int j=0 ; j < 5 ; j++)
+			for (int j=0 ; j < StaticVars.cMaxNumInputs ; j++)
 			{
-				int count = j + (i * 5);
+				int count = j + (i * StaticVars.cMaxNumInputs);
 				XmlNode current = inputsFromFile[count];
 				MemoriesModifier.memories[i].inputChannelMemories[j].inputGain = (float)readDouble(current.Attributes["gain"].Value);
 				MemoriesModifier.memories[i].inputChannelMemories[j].muteOn = Convert.ToBoolean(current.Attributes["mute"].Value);
@@ -972,11 +969,11 @@ public class Persister : MonoBehaviour
 
 		// Outputs
 		XmlNodeList outputsFromFile = siteXML.GetElementsByTagName("output");
-		for (int mem=0 ; mem < 4 ; mem++)
+		for (int mem=0 ; mem < StaticVars.cMaxNumPresets ; mem++)
 		{
-			for (int j=0 ; j < 6 ; j++)
+			for (int j=0 ; j < StaticVars.cMaxNumOutputs ; j++)
 			{
-				int count = j + (mem * 6);
+				int count = j + (mem * StaticVars.cMaxNumOutputs);
 				XmlNode current = outputsFromFile[count];
 
 				MemoriesModifier.memories[mem].outputChannelMemories[j].levelLeft = (float) readDouble(current["sum_level"].ChildNodes[0].Attributes["level"].Value);
@@ -1002,30 +999,30 @@ public class Persister : MonoBehaviour
 				MemoriesModifier.memories[mem].outputChannelMemories[j].monoOn = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["input_mono"].Value);
 				MemoriesModifier.memories[mem].outputChannelMemories[j].ACR3LevelOn = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["acr3_volume"].Value);
 				MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels = "" ;
-				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_1"].Value == "True")
+				if (current["sum_level"].ChildNodes[0].Attributes["input_sum_1"].Value == "True")
 					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels = "0" ;
-				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_2"].Value == "True")
+				if (current["sum_level"].ChildNodes[0].Attributes["input_sum_2"].Value == "True")
 					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",1" ;
-				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_3"].Value == "True")
+				if (current["sum_level"].ChildNodes[0].Attributes["input_sum_3"].Value == "True")
 					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",3" ;
-				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_4"].Value == "True")
+				if (current["sum_level"].ChildNodes[0].Attributes["input_sum_4"].Value == "True")
 					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",2" ;
-				if ((string)current["sum_level"].ChildNodes[0].Attributes["input_sum_5"].Value == "True")
+				if (current["sum_level"].ChildNodes[0].Attributes["input_sum_5"].Value == "True")
 					MemoriesModifier.memories[mem].outputChannelMemories[j].inputSummingChannels += ",4" ;
 
 				// Channel linking
-				if (currentDeviceIndex == 1)
+				if (currentDeviceIndex == StaticVars.cDM608)
 				{
 					if (j == 1 || j == 2)
 					{
-						if ((string)current["sum_level"].ChildNodes[0].Attributes["link"].Value != "")
+						if (current["sum_level"].ChildNodes[0].Attributes["link"].Value != "")
 							MemoriesModifier.memories[mem].chLinking.link34_56 = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["link"].Value);
 						else
 							MemoriesModifier.memories[mem].chLinking.link34_56 = false ;
 					}
 					else if (j == 3 || j == 4)
 					{
-						if ((string)current["sum_level"].ChildNodes[0].Attributes["link"].Value != "")
+						if (current["sum_level"].ChildNodes[0].Attributes["link"].Value != "")
 							MemoriesModifier.memories[mem].chLinking.link7_8 = Convert.ToBoolean(current["sum_level"].ChildNodes[0].Attributes["link"].Value);
 						else
 							MemoriesModifier.memories[mem].chLinking.link7_8 = false ;
@@ -1053,9 +1050,9 @@ public class Persister : MonoBehaviour
 					if (current["EQ"].Attributes["eqLink"] != null)
 						MemoriesModifier.memories[mem].outputChannelMemories[j].EQLinkState = (byte)Convert.ToInt32(current["EQ"].Attributes["eqLink"].Value);
 					else
-						MemoriesModifier.memories[mem].outputChannelMemories[j].EQLinkState = 1;
+						MemoriesModifier.memories[mem].outputChannelMemories[j].EQLinkState = StaticVars.cEQLinkStateLinked;
 
-					for (var i=0 ; i < 30 ; i++)
+					for (var i=0 ; i < StaticVars.cMaxNumEQBands ; i++)
 					{
 						MemoriesModifier.memories[mem].outputChannelMemories[j].EQValuesLeft[i] = (float)readDouble(current["EQ"].ChildNodes[i].Attributes["value"].Value);
 						if (current["EQ"].ChildNodes[i].Attributes["valueRight"] != null)
@@ -1068,7 +1065,7 @@ public class Persister : MonoBehaviour
 				if (current["allPass"] != null)
 				{
 					MemoriesModifier.memories[mem].outputChannelMemories[j].APFChState = (byte) Convert.ToInt32 (current["allPass"].Attributes ["APFChState"].Value) ;
-					for (var i=0 ; i < 2 ; i++)
+					for (var i=0 ; i < StaticVars.cMaxNumAPFBands ; i++)
 					{
 						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqLeft[i] = (float) readDouble(current["allPass"].ChildNodes[i].Attributes["APFFreqLeft"].Value);
 						MemoriesModifier.memories[mem].outputChannelMemories[j].APFFreqRight[i] = (float)readDouble(current["allPass"].ChildNodes[i].Attributes["APFFreqRight"].Value);
@@ -1081,7 +1078,7 @@ public class Persister : MonoBehaviour
 
 				if (current["PEQ"] != null)
 				{
-					for (var i=0 ; i < 10 ; i++)
+					for (var i=0 ; i < StaticVars.cMaxNumPEQBands ; i++)
 					{
 						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesLeft[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["Qvalue"].Value);
 						MemoriesModifier.memories[mem].outputChannelMemories[j].QValuesRight[i] = (float) readDouble(current["PEQ"].ChildNodes[i].Attributes["QvalueRight"].Value);
@@ -1095,38 +1092,27 @@ public class Persister : MonoBehaviour
 					}
 				}
 
-				double lowFreq = readDouble(current["x-over"].ChildNodes[0].Attributes["lo_freq"].Value) ;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowFreq = (float)lowFreq ;
-				double highFreq = readDouble(current["x-over"].ChildNodes[0].Attributes["hi_freq"].Value) ;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighFreq = (float) highFreq ;
-				double lowSlope = readDouble(current["x-over"].ChildNodes[1].Attributes["slope_lo"].Value) ;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowSlope = Convert.ToByte(lowSlope) ;
-				double highSlope = readDouble(current["x-over"].ChildNodes[1].Attributes["slope_hi"].Value) ;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighSlope = Convert.ToByte(highSlope) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowFreq = (float)readDouble(current["x-over"].ChildNodes[0].Attributes["lo_freq"].Value) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighFreq = (float) readDouble(current["x-over"].ChildNodes[0].Attributes["hi_freq"].Value) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverLowSlope = Convert.ToByte(readDouble(current["x-over"].ChildNodes[1].Attributes["slope_lo"].Value)) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].xoverHighSlope = Convert.ToByte(readDouble(current["x-over"].ChildNodes[1].Attributes["slope_hi"].Value)) ;
 
 				if (current["delay"].ChildNodes[0].Attributes["time_mono"] != null)
 				{
-					var d = readDouble(current["delay"].ChildNodes[0].Attributes["time_mono"].Value) / 21.295475f;
-					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
+					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) (readDouble(current["delay"].ChildNodes[0].Attributes["time_mono"].Value) / StaticVars.cMaxDelay_mS) ;
 				}
 				else
 				{
-					var d = readDouble(current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
-					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) d ;
+					MemoriesModifier.memories[mem].outputChannelMemories[j].monoDelay = (float) (readDouble(current["delay"].ChildNodes[0].Attributes["time_left"].Value) / StaticVars.cMaxDelay_mS) ;
 				}
-				var delayLeft = readDouble(current["delay"].ChildNodes[0].Attributes["time_left"].Value) / 21.295475f;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].leftDelay = (float) delayLeft ;
-				var delayRight = readDouble(current["delay"].ChildNodes[0].Attributes["time_right"].Value) / 21.295475f;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].rightDelay = (float) delayRight ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].leftDelay = (float) (readDouble(current["delay"].ChildNodes[0].Attributes["time_left"].Value) / StaticVars.cMaxDelay_mS) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].rightDelay = (float) (readDouble(current["delay"].ChildNodes[0].Attributes["time_right"].Value) / StaticVars.cMaxDelay_mS) ;
 
-				var thresh = readDouble(current["accubass"].ChildNodes[0].Attributes["thres"].Value) / 255.0 ;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassThres = (float) thresh ;
-				var level = readDouble(current["accubass"].ChildNodes[0].Attributes["level"].Value) / 255.0 ;
-				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassLevel = (float) level ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassThres = (float) (readDouble(current["accubass"].ChildNodes[0].Attributes["thres"].Value) / 255.0) ;
+				MemoriesModifier.memories[mem].outputChannelMemories[j].accubassLevel = (float) (readDouble(current["accubass"].ChildNodes[0].Attributes["level"].Value) / 255.0) ;
 				if (current["accubass"].ChildNodes[0].Attributes["bypass"] != null)
 				{
-					var accubassBypass = Convert.ToBoolean (current["accubass"].ChildNodes[0].Attributes["bypass"].Value) ;
-					MemoriesModifier.memories[mem].outputChannelMemories[j].accubassBypassOn = accubassBypass ;
+					MemoriesModifier.memories[mem].outputChannelMemories[j].accubassBypassOn = Convert.ToBoolean (current["accubass"].ChildNodes[0].Attributes["bypass"].Value) ;
 				} 
 				else
 				{
@@ -1175,7 +1161,7 @@ public class Persister : MonoBehaviour
 
 			XmlNode bands = doc.CreateElement("bands");
 			var count = 0;
-			for (int b = 0; b < 120; b++)
+			for (int b = 0; b < StaticVars.cMaxNumRTABandsFromDMRTA; b++)
 			{
 				XmlNode band = doc.CreateElement("band");
 
@@ -1224,16 +1210,16 @@ public class Persister : MonoBehaviour
 		siteFile.Attributes.Append(firmwareVersion);
 		
 		XmlAttribute eqType = doc.CreateAttribute("eq_type");
-		if (EQObject.eqType == 0)		eqType.Value = ((int)30).ToString();
-		else if (EQObject.eqType == 2)	eqType.Value = ((int)14).ToString();
-		else if (EQObject.eqType == 1)	eqType.Value = ((int)10).ToString();
+		if (EQObject.eqType == 0)		eqType.Value = 30.ToString();
+		else if (EQObject.eqType == 2)	eqType.Value = 14.ToString();
+		else if (EQObject.eqType == 1)	eqType.Value = 10.ToString();
 		siteFile.Attributes.Append(eqType);
 	
 	    doc.AppendChild(siteFile);
 	
 		// Channel Names
 		XmlNode names = doc.CreateElement("chs_names");
-		for (int i=0 ; i < 5 ; i++)
+		for (int i=0 ; i < StaticVars.cMaxNumInputs ; i++)
 		{
 			var inputCh = doc.CreateElement("input_name");
 
@@ -1247,7 +1233,7 @@ public class Persister : MonoBehaviour
 
 			names.AppendChild(inputCh);			
 		}
-		for (int i=0 ; i < 6 ; i++)
+		for (int i=0 ; i < StaticVars.cMaxNumOutputs ; i++)
 		{
 			var outputCh = doc.CreateElement("output_name");
 
@@ -1263,7 +1249,7 @@ public class Persister : MonoBehaviour
 		}
 
 		// Memories Names
-		for (int i=0 ; i < 4 ; i++)
+		for (int i=0 ; i < StaticVars.cMaxNumPresets ; i++)
 		{
 			var memory = doc.CreateElement("mem_name");
 
@@ -1280,7 +1266,7 @@ public class Persister : MonoBehaviour
 
 		siteFile.AppendChild(names);
 
-		for (int mem=0 ; mem < 4 ; mem++)
+		for (int mem=0 ; mem < StaticVars.cMaxNumPresets ; mem++)
 		{
 			XmlNode memory = doc.CreateElement("memory");
 			XmlAttribute presetName = doc.CreateAttribute("preset");
@@ -1290,7 +1276,7 @@ public class Persister : MonoBehaviour
 			siteFile.AppendChild(memory);
 			
 			XmlNode inputs = doc.CreateElement("inputs");
-			for (int i=0 ; i < 5 ; i++)
+			for (int i=0 ; i < StaticVars.cMaxNumInputs ; i++)
 			{
 				XmlNode input = doc.CreateElement("input");
 				XmlAttribute inputNumber = doc.CreateAttribute("number");
@@ -1310,7 +1296,7 @@ public class Persister : MonoBehaviour
 			memory.AppendChild(inputs);
 			
 			XmlNode outputs = doc.CreateElement("outputs");
-			for (int i=0 ; i < 6 ; i++)
+			for (int i=0 ; i < StaticVars.cMaxNumOutputs ; i++)
 			{
 				XmlNode output = doc.CreateElement("output");
 				XmlAttribute outputNumber = doc.CreateAttribute("number");
@@ -1372,7 +1358,7 @@ public class Persister : MonoBehaviour
 				parameters.Attributes.Append(inputSum5);
 				
 				XmlAttribute summingLink = doc.CreateAttribute("link");
-				if (currentDeviceIndex == 1)
+				if (currentDeviceIndex == StaticVars.cDM608)
 				{
 					if (i == 1 || i == 2)
 						summingLink.Value = MemoriesModifier.memories[mem].chLinking.link34_56.ToString() ;
@@ -1399,7 +1385,7 @@ public class Persister : MonoBehaviour
 				APFChState.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].APFChState.ToString();
 				allPass.Attributes.Append(APFChState);
 				
-				for (int bi=0 ; bi < 2 ; bi++)
+				for (int bi=0 ; bi < StaticVars.cMaxNumAPFBands ; bi++)
 				{
 					XmlNode APFBand = doc.CreateElement("band");
 					XmlAttribute bandNumber = doc.CreateAttribute("number");
@@ -1443,7 +1429,7 @@ public class Persister : MonoBehaviour
 				eqLink.Value = MemoriesModifier.memories[mem].outputChannelMemories[i].EQLinkState.ToString();
 				eqNode.Attributes.Append(eqLink);
 				
-				for (int eqi=0 ; eqi < 30 ; eqi++)
+				for (int eqi=0 ; eqi < StaticVars.cMaxNumEQBands ; eqi++)
 				{
 					XmlNode eqBand = doc.CreateElement("band");
 					XmlAttribute bandNumber = doc.CreateAttribute("number");
@@ -1467,7 +1453,7 @@ public class Persister : MonoBehaviour
 				
 				XmlNode peqNode = doc.CreateElement("PEQ");
 				output.AppendChild(peqNode);
-				for (int peqi=0 ; peqi < 10 ; peqi++)
+				for (int peqi=0 ; peqi < StaticVars.cMaxNumPEQBands ; peqi++)
 				{
 					XmlNode peqBand = doc.CreateElement("band");
 					XmlAttribute bandNumber = doc.CreateAttribute("number");
@@ -1531,15 +1517,15 @@ public class Persister : MonoBehaviour
 				XmlNode delayTime = doc.CreateElement("delay_time");
 
 				XmlAttribute timeMono = doc.CreateAttribute("time_mono");
-				timeMono.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].monoDelay * 21.295475f).ToString(CultureInfo.InvariantCulture);
+				timeMono.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].monoDelay * StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
 				delayTime.Attributes.Append(timeMono);
 
 				XmlAttribute timeLeft = doc.CreateAttribute("time_left");
-				timeLeft.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].leftDelay * 21.295475f).ToString(CultureInfo.InvariantCulture);
+				timeLeft.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].leftDelay * StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
 				delayTime.Attributes.Append(timeLeft);
 
 				XmlAttribute timeRight = doc.CreateAttribute("time_right");
-				timeRight.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].rightDelay * 21.295475f).ToString(CultureInfo.InvariantCulture);
+				timeRight.Value = (MemoriesModifier.memories[mem].outputChannelMemories[i].rightDelay * StaticVars.cMaxDelay_mS).ToString(CultureInfo.InvariantCulture);
 				delayTime.Attributes.Append(timeRight);
 				delay.AppendChild(delayTime);
 				
@@ -1586,6 +1572,6 @@ public class Persister : MonoBehaviour
 
 	private void sendMuteUnmuteAudioToDSP(bool mustMuteAudio, bool mustKeepAudioMuted)
 	{
-		CommManager.sendDataToHardware(new byte[] { 0x25, Convert.ToByte(mustMuteAudio), Convert.ToByte(mustKeepAudioMuted) }, true) ;
+		CommManager.sendDataToHardware(new byte[] { StaticVars.CMD_APP_MUTE_UNMUTE_AUDIO, Convert.ToByte(mustMuteAudio), Convert.ToByte(mustKeepAudioMuted) }, true) ;
 	}
 }
