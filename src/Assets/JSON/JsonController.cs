@@ -11,7 +11,7 @@ public class JsonController
     private static string currentLang;
     private static string priorLang;
     
-    public static string GetText(TextID textId, string currentText)
+    public static string GetText(TextID textId, string defaultText)
     {
         if (!PlayerPrefs.HasKey("actual_lang"))
         {
@@ -44,7 +44,7 @@ public class JsonController
         }
         if (string.IsNullOrEmpty(result))
         {
-            result = currentText;
+            result = defaultText;
         }
        
         return result;

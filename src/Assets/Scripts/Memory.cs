@@ -21,21 +21,21 @@ public class Memory {
     {
         if (chLinking == null) chLinking = new ChLinking();
 
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < StaticVars.cMaxNumInputs; i++)
         {
             InputChannel channelInputs = new InputChannel();
             channelInputs.resetValues();
             inputChannelMemories.Add(channelInputs);
         }
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < StaticVars.cMaxNumOutputs; i++)
         {
             OutputChannel channelOutputs = new OutputChannel();
-            for (int x = 0; x < 30; x++)
+            for (int x = 0; x < StaticVars.cMaxNumEQBands; x++)
             {
                 channelOutputs.EQValuesLeft.Add(0f);
                 channelOutputs.EQValuesRight.Add(0f);
             }
-            for (int x = 0; x < 2; x++)
+            for (int x = 0; x < StaticVars.cMaxNumAPFBands; x++)
             {
                 if (x == 0)
                 {
@@ -54,7 +54,7 @@ public class Memory {
                 channelOutputs.APFOrderOptionRight.Add(0);
             }
 
-            for (int x = 0; x < 10; x++)
+            for (int x = 0; x < StaticVars.cMaxNumPEQBands; x++)
             {
                 channelOutputs.QValuesLeft.Add(2.87f);
                 channelOutputs.QValuesRight.Add(2.87f);

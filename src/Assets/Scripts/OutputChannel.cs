@@ -11,7 +11,7 @@ public class OutputChannel : Channel {
     public bool accubassBypassOn;
     public float accubassThres, accubassLevel;
     public float monoDelay = 1, leftDelay = 1, rightDelay = 1;
-    public float xoverLowFreq = 20, xoverHighFreq = 20000;
+    public float xoverLowFreq = StaticVars.cXOverMinFreq, xoverHighFreq = StaticVars.cXOverMaxFreq;
 
     public byte xoverLowSlope = 24, xoverHighSlope = 24;
 
@@ -82,10 +82,10 @@ public class OutputChannel : Channel {
         xoverLowSlope = 24;
         xoverHighSlope = 24;
         xoverLowFreq = 25;
-        xoverHighFreq = 20000;
+        xoverHighFreq = StaticVars.cXOverMaxFreq;
         EQBypass = false;
 
-        for (int x = 0; x < 30; x++)
+        for (int x = 0; x < StaticVars.cMaxNumEQBands; x++)
         {
             EQValuesLeft[x] = 0f;
             EQValuesRight[x] = 0f;
@@ -94,7 +94,7 @@ public class OutputChannel : Channel {
         ADSOutputRoutingLeft = 0;
         ADSOutputRoutingRight = 0;
 
-        for (int x = 0; x < 2; x++)
+        for (int x = 0; x < StaticVars.cMaxNumAPFBands; x++)
         {
             if (x == 0)
             {
@@ -114,7 +114,7 @@ public class OutputChannel : Channel {
             APFOrderOptionRight[x] = 0;
         }
 
-        for (int x = 0; x < 10; x++)
+        for (int x = 0; x < StaticVars.cMaxNumPEQBands; x++)
         {
             QValuesLeft[x] = 2.87f;
             QValuesRight[x] = 2.87f;
