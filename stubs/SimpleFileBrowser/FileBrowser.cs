@@ -51,7 +51,7 @@ namespace SimpleFileBrowser
         public static bool ShowSaveDialog(OnSuccess onSuccess, OnCancel onCancel, PickMode pickMode, bool allowMultiSelection,
             string initialPath, string initialFilename, string title, string saveButtonText)
         {
-            Ask(true, pickMode, initialPath, initialFilename, title, saveButtonText);
+            Ask(true, initialPath, initialFilename, title, saveButtonText);
             if (Success)
             {
                 if (onSuccess != null)
@@ -69,21 +69,21 @@ namespace SimpleFileBrowser
         public static IEnumerator WaitForSaveDialog(PickMode pickMode, bool allowMultiSelection, string initialPath,
             string initialFilename, string title, string saveButtonText)
         {
-            Ask(true, pickMode, initialPath, initialFilename, title, saveButtonText);
+            Ask(true, initialPath, initialFilename, title, saveButtonText);
             yield return null;   // as with the real dialog, the waiting coroutine goes on in a later frame
         }
 
         public static IEnumerator WaitForLoadDialog(PickMode pickMode, bool allowMultiSelection, string initialPath,
             string initialFilename, string title, string loadButtonText)
         {
-            Ask(false, pickMode, initialPath, initialFilename, title, loadButtonText);
+            Ask(false, initialPath, initialFilename, title, loadButtonText);
             yield break;
         }
 
         // One line of standard input is one answer; an empty line or the end of input cancels.
         // As in the real dialog, a load must name something that exists (else it asks again), and a
         // saved file name without an extension gets the selected filter's extension.
-        private static void Ask(bool save, PickMode pickMode, string initialPath, string initialFilename, string title, string buttonText)
+        private static void Ask(bool save, string initialPath, string initialFilename, string title, string buttonText)
         {
             Success = false;
             Result = null;
@@ -100,7 +100,7 @@ namespace SimpleFileBrowser
                 }
                 string path = line.Trim().Trim('"');
                 path = string.IsNullOrEmpty(initialPath) ? Path.GetFullPath(path) : Path.GetFullPath(path, Path.GetFullPath(initialPath));
-                if (save && pickMode == PickMode.Files && !string.IsNullOrEmpty(ext) && !Path.HasExtension(path))
+                if (save && !string.IsNullOrEmpty(ext) && !Path.HasExtension(path))
                 {
                     path += ext;
                 }
