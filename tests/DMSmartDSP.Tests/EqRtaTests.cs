@@ -183,7 +183,7 @@ public class EqRtaTests : App
         Assert.Equal(30, Ch.QValuesLeft[2]);
         Assert.Equal(25, Ch.PEQFrequencyLeft[2]);
 
-        Choose(Find<HeaderPanel>().ToolsDropdown, "Enable All Pass Filter Settings");
+        Choose(Header.ToolsDropdown, "Enable All Pass Filter Settings");
         OutputAllPassModifier ap = Views.outputPanel.allPass;
         ap.secondOrder_2.onClick.Invoke();
         Frames(2);
@@ -198,7 +198,7 @@ public class EqRtaTests : App
     [Fact]
     public void AllPassPanelFromToolsAndItsBands()
     {
-        HeaderPanel header = Find<HeaderPanel>();
+        HeaderPanel header = Header;
         OutputEq();
         OutputAllPassModifier ap = Views.outputPanel.allPass;
         Assert.False(ap.gameObject.activeSelf);

@@ -40,7 +40,7 @@ public class FirmwareTests : App
         base.Dispose();
     }
 
-    static void Tools(string item) => Choose(Find<HeaderPanel>().ToolsDropdown, item);
+    static void Tools(string item) => Choose(Header.ToolsDropdown, item);
 
     // A file with none of the frame's special bytes (0x12, 0x13, 0x7d), so the DSP side counts it as raw bytes.
     string Bin(string folder, string name, int length)

@@ -24,7 +24,7 @@ public class LanguageTests : App
         Assert.Equal("ES", PlayerPrefs.GetString("actual_lang"));
         Assert.Equal(new[] { "Ayuda", "Vídeos", "Política de privacidad", "Acerca de" }, Menu(Header.HelpDropdown));
         Assert.Equal("Idioma...", Menu(Header.ToolsDropdown)[2]);
-        Assert.Equal("Canales de entrada", Find<ViewSelectorPanel>().inputTitle.text);
+        Assert.Equal("Canales de entrada", Views.inputTitle.text);
         Header.ProductDropdown.value = 3;
         Assert.StartsWith("Cambiar de producto", Box("¿Desea continuar?").messageToShow.text);
 
@@ -37,6 +37,6 @@ public class LanguageTests : App
         Assert.Equal("EN", PlayerPrefs.GetString("actual_lang"));
         Assert.Equal(new[] { "Help", "Videos", "Privacy policy", "About" }, Menu(Header.HelpDropdown));
         Assert.Equal("    Spanish", Menu(Header.ToolsDropdown)[5]);
-        Assert.Equal("Input channels", Find<ViewSelectorPanel>().inputTitle.text);
+        Assert.Equal("Input channels", Views.inputTitle.text);
     }
 }

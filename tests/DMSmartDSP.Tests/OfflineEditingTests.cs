@@ -237,7 +237,7 @@ public class OfflineEditingTests : App
         Assert.Equal(0.495f, channel.rightDelay, 0.001);
         Assert.Equal(("72.0in", "145.4in"), (crossover.leftDelayOutputsText.text, crossover.rightDelayOutputsText.text));
 
-        Dropdown tools = Find<HeaderPanel>().ToolsDropdown;
+        Dropdown tools = Header.ToolsDropdown;
         int unit = tools.options.FindIndex(o => o.text.StartsWith("Change output delay unit"));
         tools.value = unit;
         Frames(1);
